@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Same behaviour as AmbushEffect and used for discovery, with its own prefab.
+/// </summary>
+public class DiscoverEffect : AmbushEffect
+{
+}

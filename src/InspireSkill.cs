@@ -1,0 +1,40 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Gives INSPIRE to allies in Radius until 0.5 s after the skill ends.
+/// </summary>
+public class InspireSkill : GameSkill
+{
+	
+	public override void Proc()
+	{
+		dt = Time.deltaTime;			
+		if( elap>Delay && elap<Duration) 
+		{
+			ict += dt;
+			if( ict>=inc) 
+			{				
+				List <GameCharacter> targets = CharManager.instance.GetAllies(side);
+				float dist=0.0f;
+				Vector3 r_pos = tf.position;
+				r_pos.y = 0.0f;
+				Vector3 c_pos;
+				foreach( GameCharacter target in targets) 
+				{
+					if( target.state==CHAR_STATE.DEAD || target.myUnit.status==UNIT_STATUS.HIDING )
+						continue;
+					c_pos = target.ground_tf.position;
+					c_pos.y = 0.0f;
+					dist = Vector3.Distance( r_pos, c_pos);
+					// Allies in the DEAF state do not get the buff.
+					if( dist<Radius && target.being.being!=CHAR_BEING.DEAF) 
+						target.being.Set( CHAR_BEING.INSPIRE, Duration-elap+0.5f, Damage);
+				}
+				ict = 0;
+			}
+		}
+		
+		base.Proc();
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UIBottomMargin : MonoBehaviour
+{
+	void Awake ()
+	{
+	}
+}
