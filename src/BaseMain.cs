@@ -37,6 +37,8 @@ public class BaseMain : xUIBase
 	public BuildingManager buildMan;
 	public CharManager charMan;
 	public SkillManager skillMan;
+	// The battle camera, which RTSCam3 drives.
+	public Camera cam3d { get { return RTSCam3.instance._camera; } }
 	
 	public GameObject stage_root;
 	public StageObject stage_object;

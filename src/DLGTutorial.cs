@@ -237,7 +237,7 @@ public class DLGTutorial : CommonPopup {
                 case "destroy":
                     // Closes without incrementing the tutorial step, unlike "#end".
                     tstate = TUT_STATE.END;
-                    this.Close();
+                    this.Close("");
                     break;
                 case "timescale":
                     // The new time scale persists after the tutorial closes unless a later line

@@ -87,6 +87,8 @@ public class DataManager
     public static DataManager inst;
     public static int PARTY_MAX = 5;
     public static int PARTY_UNIT_MAX = 8;
+    public enum GachaType { NORMAL, CRYSTAL }
+    public enum DmPresent { MONSTER, COIN, POINT, RING }
 
 	
 	public string myUUID;

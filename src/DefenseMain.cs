@@ -612,7 +612,7 @@ public class DefenseMain : BaseMain
                     }
 
                     // If the release misses the grid, the path ends at the world origin.
-                    draggingUnit.DragPathEnd(point);
+                    draggingUnit.DragPathEnd(point, null, null);
 
                     draggingUnit = null;
                     dragIndex = -1;

@@ -125,7 +125,7 @@ public class EnemyManager : PlayerManager {
 			float left = -(gridx / 2 ) * 50;			
 			for (int x = 0; x < gridx; x++) {
 				for (int y = 0; y < gridy; y++) {
-					GameObject toDrop = Instantiate(Resources.Load("prefabs/util/griddrop")) as GameObject;
+					GameObject toDrop = GameObject.Instantiate(Resources.Load("prefabs/util/griddrop")) as GameObject;
 					// The pivot is still at the origin here, so these world positions act as
 					// offsets once the pivot is moved below.
 					toDrop.transform.parent = pivot.transform; 
@@ -158,7 +158,7 @@ public class EnemyManager : PlayerManager {
 			SetEnemyUnitPos(enemyUnitObj[i], enemys[i], ecardUI[i]);
 
 			// Deploy Icon
-			GameObject icon = Instantiate(Resources.Load("prefabs/util/griddropicon")) as GameObject;
+			GameObject icon = GameObject.Instantiate(Resources.Load("prefabs/util/griddropicon")) as GameObject;
 			icon.transform.parent=pivot.transform;
 			// Odd widths put the cell centre at x 25 (see the grid example above), so the icon
 			// shifts to match. The i * 2 height keeps icons of different squads off the same
@@ -248,7 +248,7 @@ public class EnemyManager : PlayerManager {
 		CardHolder.DeployTroopsInGrid(enemyUnitObj, char_id, level, card.card.data, CHAR_SIDE.ENEMY, card, HomeMain.home.stage_root.transform);
 		
 		// Deploy Icon
-		GameObject icon = Instantiate(Resources.Load("prefabs/util/griddropicon")) as GameObject;
+		GameObject icon = GameObject.Instantiate(Resources.Load("prefabs/util/griddropicon")) as GameObject;
 		icon.transform.parent = pivot.transform;
 		icon.transform.localPosition = new Vector3(gridx%2==0 ? 0:25, 200, 100.0f);
 		icon.transform.localEulerAngles = new Vector3(90, 180, 0);
@@ -706,7 +706,7 @@ public class EnemyManager : PlayerManager {
 	/// </summary>
 	private void FlankUnit(UnitObject uobj) {
 		
-		if (uobj.state != UNIT_STATUS.IDLE) return;
+		if (uobj.status != UNIT_STATUS.IDLE) return;
 		
 		Vector3 myPos = uobj.centerObj.transform.position;
 		float dist;
@@ -777,7 +777,7 @@ public class EnemyManager : PlayerManager {
 			return;
 		}
 		
-		if (uobj.state != UNIT_STATUS.IDLE) return;
+		if (uobj.status != UNIT_STATUS.IDLE) return;
 		
 		Vector3 myPos = uobj.centerObj.transform.position;
 		if (myPos.x > 300) {

@@ -918,7 +918,7 @@ public class HomeMain : BaseMain
 			//	dragging units on fight
 			if(draggingUnit != null)
 			{
-				if(ty == TapType.Tap)
+				if(ty == TapType.SINGLE)
 				{
 					if(draggingUnit == selectedUnit)
 						draggingUnit.DragPathClear();
@@ -1010,7 +1010,7 @@ public class HomeMain : BaseMain
 		if(isGamePaused) return false;
 
 		if(res) return res;
-		if(ty != TapType.Tap) return res;
+		if(ty != TapType.SINGLE) return res;
 
 		if(gm_state != GAME_STATE.PLAY  && gm_state != GAME_STATE.PATH)
 			return res;

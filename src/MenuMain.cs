@@ -1255,7 +1255,7 @@ public class MenuMain : xUIBase
 					dialog.SetKanri(true,
 					                DataMaster.instance.userData.guildData.grank,
 					                profileData.guild_role,
-					                profileData.member_id);
+					                profileData.member_id, false, 0);
 					var guildScreen = curScreen as UIScreenGuild;
 					if (guildScreen != null && guildScreen.guildDetailWin != null) {
 						dialog.OnChangeProfile += () => {

@@ -124,7 +124,7 @@ public class ReplayMain : BaseMain {
 		}
 		RTSCam3.instance.InitPosition();
 		
-		RTSCam3.instance.SetCameraMode(CameraMode.Friendly);
+		RTSCam3.instance.SetCameraMode(1);
 		
 		
 		for(int i=0; i<replayer.PAnunits; ++i){
@@ -852,7 +852,7 @@ public class ReplayMain : BaseMain {
 	}
 	
 	public void InitGamePlay() {
-		RTSCam3.instance.SetCameraMode(CameraMode.Friendly);
+		RTSCam3.instance.SetCameraMode(1);
 		RTSCam3.instance._camera.enabled = true;
 	}
 	#endregion

@@ -94,7 +94,7 @@ public class ReplayUnit
         // the same material.
         Material m = new Material(flag.icon.GetComponent<Renderer>().sharedMaterial);
         // Icon path uses the char id padded to seven digits, e.g. id 42 gives "ico_0000042".
-        Texture te = DownloadManager.LoadTexture("images/monster/icon/ico_" + char_id.ToString("D7"), DownloadManager.DOWNLOAD.LOCAL);
+        Texture te = DownloadManager.LoadTexture("images/monster/icon/ico_" + char_id.ToString("D7"), 1);
         m.mainTexture = te;
         flag.icon.GetComponent<Renderer>().material = m;
         
@@ -120,6 +120,6 @@ public class ReplayUnit
 
         cpicture = DownloadManager.LoadTexture(
                         "images/monster/detail/pic_" + char_id.ToString("D7"),
-                        DownloadManager.DOWNLOAD.LOCAL);
+                        1);
 	}
 }

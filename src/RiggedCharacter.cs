@@ -208,7 +208,7 @@ public class RiggedCharacter : GameCharacter {
             return;
         }
 
-        if (mapObjectTarget && mapObjectTarget.state >= MapObject.MapObjectState.DESTROYING) {
+        if (mapObjectTarget && mapObjectTarget.state >= OBJECT_STATE.DESTROYING) {
             EndTargetAttack();
             return;
         }

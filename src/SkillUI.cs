@@ -53,7 +53,7 @@ public class SkillUI : MonoBehaviour
 		Renderer r = skillGO.GetComponent<Renderer> ();
 		
 		
-		Texture2D t = DownloadManager.LoadTexture ("images/skill/icon/sk_" + card.data.skillID.ToString ("D4"), 1);
+		Texture2D t = DownloadManager.LoadTexture ("images/skill/icon/sk_" + card.data.skillID.ToString ("D4"), 1) as Texture2D;
 		if (t != null) {
 			
 			Material m = new Material (r.sharedMaterial);	

@@ -169,7 +169,7 @@ public class SpriteCharacter : GameCharacter
 		
 				// Target validity is only rechecked when an attack is possible.
 				if (canAttack()) {
-			if (mapObjectTarget && mapObjectTarget.state >= MapObject.MapObjectState.DESTROYING)
+			if (mapObjectTarget && mapObjectTarget.state >= OBJECT_STATE.DESTROYING)
 			{
 				EndTargetAttack();
 				return;

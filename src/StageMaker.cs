@@ -319,7 +319,7 @@ public class StageMaker : xUIBase
 			{
                 // A plain tap clears the unit's drawn path; any other release finishes the path at
                 // the ground point, or at the origin if the ray misses the ground.
-                if (ty == TapType.TAP) {
+                if (ty == TapType.SINGLE) {
                     draggingUnit.DragPathClear();
                     draggingUnit = null;
                     dragIndex = -1;
@@ -331,7 +331,7 @@ public class StageMaker : xUIBase
                     if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << 10)) {
                         enemypos = hit.point;
                     }
-                    draggingUnit.DragPathEnd(enemypos);
+                    draggingUnit.DragPathEnd(enemypos, null, null);
                     draggingUnit = null;
                     dragIndex = -1;
 					

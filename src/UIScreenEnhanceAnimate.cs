@@ -82,7 +82,7 @@ public class UIScreenEnhanceAnimate : UIScreenCard
 			sac[i].transform.localEulerAngles = Vector3.zero;
 		}
 		step = 0;
-		MenuMain.inst.ShowTopMenuItems(appear: false, 0.5f);
+		MenuMain.inst.ShowTopMenuItems(isShow: false, 0.5f);
 	}
 
 	private bool Animate()
@@ -241,7 +241,7 @@ public class UIScreenEnhanceAnimate : UIScreenCard
 			break;
 		}
 		case 4:
-			MenuMain.inst.ShowTopMenuItems(appear: true, 0.3f);
+			MenuMain.inst.ShowTopMenuItems(isShow: true, 0.3f);
 			didTransition = true;
 			// Runs once because step moves past 4, and the default case then does nothing.
 			clearAll();

@@ -736,7 +736,7 @@ public class UIScreenSelectParty : UIScreen
 		{
 			CommonPopup p = OpenDialog("DLGConfirm",(r)=>
 			{
-				main.GoBack();
+				main.GoBack("");
 			});
 			p.SetMessage(mes);
 			return;

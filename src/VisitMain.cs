@@ -96,7 +96,7 @@ public class VisitMain : xUIBase {
 		//guicameraの処理で処理されていなかったばあい。
 		bool ret = base.TouchUpGUI(index, pos, ty);
 		if(ret) return ret;
-		if(ty != TapType.TAP) return ret;
+		if(ty != TapType.SINGLE) return ret;
 		UIScreenVisitHome cur = (curScreen as UIScreenVisitHome);
 		if(cur == null) return ret;
 		

@@ -1,0 +1,9 @@
+/// <summary>
+/// What an animal is doing; AnimalController picks one of these three at random.
+/// </summary>
+public enum ANIMAL_STATE
+{
+	IDLE,
+	WALK,
+	RUN,
+}

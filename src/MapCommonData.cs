@@ -1,0 +1,4 @@
+// Named by AnimatedCharacter and TurretBuilding with "using"; nothing in it is used.
+namespace MapCommonData
+{
+}

@@ -1,0 +1,4 @@
+// Named by userDataObject with "using"; nothing in it is used.
+namespace ModeSword
+{
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The kind of tween a tutorial "animate" line runs.
+/// </summary>
+public enum TUT_ANIM
+{
+	MOVE,
+	SCALE,
+	ROTATE,
+}

@@ -1,0 +1,142 @@
+// The scene table: what each of the game's scenes holds at its root, as the scripts imply (the scene files are missing).
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace Player
+{
+	public static class Scenes
+	{
+		public static void Build(string name)
+		{
+			switch (name)
+			{
+				case "Boot":
+					Root("DataControl", "DataControl");
+					Root("TopMain", "TopMain");
+					Gui();
+					break;
+				case "Menu":
+				{
+					GameObject menu = Root("MenuMain", "MenuMain");
+					GameObject kuni = Root("kuni");
+					Set(menu, "MenuMain", "kuni", kuni);
+					Camera3D("RTSCam4");
+					Gui();
+					break;
+				}
+				case "Game":
+					Battle("HomeMain");
+					break;
+				case "SetDefense":
+					Battle("DefenseMain");
+					break;
+				case "replay":
+					Battle("ReplayMain");
+					break;
+				case "Visit":
+				{
+					GameObject visit = Root("VisitMain", "VisitMain");
+					GameObject kuni = Root("kuni");
+					Set(visit, "VisitMain", "kuni", kuni);
+					Camera3D("RTSCam4");
+					Gui();
+					break;
+				}
+				case "StageMaker":
+				{
+					// The stage editor's own scene: TopMain that loads no menu, an inactive HomeMain that StageMaker turns on, area 1 stage 1.
+					Root("DataControl", "DataControl");
+					GameObject top = Root("TopMain", "TopMain");
+					Set(top, "TopMain", "isLoadMenu", false);
+					GameObject home = Battle("HomeMain");
+					home.SetActive(false);
+					GameObject maker = Root("StageMaker", "StageMaker");
+					Set(maker, "StageMaker", "top", Script(top, "TopMain"));
+					Set(maker, "StageMaker", "main", Script(home, "HomeMain"));
+					Set(maker, "StageMaker", "rtscam", Script(GameObject.Find("/CameraRig/Main Camera"), "RTSCam3"));
+					Set(maker, "StageMaker", "gui", GameObject.Find("/GUI"));
+					Set(maker, "StageMaker", "makety", "STAGE");
+					Set(maker, "StageMaker", "AreaIndex", 1);
+					Set(maker, "StageMaker", "StageIndex", 1);
+					break;
+				}
+				default:
+					Console.WriteLine("player: no scene " + name);
+					break;
+			}
+		}
+
+		// A battle-field scene: its main script, the camera that RTSCam3 drives, the GUI root and the "stuff" root
+		// that the characters are put under.
+		static GameObject Battle(string main)
+		{
+			GameObject go = Root(main, main);
+			Camera3D("RTSCam3");
+			GameObject gui = Gui();
+			Set(go, "BaseMain", "gui", gui);
+			Root("stuff");
+			return go;
+		}
+
+		// The root that CommonPopup puts every popup under.
+		static GameObject Gui()
+		{
+			GameObject gui = GameObject.Find("/GUI");
+			return gui != null ? gui : Root("GUI");
+		}
+
+		// The main camera on a rig (the RTSCam scripts move the rig, their parent), looking down on the field.
+		static void Camera3D(string camScript)
+		{
+			GameObject rig = Root("CameraRig");
+			GameObject cam = EngineLoop.MakeSceneObject("Main Camera", typeof(Camera));
+			cam.tag = "MainCamera";
+			cam.transform.parent = rig.transform;
+			cam.transform.localPosition = new Vector3(0f, 60f, -60f);
+			cam.transform.localEulerAngles = new Vector3(45f, 0f, 0f);
+			AddScript(cam, camScript);
+		}
+
+		static GameObject Root(string name, params string[] scripts)
+		{
+			GameObject go = EngineLoop.MakeSceneObject(name);
+			foreach (string s in scripts) AddScript(go, s);
+			return go;
+		}
+
+		static void AddScript(GameObject go, string script)
+		{
+			Type t = GamePlayer.GameType(script);
+			if (t == null)
+			{
+				Console.WriteLine("player: no script " + script + " in the game");
+				return;
+			}
+			go.AddComponent(t);
+		}
+
+		static Component Script(GameObject go, string script)
+		{
+			Type t = GamePlayer.GameType(script);
+			return go == null || t == null ? null : go.GetComponent(t);
+		}
+
+		// Sets an inspector value on the object's script of that type; a placeholder that stood in for it is removed.
+		static void Set(GameObject go, string script, string field, object value)
+		{
+			Component c = Script(go, script);
+			if (c == null) return;
+			FieldInfo f = null;
+			for (Type t = c.GetType(); t != null && f == null; t = t.BaseType)
+				f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f == null) return;
+			if (value is string && f.FieldType.IsEnum) value = Enum.Parse(f.FieldType, (string)value);
+			object old = f.GetValue(c);
+			f.SetValue(c, value);
+			GameObject oldGo = old is Component ? ((Component)old).gameObject : old as GameObject;
+			if (oldGo != null && oldGo != (object)value && oldGo.transform.IsChildOf(go.transform) && oldGo != go)
+				UnityEngine.Object.DestroyImmediate(oldGo);
+		}
+	}
+}

@@ -1,0 +1,90 @@
+// Stand-in for UnityEngine.Physics: a raycast hits only what lies under the player's finger.
+// With the finger on an object of an asked layer, the ray hits that object; else it hits, at the world point under
+// the finger, the collider of an asked layer that covers that point (or only the point when none does).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public struct RaycastHit
+	{
+		public Vector3 point;
+		public float distance;
+		public Collider collider;
+
+		public Transform transform
+		{
+			get { return collider != null ? collider.transform : null; }
+		}
+	}
+
+	public static class Physics
+	{
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+		{
+			return Raycast(ray.origin, ray.direction, out hitInfo, Mathf.Infinity, -1);
+		}
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, -1);
+		}
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+		}
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			hitInfo = new RaycastHit();
+			if (!Input.down) return false;
+			Vector3 p = Input.worldPoint;
+			Vector3 dir = direction.normalized;
+			Vector3 v = p - origin;
+			float along = Vector3.Dot(v, dir);
+			// Only a ray through the finger's point hits, or any ray from the main camera (a ray through the touch).
+			float off = (v - dir * along).magnitude;
+			bool through = along >= 0f && along <= maxDistance && off <= 0.5f + along * 0.02f;
+			Camera cam = Camera.main;
+			if (!through && cam != null && (origin - cam.transform.position).magnitude < 5f) through = true;
+			if (!through) return false;
+			hitInfo.point = p;
+			hitInfo.distance = along;
+			GameObject target = Input.target;
+			if (target != null && target.activeInHierarchy && (layerMask & (1 << target.layer)) != 0)
+			{
+				Collider c = target.GetComponent<Collider>();
+				if (c == null) c = target.AddComponent<BoxCollider>();
+				hitInfo.collider = c;
+				return true;
+			}
+			hitInfo.collider = ColliderAt(p, layerMask);
+			return true;
+		}
+
+		// The enabled collider on an asked layer whose box holds the point (seen from above), nearest first.
+		static Collider ColliderAt(Vector3 p, int layerMask)
+		{
+			Collider best = null;
+			float bestDist = float.MaxValue;
+			foreach (GameObject go in EngineLoop.SceneObjects())
+			{
+				if ((layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) continue;
+				foreach (Component comp in go.components)
+				{
+					Collider c = comp as Collider;
+					if (c == null || !c.enabled || c.destroyed) continue;
+					Bounds b = c.bounds;
+					if (p.x < b.min.x || p.x > b.max.x || p.z < b.min.z || p.z > b.max.z) continue;
+					float d = new Vector2(b.center.x - p.x, b.center.z - p.z).sqrMagnitude;
+					if (d < bestDist)
+					{
+						bestDist = d;
+						best = c;
+					}
+				}
+			}
+			return best;
+		}
+	}
+}
