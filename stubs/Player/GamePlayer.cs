@@ -83,6 +83,7 @@ namespace Player
 				scenes.Add(name);
 				Scenes.Build(name);
 			};
+			Prefabs.Init();
 			EngineLoop.LoadLevel(scene);
 		}
 

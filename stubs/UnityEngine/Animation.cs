@@ -164,12 +164,17 @@ namespace UnityEngine
 			lastTime = now;
 			if (dt <= 0f || !isActiveAndEnabled) return;
 			bool anyPlaying = false;
+			float ended = 0f;
 			foreach (AnimationState s in states)
 			{
 				if (!s.playing) continue;
 				s.t += dt * s.speed;
 				// Once (and Default) stops and rewinds at the end; the other modes play on.
-				if ((s.wrapMode == WrapMode.Once || s.wrapMode == WrapMode.Default) && (s.t >= s.length || s.t < 0f)) s.Halt();
+				if ((s.wrapMode == WrapMode.Once || s.wrapMode == WrapMode.Default) && (s.t >= s.length || s.t < 0f))
+				{
+					if (s.speed > 0f) ended = Math.Max(ended, (s.t - s.length) / s.speed);
+					s.Halt();
+				}
 				else anyPlaying = true;
 			}
 			if (!anyPlaying && queued.Count > 0)
@@ -179,7 +184,8 @@ namespace UnityEngine
 				foreach (AnimationState s in states)
 				{
 					if (s.name != next) continue;
-					s.t = 0f;
+					// The queued clip has run since the last one ended.
+					s.t = Math.Min(ended, dt) * s.speed;
 					s.playing = true;
 					break;
 				}

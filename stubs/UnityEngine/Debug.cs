@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Debug: writes the log to standard output.
 using System;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -35,9 +36,13 @@ namespace UnityEngine
 			LogError(message);
 		}
 
+		// The reflection frames of the stand-in's message calls are left out of the trace.
 		public static void LogException(Exception exception)
 		{
-			Console.WriteLine("exception: " + exception);
+			StringBuilder sb = new StringBuilder();
+			foreach (string line in exception.ToString().Split('\n'))
+				if (!line.TrimStart().StartsWith("at System.Reflection.")) sb.Append(line.TrimEnd('\r')).Append('\n');
+			Console.Write("exception: " + sb);
 		}
 	}
 }

@@ -46,6 +46,15 @@ namespace UnityEngine
 		// A server certificate that WWW trusts (the resource server's own HTTPS certificate).
 		public static System.Security.Cryptography.X509Certificates.X509Certificate2 trustedCertificate;
 
+		// The lengths of placeholder arrays ("Type.field"), as the missing assets held them; others get one element.
+		public static System.Collections.Generic.Dictionary<string, int> arrayLengths = new System.Collections.Generic.Dictionary<string, int>();
+
+		// Serialized fields that a placeholder leaves empty, as the missing asset held them (references set only at run time).
+		public static Func<System.Reflection.FieldInfo, bool> leaveEmpty;
+
+		// Called on a script added to a placeholder once its fields are filled: sets the inspector values the missing asset held.
+		public static Action<Component> inspectorValues;
+
 		// The scene last loaded.
 		public static string loadedLevelName = "";
 

@@ -83,7 +83,11 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			Component c = AddComponentRaw(componentType);
-			if (placeholder) Placeholders.Fill(c);
+			if (placeholder)
+			{
+				Placeholders.Fill(c);
+				if (EngineLoop.inspectorValues != null) EngineLoop.inspectorValues(c);
+			}
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null) EngineLoop.Sync(mb);
 			return c;

@@ -109,7 +109,14 @@ namespace UnityEngine
 		{
 			GameObject go = target as GameObject;
 			if (go == null && target is Component) go = ((Component)target).gameObject;
-			if (go != null) go.transform.root.gameObject.keepOnLoad = true;
+			if (go == null) return;
+			// As Unity says: only a root object (and all below it) can be kept.
+			if (go.tr.parentTr != null)
+			{
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
+			go.keepOnLoad = true;
 		}
 
 		public static Object[] FindObjectsOfType(Type type)

@@ -96,13 +96,6 @@ namespace UnityEngine
 			return componentTypes;
 		}
 
-		// A new assembly (the game's) may have come in since the last look.
-		internal static void Forget()
-		{
-			componentTypes = null;
-			resolved.Clear();
-		}
-
 		// Fills the null serialized fields of a script added to a placeholder, as the missing asset would have held them.
 		internal static void Fill(Component c)
 		{
@@ -114,13 +107,20 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (!Cloner.IsSerialized(f) || f.GetValue(c) != null) continue;
+					if (EngineLoop.leaveEmpty != null && EngineLoop.leaveEmpty(f)) continue;
 					Type ft = f.FieldType;
 					if (ft.IsArray)
 					{
-						object v = MakeValue(ft.GetElementType(), go, f.Name, chain);
-						if (v == null) continue;
-						Array a = Array.CreateInstance(ft.GetElementType(), 1);
-						a.SetValue(v, 0);
+						int n;
+						if (!EngineLoop.arrayLengths.TryGetValue(t.Name + "." + f.Name, out n)) n = 1;
+						Array a = Array.CreateInstance(ft.GetElementType(), n);
+						for (int i = 0; i < n; i++)
+						{
+							object v = MakeValue(ft.GetElementType(), go, i == 0 ? f.Name : f.Name + i, chain);
+							if (v == null) break;
+							a.SetValue(v, i);
+						}
+						if (n > 0 && a.GetValue(0) == null) continue;
 						f.SetValue(c, a);
 					}
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture2D: keeps the image bytes it is given and reads their size.
+// Stand-in for UnityEngine.Texture2D: takes its size from the image it is given; nothing is decoded.
 namespace UnityEngine
 {
 	public sealed class Texture2D : Texture
