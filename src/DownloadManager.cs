@@ -310,7 +310,7 @@ public class DownloadManager : MonoBehaviour
 
         if (Application.platform == RuntimePlatform.IPhonePlayer) {
             path = Application.temporaryCachePath;
-        } else if (Application.platform == RuntimePlatform.Android) {
+        } else if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.LinuxPlayer) {
             path = Application.persistentDataPath;
         } else if (Application.platform == RuntimePlatform.WindowsEditor) {
             path = "c:/work/appdata/YoseiX";

@@ -228,6 +228,7 @@ public class HomeMain : BaseMain
 		}
 		GameObject waveGO = null;
 		stageDat = GameCurrentData.GetCurrentStage();
+		stageDat.ParsePathData();
 		GameCurrentData.stage_bg_index = stageDat.prefabid;
 		GameCurrentData.stage_bg_area = GameCurrentData.stage_bg_index / GUI_ACTION_CHAR;
 

@@ -85,6 +85,10 @@ public class UIScreenSelectChar : UIScreen
 		if (c == null || c.id <= 0 || popup != null) {
 			return;
 		}
+		// The marked cards are already shut to taps; this keeps the rule when a tap comes anyway.
+		if ((mode == "enhance" && c.isMaxLevel) || (mode == "evolve" && !CanEvolve(c))) {
+			return;
+		}
 		selCard = c;
 		if (OnSelectChar != null) {
 			OnSelectChar();

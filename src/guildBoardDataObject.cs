@@ -3,7 +3,7 @@ using System.Collections.Generic;
 public class guildBoardMessage
 {
 	// 0 chat and 1 troop request are sent by number (UIKeijiban).
-	public enum msgtype { JOIN_REQUEST = 2, JOIN_REQUEST_GUEST, JOIN_CHALLENGE, JOIN_CHALLENGE_YOU_LOSE, WAR_DECLARATION, WAR_REJECT, WAR_CONFIRM, WAR_DECLARATION_SENT, WAR_CONFIRM_SENT }
+	public enum msgtype { JOIN_REQUEST = 1, JOIN_REQUEST_GUEST, JOIN_CHALLENGE, JOIN_CHALLENGE_YOU_LOSE, WAR_DECLARATION, WAR_REJECT, WAR_CONFIRM, WAR_DECLARATION_SENT, WAR_CONFIRM_SENT }
 	public string msg;
 	public string nickname;
 	public int member_id;

@@ -14,14 +14,22 @@ public class xUITouchable : MonoBehaviour
 	public Action<int> doOnTap;
 	public Action<ChargedInfo> doOnHeld;
 
-	/// <summary>The object's own sprite, taken in Awake.</summary>
-	[NonSerialized] public exSprite sprite;
+	/// <summary>The object's own sprite, taken when first asked for (a card made under an inactive parent has had no Awake yet).</summary>
+	[NonSerialized] exSprite ownSprite;
+
+	public exSprite sprite
+	{
+		get {
+			if (ownSprite == null) {
+				ownSprite = GetComponent<exSprite>();
+			}
+			return ownSprite;
+		}
+		set { ownSprite = value; }
+	}
 
 	protected virtual void Awake()
 	{
-		if (sprite == null) {
-			sprite = GetComponent<exSprite>();
-		}
 	}
 
 	protected virtual void Update()

@@ -73,9 +73,14 @@ namespace Player
 		{
 			GameObject go = Root(main, main);
 			Camera3D("RTSCam3");
+			// The camera reports zoom to, and asks drag state of, the scene's main.
+			Set(GameObject.Find("/CameraRig/Main Camera"), "RTSCam3", "reciever", Script(go, main));
 			GameObject gui = Gui();
 			Set(go, "BaseMain", "gui", gui);
 			Root("stuff");
+			// The battle music player (soundbgm.inst).
+			GameObject bgm = Root("BGM", "soundbgm");
+			bgm.AddComponent<AudioSource>();
 			return go;
 		}
 

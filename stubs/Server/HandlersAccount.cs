@@ -204,6 +204,13 @@ namespace Server
 		Dictionary<string, object> SetUser(Req r)
 		{
 			if (r.Has("defaultParty") && r.I("defaultParty") >= 0 && r.I("defaultParty") < State.parties.Count) State.defaultParty = r.I("defaultParty");
+			// The party editor sends every party as [[uid, ...], ...]; only the player's own characters are kept.
+			if (r.Has("partyData"))
+			{
+				List<object> parties = Json.List(Json.Parse(r.S("partyData")));
+				for (int i = 0; i < parties.Count && i < State.parties.Count; i++)
+					State.parties[i] = Json.List(parties[i]).Select(o => (uint)Json.Int(o)).Where(u => FindChar(u) != null).ToList();
+			}
 			return U();
 		}
 

@@ -193,10 +193,15 @@ namespace Server
 		Dictionary<string, object> GetReplayData(Req r)
 		{
 			int a = r.I("attack_member_id"), d = r.I("defend_member_id");
-			return new Dictionary<string, object> {
-				{ "attackerNickname", NameOf(a) }, { "attackerLeague", LeagueOf(a) }, { "attackerRank", RankOf(a) }, { "attackerGuild", G(FindGuild(r.I("attack_guild_id"))) },
-				{ "defenderNickname", NameOf(d) }, { "defenderLeague", LeagueOf(d) }, { "defenderRank", RankOf(d) }, { "defenderGuild", G(FindGuild(r.I("defend_guild_id"))) },
+			Dictionary<string, object> ans = new Dictionary<string, object> {
+				{ "attackerNickname", NameOf(a) }, { "attackerLeague", LeagueOf(a) }, { "attackerRank", RankOf(a) },
+				{ "defenderNickname", NameOf(d) }, { "defenderLeague", LeagueOf(d) }, { "defenderRank", RankOf(d) },
 			};
+			// A side without a guild has no guild key: the start popup then hides its guild name and symbol.
+			Guild ag = FindGuild(r.I("attack_guild_id")), dg = FindGuild(r.I("defend_guild_id"));
+			if (ag != null) ans["attackerGuild"] = G(ag);
+			if (dg != null) ans["defenderGuild"] = G(dg);
+			return ans;
 		}
 
 		// ---- multiplayer ----
@@ -233,8 +238,8 @@ namespace Server
 		{
 			Dictionary<string, object> p = OtherPlayer(r.I("revenge_member_id"));
 			if (p == null) p = Json.Obj(Json.List(M["players"])[0]);
-			State.revengeGame = r.I("mpgameid");
-			return new Dictionary<string, object> { { "searchlist", new List<object> { Opponent(p) } }, { "shieldtime", SecondsLeft(State.shieldUntil) } };
+			// shieldtime is the target's shield (the popup says the fort is shielded): other players hold none here.
+			return new Dictionary<string, object> { { "searchlist", new List<object> { Opponent(p) } }, { "shieldtime", 0 } };
 		}
 
 		// Opens a raid on MPMemberID: costs the area stamina, ends the player's shield, makes a game to record.
@@ -245,9 +250,10 @@ namespace Server
 			string err = TakeStamina(r.I("PartyID"), Json.Int(Sys["areaStaminaCost"]));
 			if (err.Length > 0) return Error(err);
 			State.shieldUntil = DateTime.MinValue;
-			if (r.I("MPRevenge") == 1)
+			// MPRevenge carries the id of the game being avenged (0 for a raid from the list).
+			if (r.I("MPRevenge") > 0)
 			{
-				MpGame old = State.mpGames.FirstOrDefault(x => x.game_id == State.revengeGame);
+				MpGame old = State.mpGames.FirstOrDefault(x => x.game_id == r.I("MPRevenge") && x.defend_member_id == State.member_id);
 				if (old != null) old.revenge = true;
 			}
 			Dictionary<string, object> o = Opponent(p);

@@ -188,7 +188,8 @@ namespace Server
 			};
 		}
 
-		// Sells characters for their sell price at their level; characters in a party or the defense stay.
+		// Sells characters for their sell price at their level (the table is indexed by the level, as the game reads it);
+		// characters in a party or the defense stay.
 		Dictionary<string, object> Sell(Req r)
 		{
 			List<OwnedChar> sold = Ids(r.S("char_ids")).Select(u => FindChar(u)).ToList();
@@ -196,7 +197,7 @@ namespace Server
 			if (sold.Any(c => InUse(c.uniqueID))) return AE(Text("char_in_use"));
 			foreach (OwnedChar c in sold)
 			{
-				State.coins += CardAt(c.cardID, "sell", c.level - 1);
+				State.coins += CardAt(c.cardID, "sell", c.level);
 				RemoveChar(c);
 			}
 			return AE();

@@ -7,7 +7,8 @@ namespace Server
 {
 	public partial class GameServer
 	{
-		const int MsgChat = 0, MsgTroops = 1, MsgJoinRequest = 2, MsgReplay = 5, MsgWarDeclaration = 6, MsgWarReject = 7, MsgWarConfirm = 8, MsgWarDeclarationSent = 9;
+		// Board message types as guildBoardMessage.msgtype numbers them (the _SENT ones tell the own guild how it answered a challenge).
+		const int MsgChat = 0, MsgTroops = 1, MsgJoinRequest = 2, MsgReplay = 4, MsgWarDeclaration = 5, MsgWarReject = 6, MsgWarConfirm = 7, MsgRejectedSent = 8, MsgAcceptedSent = 9;
 
 		void JoinGuild(Guild g, int rank)
 		{
@@ -278,11 +279,10 @@ namespace Server
 		{
 			Guild own = FindGuild(State.guild_id), other = FindGuild(r.I("challenge_guild_id"));
 			UpdateWars();
-			if (own == null || other == null || own == other || RankIn(own, State.member_id) < 2 || State.wars.Any(w => w.status < 2 && (w.guild_id_a == own.guild_id || w.guild_id_b == own.guild_id)))
+			if (own == null || other == null || own == other || RankIn(own, State.member_id) < 2 || State.wars.Any(w => w.status == 1 && (w.guild_id_a == own.guild_id || w.guild_id_b == own.guild_id)))
 				return new Dictionary<string, object> { { "error", Text("war_cannot") } };
 			War war = new War { guild_war_id = State.nextWarId++, guild_id_a = own.guild_id, guild_id_b = other.guild_id, status = 1, start = Now, end = Now.AddHours(Rule("war_hours")) };
 			State.wars.Add(war);
-			Post(own.guild_id, State.member_id, MsgWarDeclarationSent, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
 			Post(own.guild_id, other.members.First(), MsgWarConfirm, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
 			return new Dictionary<string, object> { { "error", "" } };
 		}
@@ -301,23 +301,24 @@ namespace Server
 				war.status = 1;
 				war.start = Now;
 				war.end = Now.AddHours(Rule("war_hours"));
-				Post(own.guild_id, State.member_id, MsgWarConfirm, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
+				Post(own.guild_id, State.member_id, MsgAcceptedSent, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
 			}
 			else
 			{
 				State.wars.Remove(war);
-				Post(own.guild_id, State.member_id, MsgWarReject, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
+				Post(own.guild_id, State.member_id, MsgRejectedSent, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
 			}
 			return AE();
 		}
 
-		// One castle a member, as many on each side as the smaller guild has; ids are war*1000 + side*100 + place.
+		// One castle a member, as many on each side as the smaller guild has (the player always takes part); ids are
+		// war*1000 + side*100 + place.
 		List<int> WarSide(War w, int side)
 		{
 			Guild a = FindGuild(w.guild_id_a), b = FindGuild(w.guild_id_b);
 			int n = Math.Min(a != null ? a.members.Count : 0, b != null ? b.members.Count : 0);
 			Guild g = side == 1 ? a : b;
-			return g == null ? new List<int>() : g.members.Take(n).ToList();
+			return g == null ? new List<int>() : g.members.OrderBy(m => m == State.member_id ? 0 : 1).Take(n).ToList();
 		}
 
 		int WarStageId(War w, int side, int place) { return w.guild_war_id * 1000 + side * 100 + place; }

@@ -234,8 +234,6 @@ namespace Server
 
 		public int nextGameId = 1;
 		public List<MpGame> mpGames = new List<MpGame>();
-		// the game a revenge was asked for (GET_REVENGE_DATA), marked when the raid opens
-		public int revengeGame;
 		// "rp_<type>_<id>" -> replay bytes as sent
 		public Dictionary<string, byte[]> replays = new Dictionary<string, byte[]>();
 

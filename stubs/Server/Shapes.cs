@@ -195,7 +195,9 @@ namespace Server
 			foreach (object o in Json.List(M["board"]))
 			{
 				Dictionary<string, object> b = Json.Obj(o);
-				s.board.Add(new BoardMessage { sentstamp = s.nextStamp++, guild_id = Json.Int(b["guild_id"]), member_id = Json.Int(b["member_id"]), mtype = Json.Int(b["mtype"]), msg = Json.Str(b["msg"]), sent = Now.AddMinutes(-Json.Int(b["minutes_ago"])) });
+				s.board.Add(new BoardMessage { sentstamp = s.nextStamp++, guild_id = Json.Int(b["guild_id"]), member_id = Json.Int(b["member_id"]), mtype = Json.Int(b["mtype"]), msg = Json.Str(b["msg"]), engunMaxCost = b.ContainsKey("engunMaxCost") ? Json.Int(b["engunMaxCost"]) : 0, sent = Now.AddMinutes(-Json.Int(b["minutes_ago"])) });
+				// A war challenge on the board ("guild_id:symbol:name") is a war waiting for the board's guild to answer.
+				if (Json.Int(b["mtype"]) == MsgWarDeclaration) s.wars.Add(new War { guild_war_id = s.nextWarId++, guild_id_a = Json.Int(Json.Str(b["msg"]).Split(':')[0]), guild_id_b = Json.Int(b["guild_id"]) });
 			}
 			foreach (object o in Json.List(M["inbox"]))
 			{

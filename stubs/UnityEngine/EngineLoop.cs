@@ -33,6 +33,8 @@ namespace UnityEngine
 		static List<Task> requests = new List<Task>();
 		internal static string pendingLevel;
 		static bool loading;
+		// True while a scene load destroys the old scene's objects.
+		static bool unloading;
 
 		internal static int frame;
 		internal static float time;
@@ -54,6 +56,18 @@ namespace UnityEngine
 
 		// Called on a script added to a placeholder once its fields are filled: sets the inspector values the missing asset held.
 		public static Action<Component> inspectorValues;
+
+		// Called on a placeholder prefab that Resources.Load makes (its path): builds the children and values the missing asset held.
+		public static Action<string, GameObject> prefabValues;
+
+		// True for a component that a placeholder's missing asset did not hold: asking the placeholder for it answers null.
+		public static Func<GameObject, Type, bool> placeholderLacks;
+
+		// A placeholder of the first name answers as one of the second would: a second prefab that carries the same script.
+		public static System.Collections.Generic.Dictionary<string, string> placeholderAliases = new System.Collections.Generic.Dictionary<string, string>();
+
+		// Scripts that no missing asset carries (only the scene table puts them on objects): a placeholder asked for one has none.
+		public static Func<Type, bool> neverOnPlaceholder;
 
 		// The scene last loaded.
 		public static string loadedLevelName = "";
@@ -102,10 +116,18 @@ namespace UnityEngine
 		public static void LoadLevel(string name)
 		{
 			pendingLevel = null;
-			foreach (GameObject go in objects.ToArray())
+			unloading = true;
+			try
 			{
-				if (go.destroyed || go.isAsset || go.tr.parentTr != null || go.keepOnLoad) continue;
-				DestroyGameObject(go);
+				foreach (GameObject go in objects.ToArray())
+				{
+					if (go.destroyed || go.isAsset || go.tr.parentTr != null || go.keepOnLoad) continue;
+					DestroyGameObject(go);
+				}
+			}
+			finally
+			{
+				unloading = false;
 			}
 			Compact();
 			loadedLevelName = name;
@@ -460,6 +482,14 @@ namespace UnityEngine
 		internal static void ScheduleDestroy(Object obj, float delay)
 		{
 			if (obj == null) return;
+			// The scene mains' OnDestroy destroy every object they find while the scene unloads; as in the game's
+			// player, that leaves the objects kept on load (DataControl) alive.
+			if (unloading)
+			{
+				GameObject kept = obj as GameObject;
+				if (kept == null && obj is Component) kept = ((Component)obj).gameObject;
+				if (kept != null && kept.tr.root.gameObject.keepOnLoad) return;
+			}
 			DestroyEntry e = new DestroyEntry();
 			e.obj = obj;
 			e.at = time + delay;

@@ -119,9 +119,13 @@ namespace UnityEngine
 			go.keepOnLoad = true;
 		}
 
+		// The array is of the asked type, as the engine's is (callers cast it: "as Texture2D[]").
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return EngineLoop.FindObjects(type).ToArray();
+			List<Object> found = EngineLoop.FindObjects(type);
+			Object[] result = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Count);
+			found.CopyTo(result);
+			return result;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

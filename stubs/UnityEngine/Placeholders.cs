@@ -48,8 +48,12 @@ namespace UnityEngine
 		// The component that a placeholder asked for a type it lacks gets.
 		internal static Component AddFor(GameObject go, Type type)
 		{
-			Type t = Resolve(type, go.placeholderName ?? go.name);
-			if (t == null) return null;
+			if (EngineLoop.placeholderLacks != null && EngineLoop.placeholderLacks(go, type)) return null;
+			string name = go.placeholderName ?? go.name;
+			string alias;
+			if (EngineLoop.placeholderAliases.TryGetValue(name, out alias)) name = alias;
+			Type t = Resolve(type, name);
+			if (t == null || (EngineLoop.neverOnPlaceholder != null && EngineLoop.neverOnPlaceholder(t))) return null;
 			return go.AddComponent(t);
 		}
 
@@ -147,7 +151,7 @@ namespace UnityEngine
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				Type r = Resolve(ft, name);
-				if (r == null || chain.Contains(r)) return null;
+				if (r == null || chain.Contains(r) || (EngineLoop.neverOnPlaceholder != null && EngineLoop.neverOnPlaceholder(r))) return null;
 				return MakeChild(owner, name, chain).AddComponent(r);
 			}
 			if (typeof(Material).IsAssignableFrom(ft) || typeof(Texture).IsAssignableFrom(ft)) return CreateBlank(ft, name);

@@ -45,7 +45,12 @@ namespace UnityEngine
 				}
 			}
 			if (type == null || type == typeof(Object)) type = KindOf(path);
-			if (type == typeof(GameObject)) return Placeholders.Make(last, true);
+			if (type == typeof(GameObject))
+			{
+				GameObject go = Placeholders.Make(last, true);
+				if (EngineLoop.prefabValues != null) EngineLoop.prefabValues(path, go);
+				return go;
+			}
 			if (typeof(Component).IsAssignableFrom(type)) return Placeholders.Make(last, true).GetComponent(type);
 			return Placeholders.CreateBlank(type, last);
 		}

@@ -125,8 +125,10 @@ namespace UnityEngine
 			get { return children.Count; }
 		}
 
+		// On a placeholder a missing child at that index is made, as the missing asset would have held it.
 		public Transform GetChild(int index)
 		{
+			for (int n = children.Count; go.placeholder && index >= n && n == children.Count; n++) Placeholders.MakeChildPath(this, "child" + n);
 			return children[index];
 		}
 
