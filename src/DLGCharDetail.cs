@@ -196,7 +196,7 @@ public class DLGCharDetail : CommonPopup
         if (card == null)
         {
             card = new CardManager();
-            card.Init(id, level, exp);
+            card.Init(id, exp, level);
         }
         else
         {

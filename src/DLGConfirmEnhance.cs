@@ -96,7 +96,7 @@ public class DLGConfirmEnhance : CommonPopup
 	{
 		this.card = _card;
 		CardManager cardManager = new CardManager();
-		cardManager.Init(card.id, card.level, card.exp);
+		cardManager.Init(card.id, card.exp, card.level);
 		cardManager.MakeAndShowCard(icon.gameObject, 1f, "card_base");
 		cardManager.uicard.enabled = false;
 		// HP is scaled by ucount(level)/12, while attack and defense are shown unscaled. For

@@ -87,7 +87,7 @@ public class DLGConfirmEvolve : CommonPopup
 	{
 		this.card = _card;
 		CardManager cardManager = new CardManager();
-		cardManager.Init(card.id, card.level, card.exp);
+		cardManager.Init(card.id, card.exp, card.level);
 		cardManager.MakeAndShowCard(icon.gameObject, 1f, "card_base");
 		cardManager.uicard.enabled = false;
 		// Only HP is scaled by ucount(level)/12. For example, ucount 3 with hp 800 shows 200.

@@ -87,7 +87,7 @@ public class DLGConfirmLock : CommonPopup
 	{
 		this.card = _card;
 		CardManager cardManager = new CardManager();
-		cardManager.Init(card.id, card.level, card.exp);
+		cardManager.Init(card.id, card.exp, card.level);
 		cardManager.MakeAndShowCard(icon.gameObject, 1f, "card_base");
 		cardManager.uicard.enabled = false;
 		// HP shown is hp[level-1] times ucount(level)/12. For example, 1200 with ucount 12 stays

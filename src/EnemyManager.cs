@@ -77,7 +77,7 @@ public class EnemyManager : PlayerManager {
 		for (int i = 0; i < ecount; i++) {
 			CardHolderCard card = new CardHolderCard();
 			card.card = new CardManager();
-			card.card.Init(enemys[i].id, enemys[i].level, 0);
+			card.card.Init(enemys[i].id, 0, enemys[i].level);
 			ecardUI.Add(card);
 		}
 
@@ -217,7 +217,7 @@ public class EnemyManager : PlayerManager {
 		
 		CardHolderCard card = new CardHolderCard();
 		card.card = new CardManager();
-		card.card.Init(char_id, level, 0);
+		card.card.Init(char_id, 0, level);
 		ecardUI.Add(card);
 		
 		card.unitObject = enemyUnitObj;

@@ -2433,9 +2433,9 @@ public class HomeMain : BaseMain
 		}
 		else{
 			
-			// In DEFEND the stage's towers belong to the enemy side. Otherwise they are placed on
-			// the attacker side.
-			CHAR_SIDE caside = ((game_mode == GAME_MODE.DEFEND) ? CHAR_SIDE.ENEMY : CHAR_SIDE.ATTACKER);
+			// In DEFEND the stage's towers are the player's own (attacker side) to hold. Otherwise
+			// they belong to the enemy side that the player's squads attack.
+			CHAR_SIDE caside = ((game_mode == GAME_MODE.DEFEND) ? CHAR_SIDE.ATTACKER : CHAR_SIDE.ENEMY);
 			List<userStageDataObjectTower> towers = stageDat.tower;
 			for(int i=0;i<towers.Count;i++)
 			{

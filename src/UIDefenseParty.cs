@@ -153,7 +153,7 @@ public class UIDefenseParty : UICharCanvas {
 		CardHolderCard uicard = dcardUI [a];
 		
 		uicard.card = new CardManager();
-		uicard.card.Init(card.card.id, card.card.level, 0);
+		uicard.card.Init(card.card.id, 0, card.card.level);
 		GameObject dropArea = new GameObject("DropArea");
 		UnitObject u = dropArea.AddComponent<UnitObject>();
 		u.Init();

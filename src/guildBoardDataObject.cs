@@ -2,7 +2,8 @@ using System.Collections.Generic;
 
 public class guildBoardMessage
 {
-	// 0 chat and 1 troop request are sent by number (UIKeijiban).
+	// 0 chat is sent by number; a troop request (UIKeijiban sends 1 with its cost) is JOIN_REQUEST, the row that gets the
+	// send-troops button (DLGKeijiban).
 	public enum msgtype { JOIN_REQUEST = 1, JOIN_REQUEST_GUEST, JOIN_CHALLENGE, JOIN_CHALLENGE_YOU_LOSE, WAR_DECLARATION, WAR_REJECT, WAR_CONFIRM, WAR_DECLARATION_SENT, WAR_CONFIRM_SENT }
 	public string msg;
 	public string nickname;

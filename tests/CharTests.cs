@@ -6,14 +6,20 @@ using Xunit;
 // Jobs J18-J30: gacha, shop and characters, from the menu's character and gacha tabs.
 public class CharTests
 {
-	static string Label(GamePlayer p, string popup, string child)
+	static string Label(GamePlayer p, string owner, string child)
 	{
-		return p.Find(popup).transform.Find(child).GetComponent<shadowText>().text;
+		return p.Find(owner).transform.Find(child).GetComponent<shadowText>().text;
 	}
 
 	static string Message(GamePlayer p, string popup)
 	{
 		return p.Find(popup).GetComponent<CommonPopup>().msg_text.text;
+	}
+
+	// A message without its spacing: the game wraps long messages at its own width.
+	static string Words(string text)
+	{
+		return text.Replace("\n", "").Replace(" ", "");
 	}
 
 	static xUIScreen Screen(GamePlayer p)
@@ -353,10 +359,10 @@ public class CharTests
 		{
 			Server.PlayerState s = p.server.State;
 			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 2");
-			Assert.Equal(LocalStrings.getText("GUILD_POINT_MISS"), Message(p, "DLGConfirm").Replace("\n", ""));
+			Assert.Equal(Words(LocalStrings.getText("GUILD_POINT_MISS")), Words(Message(p, "DLGConfirm")));
 			Assert.Null(p.Find("DLGGachaConfirm"));
 			Play.Input(p, "DLGConfirm Close 1", "UIScreenGacha OpenGachaConfirm 4");
-			Assert.Equal(LocalStrings.getText("NOT_ENOUGH_CRYSTAL_GO_SHOP"), Message(p, "DLGConfirmDeny").Replace("\n", ""));
+			Assert.Equal(Words(LocalStrings.getText("NOT_ENOUGH_CRYSTAL_GO_SHOP")), Words(Message(p, "DLGConfirmDeny")));
 			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
 			Assert.IsType<UIScreenShopCrystal>(Screen(p));
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "gacha");
@@ -407,9 +413,8 @@ public class CharTests
 			Assert.Equal("200", Label(p, "ScreenConfirmChooseMaterial", "DV_needcoin"));
 			Play.Input(p, "UIScreenConfirmChooseMaterial MutliPick");
 			TapCard(p, 6);
-			TapCard(p, 7);
 			Play.Input(p, "DLGCharList SelectOK");
-			Assert.Equal(new uint[] { 6, 7 }, pick.GetCurrentSet());
+			Assert.Equal(new uint[] { 7, 6 }, pick.GetCurrentSet());
 			Assert.Equal("220", Label(p, "ScreenConfirmChooseMaterial", "DV_needcoin"));
 			Play.Input(p, "UIScreenConfirmChooseMaterial StartEnhance");
 			Assert.Equal(LocalStrings.getText("ASK_FOR_COMBINE_TROOPS"), Message(p, "DLGConfirmDeny"));

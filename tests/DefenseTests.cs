@@ -54,26 +54,133 @@ public class DefenseTests
 		finally { p.Stop(); }
 	}
 
+	static UnitObject[] Squads()
+	{
+		return DefenseMain.inst.defense_party.units;
+	}
+
+	static MapBuilding Tower(int towerId)
+	{
+		return Object.FindObjectsOfType<MapBuilding>().First(b => b.name == "tower_" + towerId + "(Clone)");
+	}
+
+	// J16/D1: the home screen's defense button fetches the saved defense and opens the defense scene with its towers and squads.
 	[Fact]
-	public void ExploreDefense()
+	public void SetDefenseOpensTheSavedDefense()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
+			Server.PlayerState s = p.server.State;
 			Play.Input(p, "UIScreenHome SetDefense");
-			System.Console.WriteLine("scene " + p.scene + " inst " + (DefenseMain.inst != null));
-			System.Console.WriteLine("towers " + DataMaster.instance.defenseData.towers.Count + " defenders " + DataMaster.instance.defenseData.defenders.Count);
-			foreach (MapBuilding b in BuildingManager.instance.GetAllTargets(CHAR_SIDE.ENEMY)) System.Console.WriteLine(" bld " + b.name + " " + b.Tower_id + " at " + b.transform.position + " grids " + b.grids.Count);
-			Play.Input(p, "UIDefenseParty SetIcon 0");
-			System.Console.WriteLine("charlist " + (Play.Get<DLGCharList>(p) != null));
-			Object.FindObjectsOfType<UICard>().First(c => c.card != null && c.card.uniqueID == 1).OnTap(0);
+			Assert.Contains(p.server.Requests, r => r.name == "get_defense");
+			Assert.Equal("SetDefense", p.scene);
+			Assert.NotNull(DefenseMain.inst);
+			Assert.Equal(2, DataMaster.instance.defenseData.towers.Count);
+			Assert.True(Tower(1).transform.position.x > GridManager.instance.gridW / 2);
+			Assert.True(Tower(4).transform.position.x > GridManager.instance.gridW / 2);
+			UnitObject[] squads = Squads();
+			Assert.Equal(s.defenders.Count, squads.Count(u => u != null));
+			foreach (Server.Defender d in s.defenders)
+			{
+				UnitObject u = squads[d.slot - 1];
+				Assert.Equal(d.member_char_id, DefenseMain.inst.defense_party.cards[d.slot - 1].uniqueID);
+				Assert.Equal(new Vector3(d.start_x, 0, d.start_y), u.transform.position);
+			}
+		}
+		finally { p.Stop(); }
+	}
+
+	// D2-D5: move a tower, put a squad in an empty slot, draw a squad's route and set its speed and delay, save; the next
+	// GET_DEFENSE brings back what was saved.
+	[Fact]
+	public void EditedDefenseIsSavedAndComesBack()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.PlayerState s = p.server.State;
+			Play.Input(p, "UIScreenHome SetDefense", "drag tower_4(Clone) 1160 0 760");
+			Assert.Equal(new Vector3(1150, 0, 750), Tower(4).transform.position);
+
+			Play.Input(p, "UIDefenseParty SetIcon 2");
+			Object.FindObjectsOfType<UICard>().First(c => c.card != null && c.card.uniqueID == 5).OnTap(0);
 			p.Settle();
-			UIDefenseParty party = DefenseMain.inst.defense_party;
-			System.Console.WriteLine("unit0 " + (party.units[0] != null) + " card " + (party.cards[0] != null ? party.cards[0].uniqueID.ToString() : "-"));
-			if (party.units[0] != null) System.Console.WriteLine(" at " + party.units[0].transform.position + " center " + party.units[0].centerObj.transform.position);
+			Assert.Null(Play.Get<DLGCharList>(p));
+			Assert.NotNull(Squads()[2]);
+			Assert.Equal(5u, DefenseMain.inst.defense_party.cards[2].uniqueID);
+
+			Play.Input(p, "drag UnitObj1/griddropicon(Clone) 1110 0 260");
+			Assert.Equal(new Vector3(1100, 0, 250), Squads()[1].transform.position);
+
+			Vector3 sp = DefenseMain.inst.speed_slider.transform.position;
+			Vector3 dp = DefenseMain.inst.delay_slider.transform.position;
+			Play.Input(p, "DefenseMain SetMode route", "drag UnitObj0 1000 0 800",
+				"drag speed_slider " + (sp.x - 50) + " " + sp.y + " " + sp.z, "drag delay_slider " + (dp.x + 50) + " " + dp.y + " " + dp.z);
+			UnitObject squad = Squads()[0];
+			string path = squad.DragPathToString();
+			Assert.EndsWith("1000:0:800", path);
+			Assert.NotEqual(10, (int)squad.goPathSpeed);
+			Assert.True(squad.goPathSpeed <= squad.originalSpeed);
+			Assert.True(squad.goPathDelay > 0);
+			int speed = (int)squad.goPathSpeed, delay = (int)squad.goPathDelay;
+			uint first = DefenseMain.inst.defense_party.cards[0].uniqueID;
+
 			Play.Input(p, "DefenseMain Save");
-			System.Console.WriteLine("scene " + p.scene);
-			foreach (Server.Req r in p.server.Requests.Where(r => r.name == "save_defense")) System.Console.WriteLine(string.Join("&", r.form.Select(kv => kv.Key + "=" + kv.Value)));
+			Assert.Equal("Menu", p.scene);
+			Server.Req save = p.server.Requests.Single(r => r.name == "save_defense");
+			Assert.Equal(path, save.S("path_0"));
+			Assert.Equal(3, s.defenders.Count);
+			Server.Defender saved = s.defenders.Single(d => d.slot == 1);
+			Assert.Equal(first, saved.member_char_id);
+			Assert.Equal(path, saved.mpath);
+			Assert.Equal(speed, saved.speed);
+			Assert.Equal(delay, saved.delay);
+			Assert.Equal(5u, s.defenders.Single(d => d.slot == 3).member_char_id);
+			Assert.Equal(1100f, s.defenders.Single(d => d.slot == 2).start_x);
+			Assert.Equal(250f, s.defenders.Single(d => d.slot == 2).start_y);
+
+			Play.Input(p, "UIScreenHome SetDefense");
+			Assert.Equal(2, p.server.Requests.Count(r => r.name == "get_defense"));
+			defenseCharDataObject back = DataMaster.instance.defenseData.defenders.Single(d => d.slot == 1);
+			Assert.Equal(path, back.mpath);
+			Assert.Equal(speed, (int)back.speed);
+			Assert.Equal(delay, (int)back.delay);
+			Assert.Equal(new Vector3(1150, 0, 750), Tower(4).transform.position);
+			Assert.Equal(5u, DefenseMain.inst.defense_party.cards[2].uniqueID);
+			Assert.Equal(speed, (int)Squads()[0].goPathSpeed);
+		}
+		finally { p.Stop(); }
+	}
+
+	// D5 cancel: back to the menu, nothing sent, nothing changed.
+	[Fact]
+	public void CancelLeavesTheDefenseAsItWas()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.PlayerState s = p.server.State;
+			float x = s.defenders[0].start_x;
+			Play.Input(p, "UIScreenHome SetDefense", "drag tower_4(Clone) 1160 0 760", "DefenseMain Cancel");
+			Assert.Equal("Menu", p.scene);
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "save_defense");
+			Assert.Empty(s.towerPlaces);
+			Assert.Equal(x, s.defenders[0].start_x);
+		}
+		finally { p.Stop(); }
+	}
+
+	// A slot at or above the town's slot count is locked: the game's own message, no character list.
+	[Fact]
+	public void LockedDefenseSlotSaysSo()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "UIScreenHome SetDefense", "UIDefenseParty SetIcon " + DataManager.inst.KuniPower.kuni_slots);
+			Assert.Null(Play.Get<DLGCharList>(p));
+			Assert.Equal(LocalStrings.getText("RELEASED_EXPLAIN"), p.Find("DLGConfirm").GetComponent<CommonPopup>().msg_text.text.Replace("\n", " "));
 		}
 		finally { p.Stop(); }
 	}

@@ -1,162 +1,538 @@
 using System;
+using System.IO;
 using System.Linq;
 using Player;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+// Jobs J01-J15, J17: the menu's tabs and back button, the menu start and resume, and the village on ScreenHome.
 public class NavTests
 {
-	readonly ITestOutputHelper o;
-	public NavTests(ITestOutputHelper o) { this.o = o; }
-
-	static void TapObject(GamePlayer p, GameObject go)
+	static UIScreenHome Home()
 	{
-		EngineLoop.FingerDown(go, go.transform.position);
+		return MenuMain.inst.curScreen as UIScreenHome;
+	}
+
+	// The village plot of that slot (the plots are "block0".."block199").
+	static KuniGridBlock Plot(int slot)
+	{
+		return UnityEngine.Object.FindObjectsOfType<KuniGridBlock>().First(b => b.slot == slot);
+	}
+
+	static Server.OwnedBuilding Built(GamePlayer p, int slot)
+	{
+		return p.server.State.buildings.FirstOrDefault(b => b.kuni_slot == slot);
+	}
+
+	// A finger on the build list's row of that building.
+	static void TapRow(GamePlayer p, string buildName)
+	{
+		GameObject row = UnityEngine.Object.FindObjectsOfType<xUIButton>()
+			.First(b => b.name.StartsWith("build_list_base") && b.transform.Find("name").GetComponent<shadowText>().text == buildName).gameObject;
+		EngineLoop.FingerDown(row, row.transform.position);
 		EngineLoop.Step();
 		EngineLoop.FingerUp();
 		EngineLoop.Step();
 		p.Settle();
 	}
 
-	void Dump(string what)
+	// The message of an open popup that says it, or null.
+	static string Message(string text)
 	{
-		MenuMain m = MenuMain.inst;
-		o.WriteLine(what + ": screen " + (m.curScreen == null ? "null" : m.curScreen.GetType().Name) + " loaded " + typeof(MenuMain).GetField("loadedScreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(m) + " popups " + string.Join(",", UnityEngine.Object.FindObjectsOfType<CommonPopup>().Where(c => !(c is DLGRateUs)).Select(c => c.GetType().Name + ":" + (c.msg_text != null ? c.msg_text.text : ""))));
+		CommonPopup c = UnityEngine.Object.FindObjectsOfType<CommonPopup>().FirstOrDefault(x => x.msg_text != null && x.msg_text.text == text);
+		return c == null ? null : c.msg_text.text;
+	}
+
+	static Server.Req Last(GamePlayer p, string name)
+	{
+		return p.server.Requests.Last(r => r.name == name);
+	}
+
+	// Builds a Gold Vault (500 lumber, 30 s) on an empty plot.
+	static void BuildVault(GamePlayer p, int slot)
+	{
+		Play.Input(p, "tap block" + slot);
+		TapRow(p, "Gold Vault");
+		Play.Input(p, "DLGConfirmBuildPurchase DoPurchase 1");
 	}
 
 	[Fact]
-	public void Scratch()
+	public void TabsOpenTheirScreens()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
-			MenuMain m = MenuMain.inst;
-			UIScreenHome h = m.curScreen as UIScreenHome;
-			var blocks = UnityEngine.Object.FindObjectsOfType<KuniGridBlock>();
-			o.WriteLine("blocks " + blocks.Length + " slots " + string.Join(",", blocks.Where(b => b.build != null).Select(b => b.name + ":" + b.slot + ":" + b.build.data.name)));
-			Dump("start");
-			Play.Input(p, "tap block20");
-			Dump("tap20");
-			var rows = UnityEngine.Object.FindObjectsOfType<xUIButton>().Where(b => b.name.StartsWith("build_list_base")).ToArray();
-			o.WriteLine("rows " + string.Join(",", rows.Select(r => r.transform.Find("name").GetComponent<shadowText>().text)));
-			GameObject vault = rows.First(r => r.transform.Find("name").GetComponent<shadowText>().text == "Gold Vault").gameObject;
-			TapObject(p, vault);
-			Dump("tapvault");
-			Play.Input(p, "DLGConfirmBuildPurchase DoPurchase 1");
-			Dump("purchase");
-			o.WriteLine(string.Join(" ", p.server.Requests.Select(r => r.name)));
-			o.WriteLine("server " + string.Join(",", p.server.State.buildings.Select(b => b.build_id + "@" + b.kuni_slot + " L" + b.level + " s" + b.state)) + " coins " + p.server.State.coins + " lumber " + p.server.State.lumber);
-			var b20 = blocks.First(b => b.slot == 20);
-			o.WriteLine("block20 " + (b20.build == null ? "empty" : b20.build.data.name + " state " + b20.build.userDat.state));
-		}
-		finally { p.Stop(); }
-	}
-
-	string Srv(GamePlayer p)
-	{
-		var s = p.server.State;
-		return "server " + string.Join(",", s.buildings.Select(b => b.build_id + "@" + b.kuni_slot + " L" + b.level + " s" + b.state)) + " coins " + s.coins + " lumber " + s.lumber + " cry " + s.crystals + " | client coins " + DataManager.inst.coins + " lumber " + DataManager.inst.lumber + " cry " + DataManager.inst.crystals;
-	}
-
-	[Fact]
-	public void Scratch2()
-	{
-		GamePlayer p = Play.Boot();
-		try
-		{
-			int n0 = p.server.Requests.Count;
-			Action req = () => { o.WriteLine("  req " + string.Join(" ", p.server.Requests.Skip(n0).Select(r => r.name))); n0 = p.server.Requests.Count; };
-			o.WriteLine(Srv(p));
-			Play.Input(p, "tap block0");
-			Dump("tap0");
-			o.WriteLine("menu " + string.Join(",", GameObject.Find("kuniM") == null ? new string[0] : new string[0]));
-			Play.Input(p, "ScreenHome KuniMenu lv");
-			Dump("lv");
-			Play.Input(p, "DLGBuildUpgrade DoUpgrade");
-			Dump("upgrade"); req(); o.WriteLine(Srv(p));
-			Play.Input(p, "tap block0");
-			Play.Input(p, "ScreenHome KuniMenu now");
-			Dump("now");
-			Play.Input(p, "DLGBuildConfirmNow DoNow");
-			Dump("donow"); req(); o.WriteLine(Srv(p));
-			Play.Input(p, "tap block2");
-			Dump("collect"); req(); o.WriteLine(Srv(p));
-			Play.Input(p, "tap block0", "ScreenHome KuniMenu collectall");
-			Dump("collectall"); req(); o.WriteLine(Srv(p));
-			Play.Input(p, "tap block3", "ScreenHome KuniMenu move", "tap block30");
-			Dump("move"); req(); o.WriteLine(Srv(p));
-			Play.Input(p, "tap block4", "ScreenHome KuniMenu info");
-			Dump("info");
-			Play.Input(p, "DLGBuildDetail Close x");
-			Play.Input(p, "tap block4", "ScreenHome KuniMenu ex");
-			Dump("ex");
-			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
-			Dump("ex2"); req(); o.WriteLine(Srv(p));
-			Play.Input(p, "ScreenHome AddShield");
-			Dump("shield");
-			Play.Input(p, "DLGPurchaseShield BuyShield 1");
-			Dump("shield2"); req(); o.WriteLine(Srv(p) + " shield " + p.server.State.shieldUntil + " client " + DataManager.inst.shield);
+			Assert.IsType<UIScreenHome>(MenuMain.inst.curScreen);
+			Play.Input(p, "MenuMain GUIAction t2");
+			Assert.IsType<UIScreenMap>(MenuMain.inst.curScreen);
+			Play.Input(p, "MenuMain GUIAction t3");
+			Assert.IsType<UIScreenMonster>(MenuMain.inst.curScreen);
+			Play.Input(p, "MenuMain GUIAction t4");
+			Assert.IsType<UIScreenGacha>(MenuMain.inst.curScreen);
+			Play.Input(p, "MenuMain GUIAction t5");
+			Assert.IsType<UIScreenShopCrystal>(MenuMain.inst.curScreen);
+			Assert.Equal(0, MenuMain.inst.ShopTypeId);
+			Play.Input(p, "MenuMain GUIAction t6");
+			Assert.IsType<UIScreenGuild>(MenuMain.inst.curScreen);
+			Play.Input(p, "MenuMain GUIAction t7");
+			Assert.IsType<UIScreenContract>(MenuMain.inst.curScreen);
+			Assert.Equal("Other", MenuMain.inst.curScreen.GetTitleName());
+			Play.Input(p, "MenuMain GUIAction t1");
+			Assert.IsType<UIScreenHome>(MenuMain.inst.curScreen);
+			Assert.True(MenuMain.inst.kuni.activeSelf);
 		}
 		finally { p.Stop(); }
 	}
 
 	[Fact]
-	public void Scratch3()
+	public void BackGoesThroughTheHistoryThenStaysHome()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
-			int n0 = p.server.Requests.Count;
-			Action req = () => { o.WriteLine("  req " + string.Join(" ", p.server.Requests.Skip(n0).Select(r => r.name))); n0 = p.server.Requests.Count; };
-			foreach (string t in new[] { "t2", "t3", "t4", "t5", "t6", "t1" })
-			{
-				Play.Input(p, "MenuMain GUIAction " + t);
-				Dump(t);
-			}
 			Play.Input(p, "MenuMain GUIAction t4", "MenuMain GUIAction t2", "MenuMain GoBack 0");
-			Dump("back1");
+			Assert.IsType<UIScreenGacha>(MenuMain.inst.curScreen);
 			Play.Input(p, "MenuMain GoBack 0");
-			Dump("back2");
+			Assert.IsType<UIScreenHome>(MenuMain.inst.curScreen);
 			Play.Input(p, "MenuMain GoBack 0");
-			Dump("back3");
-			var sw = new System.IO.StringWriter();
-			var old = Console.Out; Console.SetOut(sw);
+			Assert.IsType<UIScreenHome>(MenuMain.inst.curScreen);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void CommunityTabOpensTheCommunityPage()
+	{
+		GamePlayer p = Play.Boot();
+		TextWriter stdout = Console.Out;
+		StringWriter log = new StringWriter();
+		try
+		{
+			Console.SetOut(log);
 			Play.Input(p, "MenuMain GUIAction t8");
-			Console.SetOut(old);
-			o.WriteLine("t8 out: " + sw.ToString());
-			req();
-			// resume
-			p.server.State.coins = 100;
-			Play.Input(p, "DataControl OnApplicationPause True");
-			Dump("resume"); req(); o.WriteLine(Srv(p));
-			// shortfall
-			Play.Input(p, "tap block20");
-			var rows = UnityEngine.Object.FindObjectsOfType<xUIButton>().Where(b => b.name.StartsWith("build_list_base")).ToArray();
-			o.WriteLine("rows " + rows.Length + " builder " + DataManager.inst.KuniPower.kuni_builder + " busy " + DataManager.inst.KuniPower.kuni_builder_busy);
-			var row = rows.First(r => r.transform.Find("name").GetComponent<shadowText>().text == "Lumber Shed");
-			o.WriteLine("row active " + row.gameObject.activeInHierarchy + " enabled " + row.enabled + " tap " + (row.doOnTap != null) + " layer " + row.gameObject.layer);
-			o.WriteLine("sel " + (((UIScreenHome)MenuMain.inst.curScreen).selBlock == null ? "null" : ((UIScreenHome)MenuMain.inst.curScreen).selBlock.name) + " screens " + UnityEngine.Object.FindObjectsOfType<UIScreenHome>().Length + " lists " + UnityEngine.Object.FindObjectsOfType<DLGBuildList>().Length);
-			o.WriteLine("limit " + string.Join(",", DataMaster.instance.userData.kuniData.buildLimit.Select(kv => kv.Key + "=" + kv.Value.current + "/" + kv.Value.max)));
-			row.OnTap(0);
-			o.WriteLine("bwc0 " + UnityEngine.Object.FindObjectsOfType<DLGBuyWithCrystal>().Length + " coins " + DataManager.inst.coins);
-			p.Settle();
-			Dump("short");
-			o.WriteLine("bwc " + (p.Find("DLGBuyWithCrystal") != null) + " " + UnityEngine.Object.FindObjectsOfType<DLGBuyWithCrystal>().Length);
-			Play.Input(p, "DLGBuyWithCrystal DoCrystalPurchase");
-			Dump("short2"); req(); o.WriteLine(Srv(p));
-			var ob = p.server.State.buildings.First(b => b.kuni_slot == 20);
-			ob.finishAt = DateTime.UtcNow.AddSeconds(-1);
-			var blk = UnityEngine.Object.FindObjectsOfType<KuniGridBlock>().First(b => b.slot == 20);
-			o.WriteLine("kansei after " + p.RunUntil(() => blk.isKansei, 4000) + " frame " + p.frame);
-			Play.Input(p, "tap block20");
-			Dump("kansei"); req(); o.WriteLine(Srv(p));
-			// route
+			Console.SetOut(stdout);
+			Assert.Contains("OpenURL: https://community.example/android/chats", log.ToString());
+			Assert.IsType<UIScreenHome>(MenuMain.inst.curScreen);
+		}
+		finally { Console.SetOut(stdout); p.Stop(); }
+	}
+
+	[Fact]
+	public void MenuStartReloadsTheUserDataAndOpensTheNextArea()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int before = p.server.Requests.Count;
+			p.server.State.coins = 1234;
 			GameCurrentData.ReloadUserData = true;
 			GameCurrentData.NextArea = 1;
 			Application.LoadLevel("Menu");
 			p.Settle();
-			Dump("route"); req(); o.WriteLine(string.Join(",", p.scenes));
+			Assert.Contains(p.server.Requests.Skip(before), r => r.name == "all_data");
+			Assert.Equal(1234, (int)DataManager.inst.coins);
+			Assert.IsType<UIScreenMap>(MenuMain.inst.curScreen);
+			Assert.Equal(0, MenuMain.inst.AreaId);
+			Assert.NotNull(p.Find("DLGStageSelect"));
+			Assert.Equal(0, GameCurrentData.NextArea);
+			Assert.False(GameCurrentData.ReloadUserData);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void ResumeRefreshesTheUserDataAndTheScreen()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "MenuMain GUIAction t4");
+			p.server.State.crystals = 77;
+			Play.Input(p, "DataControl OnApplicationPause True");
+			Assert.Equal("all_data", p.server.Requests.Last().name);
+			Assert.Equal(77, (int)DataManager.inst.crystals);
+			Assert.IsType<UIScreenGacha>(MenuMain.inst.curScreen);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void BuildOnAnEmptyPlot()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int lumber = p.server.State.lumber;
+			Play.Input(p, "tap block20");
+			Assert.NotNull(p.Find("DLGBuildList"));
+			TapRow(p, "Gold Vault");
+			Assert.Equal("Build Gold Vault?", p.Find("DLGConfirmBuildPurchase").GetComponent<CommonPopup>().msg_text.text);
+			Play.Input(p, "DLGConfirmBuildPurchase DoPurchase 1");
+
+			Server.Req req = Last(p, "build_add");
+			Assert.Equal("32", req.S("build_id"));
+			Assert.Equal("20", req.S("slot"));
+			Server.OwnedBuilding b = Built(p, 20);
+			Assert.Equal(32, b.build_id);
+			Assert.Equal(1, b.state);
+			Assert.Equal(lumber - 500, p.server.State.lumber);
+			Assert.Equal(lumber - 500, (int)DataManager.inst.lumber);
+			Assert.Equal("Gold Vault", Plot(20).build.data.name);
+			Assert.Equal(1, Plot(20).build.userDat.state);
+			Assert.Null(p.Find("DLGBuildList"));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void BuildShortOfGoldPaysTheRestInCrystals()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			p.server.State.coins = 100;
+			int crystals = p.server.State.crystals;
+			Play.Input(p, "DataControl OnApplicationPause True", "tap block20");
+			TapRow(p, "Lumber Shed");
+			DLGBuyWithCrystal dlg = Play.Get<DLGBuyWithCrystal>(p);
+			Assert.Equal("+400", dlg.goldCost.text);
+			Assert.Equal("1", dlg.crystalCost.text);
+			Assert.Equal("Not enough gold.", dlg.msg1.text);
+			Play.Input(p, "DLGBuyWithCrystal DoCrystalPurchase");
+
+			Assert.Equal("1", Last(p, "build_add").S("crystalUse"));
+			Assert.Equal(33, Built(p, 20).build_id);
+			Assert.Equal(0, p.server.State.coins);
+			Assert.Equal(crystals - 1, p.server.State.crystals);
+			Assert.Equal(crystals - 1, (int)DataManager.inst.crystals);
+			Assert.Equal("Lumber Shed", Plot(20).build.data.name);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void UpgradeTheMeetingHouse()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int coins = p.server.State.coins;
+			Play.Input(p, "tap block0", "ScreenHome KuniMenu lv");
+			DLGBuildUpgrade dlg = Play.Get<DLGBuildUpgrade>(p);
+			Assert.Equal("Meeting House Lv.1→2", dlg.V_name.text);
+			Assert.Equal("2000", dlg.buttonText.text);
+			Play.Input(p, "DLGBuildUpgrade DoUpgrade");
+
+			Assert.Equal(p.server.State.buildings.First(b => b.build_id == 30).member_build_id.ToString(), Last(p, "build_lv").S("member_build_id"));
+			Assert.Equal(1, Built(p, 0).state);
+			Assert.Equal(coins - 2000, p.server.State.coins);
+			Assert.Equal(coins - 2000, (int)DataManager.inst.coins);
+			Assert.Equal(1, Plot(0).build.userDat.state);
+			Assert.NotNull(Plot(0).timer);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void CancelABuildGivesHalfTheCostBack()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int lumber = p.server.State.lumber;
+			BuildVault(p, 20);
+			Play.Input(p, "tap block20", "ScreenHome KuniMenu cancel", "DLGBuildConfirmCancel DoCancel");
+
+			Assert.Contains(p.server.Requests, r => r.name == "build_cancel");
+			Assert.Null(Built(p, 20));
+			Assert.Equal(lumber - 250, p.server.State.lumber);
+			Assert.Equal(lumber - 250, (int)DataManager.inst.lumber);
+			Assert.Null(Plot(20).build);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void FinishAnUpgradeNowWithCrystals()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int crystals = p.server.State.crystals;
+			Play.Input(p, "tap block0", "ScreenHome KuniMenu lv", "DLGBuildUpgrade DoUpgrade");
+			Play.Input(p, "tap block0", "ScreenHome KuniMenu now");
+			Assert.Equal("Finish now for 1 crystals?", p.Find("DLGBuildConfirmNow").GetComponent<CommonPopup>().msg_text.text);
+			Play.Input(p, "DLGBuildConfirmNow DoNow");
+
+			Assert.Contains(p.server.Requests, r => r.name == "build_now");
+			Assert.Equal(2, Built(p, 0).level);
+			Assert.Equal(0, Built(p, 0).state);
+			Assert.Equal(crystals - 1, p.server.State.crystals);
+			Assert.Equal(crystals - 1, (int)DataManager.inst.crystals);
+			Assert.Equal(2, Plot(0).build.userDat.level);
+			Assert.Equal(2, DataManager.inst.KuniPower.kuni_castle);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void TapAFinishedBuildToCompleteIt()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			BuildVault(p, 20);
+			// The vault takes 30 s: the server's clock has passed it, and the plot's gauge runs out.
+			Built(p, 20).finishAt = DateTime.UtcNow.AddSeconds(-1);
+			KuniGridBlock plot = Plot(20);
+			Assert.True(p.RunUntil(() => plot.isKansei, 3000));
+			Play.Input(p, "tap block20");
+
+			Assert.Contains(p.server.Requests, r => r.name == "build_kansei");
+			Assert.Equal(1, Built(p, 20).level);
+			Assert.Equal(0, Built(p, 20).state);
+			Assert.Equal(1, Plot(20).build.userDat.level);
+			Assert.Equal(0, Plot(20).build.userDat.state);
+			Assert.False(Plot(20).isKansei);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void TapAFullMineToCollectIt()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int coins = p.server.State.coins;
+			// The gold mine on plot 2 has dug for an hour (360 an hour).
+			KuniGridBlock mine = Plot(2);
+			Assert.True(mine.collectOn);
+			Play.Input(p, "tap block2");
+
+			Assert.Equal(Built(p, 2).member_build_id.ToString(), Last(p, "build_collect").S("member_build_id"));
+			Assert.InRange(p.server.State.coins - coins, 360, 362);
+			Assert.Equal(p.server.State.coins, (int)DataManager.inst.coins);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void CollectAllFromTheMeetingHouse()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int coins = p.server.State.coins, lumber = p.server.State.lumber;
+			Play.Input(p, "tap block0", "ScreenHome KuniMenu collectall");
+
+			Assert.Contains(p.server.Requests, r => r.name == "build_collect_all");
+			Assert.InRange(p.server.State.coins - coins, 360, 362);
+			Assert.InRange(p.server.State.lumber - lumber, 360, 362);
+			Assert.Null(Home().selBlock);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void MoveABuildingToAnotherPlot()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "tap block4", "ScreenHome KuniMenu move");
+			Assert.NotNull(p.Find("bldmoveui"));
+			Play.Input(p, "tap block30");
+
+			Assert.Equal("30", Last(p, "build_move").S("move_slot"));
+			Assert.Null(Built(p, 4));
+			Assert.Equal(50, Built(p, 30).build_id);
+			Assert.Null(Plot(4).build);
+			Assert.Equal("Arrow Tower", Plot(30).build.data.name);
+			Assert.Null(p.Find("bldmoveui"));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void ScrapABuildingForATenthOfItsCost()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int coins = p.server.State.coins;
+			Play.Input(p, "tap block4", "ScreenHome KuniMenu ex");
+			Assert.NotNull(Message("Remove this building? You get 120 gold back."));
+			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
+
+			Assert.Contains(p.server.Requests, r => r.name == "build_salvage");
+			Assert.Null(Built(p, 4));
+			Assert.Equal(coins + 120, p.server.State.coins);
+			Assert.Equal(coins + 120, (int)DataManager.inst.coins);
+			Assert.Null(Plot(4).build);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void BuildingInfoShowsItsDetails()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "tap block4", "ScreenHome KuniMenu info");
+			DLGBuildDetail dlg = Play.Get<DLGBuildDetail>(p);
+			Assert.Equal("Arrow Tower Lv.1", dlg.V_name.text);
+			Assert.Equal(LocalStrings.getText("DEFENSE_FACILITY"), dlg.V_type.text);
+			Play.Input(p, "DLGBuildDetail Close x");
+			Assert.Null(p.Find("DLGBuildDetail"));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void BuyAShield()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int crystals = p.server.State.crystals;
+			Assert.Equal(LocalStrings.getText("NONE2"), Home().shield_text.text);
+			Play.Input(p, "ScreenHome AddShield");
+			Assert.Equal("10", Play.Get<DLGPurchaseShield>(p).shieldCost.text);
+			Play.Input(p, "DLGPurchaseShield BuyShield 1");
+
+			Assert.Equal("24", Last(p, "buy_shield").S("span"));
+			Assert.Equal(crystals - 10, p.server.State.crystals);
+			Assert.Equal(crystals - 10, (int)DataManager.inst.crystals);
+			Assert.Equal(86400, DataManager.inst.shield);
+			Assert.NotEqual(LocalStrings.getText("NONE2"), Home().shield_text.text);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void AskTheGuildForReinforcements()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.PlayerState s = p.server.State;
+			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = DateTime.UtcNow });
+			Server.Guild g = s.guilds.First(x => x.guild_id == 1);
+			g.members.Add(s.member_id);
+			g.ranks[s.member_id] = 3;
+			s.guild_id = 1;
+			s.grank = 3;
+			Play.Input(p, "DataControl OnApplicationPause True");
+			// The guild board polls the server from now on: the steps run frames instead of waiting for quiet.
+			p.Send("tap block100");
+			p.RunFrames(30);
+			p.Send("ScreenHome KuniMenu engun");
+			Assert.True(p.RunUntil(() => s.board.Any(m => m.mtype == 1 && m.member_id == s.member_id), 600));
+
+			Server.Req req = p.server.Requests.Last(r => r.name == "guild_keijiban" && r.S("action") == "send");
+			Assert.Equal("1", req.S("mtype"));
+			Assert.Equal("Requesting reinforcements. Thank you!", req.S("msg"));
+			Assert.Equal(DataManager.inst.KuniPower.kuni_reinforce_cost.ToString(), req.S("engunMaxCost"));
+		}
+		finally { p.Stop(); }
+	}
+
+	// The rules the village rests on.
+
+	[Fact]
+	public void ReinforcementsNeedAGuild()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.PlayerState s = p.server.State;
+			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = DateTime.UtcNow });
+			Play.Input(p, "DataControl OnApplicationPause True", "tap block100", "ScreenHome KuniMenu engun");
+			Assert.NotNull(Message("Join a guild to request reinforcements."));
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_keijiban");
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void ServerRefusesABuildThePlayerCannotPayFor()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			// The lumber went elsewhere since the game last heard: the game still offers the build, the server refuses it
+			// and answers the player's state (the village's callback shows no message for it).
+			p.server.State.lumber = 0;
+			BuildVault(p, 20);
+			Assert.Contains(p.server.Requests, r => r.name == "build_add");
+			Assert.Equal("Not enough lumber.", DataMaster.instance.allDataReciever.error);
+			Assert.Null(Built(p, 20));
+			Assert.Null(Plot(20).build);
+			Assert.Equal(0, (int)DataManager.inst.lumber);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void BuildShortOfGoldAndCrystalsOffersTheCrystalShop()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			p.server.State.coins = 0;
+			p.server.State.crystals = 0;
+			Play.Input(p, "DataControl OnApplicationPause True", "tap block20");
+			TapRow(p, "Lumber Shed");
+			Play.Input(p, "DLGBuyWithCrystal DoCrystalPurchase");
+			Assert.NotNull(Message("Not enough crystals. Buy crystals?"));
+			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "build_add");
+			Assert.IsType<UIScreenShopCrystal>(MenuMain.inst.curScreen);
+			Assert.Equal(0, MenuMain.inst.ShopTypeId);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void BuildListRefusesABuildingAtItsLimit()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			BuildVault(p, 20);
+			Play.Input(p, "tap block21");
+			TapRow(p, "Gold Vault");
+			Assert.NotNull(Message("Level up your meeting house to build more."));
+			Assert.Single(p.server.Requests, r => r.name == "build_add");
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void UpgradeAboveTheMeetingHouseLevelIsRefused()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "tap block4", "ScreenHome KuniMenu lv", "DLGBuildUpgrade DoUpgrade");
+			Assert.NotNull(Message("Your meeting house level is too low."));
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "build_lv");
+			Assert.Equal(1, Built(p, 4).level);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void SecondShieldIsRefusedWhileOneIsActive()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "ScreenHome AddShield", "DLGPurchaseShield BuyShield 1", "ScreenHome AddShield", "DLGPurchaseShield BuyShield 1");
+			Assert.NotNull(Message("A shield is already active."));
+			Assert.Single(p.server.Requests, r => r.name == "buy_shield");
 		}
 		finally { p.Stop(); }
 	}

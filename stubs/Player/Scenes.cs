@@ -59,6 +59,9 @@ namespace Player
 					Set(maker, "StageMaker", "makety", "STAGE");
 					Set(maker, "StageMaker", "AreaIndex", 1);
 					Set(maker, "StageMaker", "StageIndex", 1);
+					// No friend's monster joins an edited stage.
+					Set(maker, "StageMaker", "FriendID", 0);
+					Set(maker, "StageMaker", "FriendMonsterID", 0);
 					break;
 				}
 				default:

@@ -395,7 +395,7 @@ namespace Server
 		{
 			UpdateWars();
 			int gid = r.I("guild_id");
-			List<object> list = State.wars.Where(w => w.guild_id_a == gid || w.guild_id_b == gid).OrderByDescending(w => w.guild_war_id).Select(w => (object)new Dictionary<string, object> {
+			List<object> list = State.wars.Where(w => w.status > 0 && (w.guild_id_a == gid || w.guild_id_b == gid)).OrderByDescending(w => w.guild_war_id).Select(w => (object)new Dictionary<string, object> {
 				{ "guild_war_id", w.guild_war_id }, { "guild_a_obj", G(FindGuild(w.guild_id_a)) }, { "guild_b_obj", G(FindGuild(w.guild_id_b)) },
 				{ "status", w.status }, { "result", w.result }, { "stars_a", w.stars_a }, { "stars_b", w.stars_b },
 				{ "fromendseconds", (int)Math.Max(0, (Now - w.end).TotalSeconds) },

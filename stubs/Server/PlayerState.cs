@@ -89,7 +89,7 @@ namespace Server
 		public int ginvmin;
 		public DateTime created;
 		public List<int> members = new List<int>();
-		// member id -> rank (1 leader, 2 officer, 3 member)
+		// member id -> rank (4 leader, 3 sub-leader, 2 elder, 1 member)
 		public Dictionary<int, int> ranks = new Dictionary<int, int>();
 	}
 
@@ -139,7 +139,7 @@ namespace Server
 		public int guild_war_id;
 		public int guild_id_a;
 		public int guild_id_b;
-		// 0 challenged, 1 active, 2 ended
+		// 0 challenged (not a war until answered), 1 active, 2 ended
 		public int status;
 		public int result;
 		public int stars_a;

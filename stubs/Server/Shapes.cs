@@ -145,6 +145,7 @@ namespace Server
 			s.crystals = Json.Int(st["crystals"]);
 			s.guild_point = Json.Int(st["guild_point"]);
 			s.rings = Json.Int(st["rings"]);
+			s.mp_league = LeagueFor(s.rings);
 			s.exp = Json.Int(st["exp"]);
 			s.userRank = Json.Int(st["userRank"]);
 			s.ticket5star = Json.Int(st["ticket5star"]);
@@ -565,7 +566,8 @@ namespace Server
 				{ "member_id", c.member_id }, { "nickname", NameOf(c.sender_id) }, { "sender_id", c.sender_id }, { "char_id", c.char_id }, { "level", c.level } }).ToList();
 			ug["shinsei"] = State.joinRequests.Select(id => FindGuild(id)).Where(g => g != null).Select(g => (object)new Dictionary<string, object> {
 				{ "guild_id", g.guild_id }, { "gsymbol", g.gsymbol }, { "gname", g.gname } }).ToList();
-			ug["wars"] = State.wars.Where(w => w.guild_id_a == State.guild_id || w.guild_id_b == State.guild_id).Select(w => (object)WarObj(w)).ToList();
+			// a challenge not yet answered (status 0) is not a war yet
+			ug["wars"] = State.wars.Where(w => w.status > 0 && (w.guild_id_a == State.guild_id || w.guild_id_b == State.guild_id)).Select(w => (object)WarObj(w)).ToList();
 			return ug;
 		}
 

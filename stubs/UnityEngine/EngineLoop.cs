@@ -481,15 +481,7 @@ namespace UnityEngine
 
 		internal static void ScheduleDestroy(Object obj, float delay)
 		{
-			if (obj == null) return;
-			// The scene mains' OnDestroy destroy every object they find while the scene unloads; as in the game's
-			// player, that leaves the objects kept on load (DataControl) alive.
-			if (unloading)
-			{
-				GameObject kept = obj as GameObject;
-				if (kept == null && obj is Component) kept = ((Component)obj).gameObject;
-				if (kept != null && kept.tr.root.gameObject.keepOnLoad) return;
-			}
+			if (obj == null || KeptWhileUnloading(obj)) return;
 			DestroyEntry e = new DestroyEntry();
 			e.obj = obj;
 			e.at = time + delay;
@@ -512,9 +504,19 @@ namespace UnityEngine
 			objects.RemoveAll(o => o.destroyed);
 		}
 
+		// The scene mains' OnDestroy destroy every object they find while the scene unloads; as in the game's player,
+		// that leaves the objects kept on load (DataControl) alive.
+		static bool KeptWhileUnloading(Object obj)
+		{
+			if (!unloading) return false;
+			GameObject kept = obj as GameObject;
+			if (kept == null && obj is Component) kept = ((Component)obj).gameObject;
+			return kept != null && kept.tr.root.gameObject.keepOnLoad;
+		}
+
 		internal static void DestroyNow(Object obj)
 		{
-			if (ReferenceEquals(obj, null) || obj.destroyed) return;
+			if (ReferenceEquals(obj, null) || obj.destroyed || KeptWhileUnloading(obj)) return;
 			GameObject go = obj as GameObject;
 			if (go != null)
 			{

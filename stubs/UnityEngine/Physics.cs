@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Physics: a raycast hits only what lies under the player's finger.
 // With the finger on an object of an asked layer, the ray hits that object; else it hits, at the world point under
-// the finger, the collider of an asked layer that covers that point (or only the point when none does).
+// the finger, the collider of an asked layer that covers that point (or, when the asked layers hold no collider at all,
+// not even a switched-off one, only the point: the missing ground).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -58,22 +59,33 @@ namespace UnityEngine
 				hitInfo.collider = c;
 				return true;
 			}
-			hitInfo.collider = ColliderAt(p, layerMask);
+			bool layerHasColliders;
+			hitInfo.collider = ColliderAt(p, layerMask, out layerHasColliders);
+			// Layers that hold colliders are hit only on one; a layer with none stands for the missing ground.
+			if (hitInfo.collider == null && layerHasColliders)
+			{
+				hitInfo = new RaycastHit();
+				return false;
+			}
 			return true;
 		}
 
 		// The enabled collider on an asked layer whose box holds the point (seen from above), nearest first.
-		static Collider ColliderAt(Vector3 p, int layerMask)
+		static Collider ColliderAt(Vector3 p, int layerMask, out bool any)
 		{
+			any = false;
 			Collider best = null;
 			float bestDist = float.MaxValue;
 			foreach (GameObject go in EngineLoop.SceneObjects())
 			{
-				if ((layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) continue;
+				if ((layerMask & (1 << go.layer)) == 0) continue;
 				foreach (Component comp in go.components)
 				{
 					Collider c = comp as Collider;
-					if (c == null || !c.enabled || c.destroyed) continue;
+					if (c == null || c.destroyed) continue;
+					// A layer whose colliders are all switched off is still not the ground.
+					any = true;
+					if (!c.enabled || !go.activeInHierarchy) continue;
 					Bounds b = c.bounds;
 					if (p.x < b.min.x || p.x > b.max.x || p.z < b.min.z || p.z > b.max.z) continue;
 					float d = new Vector2(b.center.x - p.x, b.center.z - p.z).sqrMagnitude;

@@ -1,0 +1,614 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Player;
+using UnityEngine;
+using Xunit;
+
+// Jobs J43–J63: the guild screen, search, joining, making and running a guild, the guild board and guild war.
+public class GuildTests
+{
+	// Once in a guild the board polls the server every 3 s (and the guild screen every 5 s without one), so the wait
+	// for quiet is shorter than Play.Input's.
+	static void In(GamePlayer p, params string[] lines)
+	{
+		foreach (string line in lines)
+		{
+			Assert.True(p.Send(line), line);
+			p.Settle(120);
+		}
+	}
+
+	static Server.PlayerState S(GamePlayer p)
+	{
+		return p.server.State;
+	}
+
+	static Server.Guild G(GamePlayer p, int guild_id)
+	{
+		return S(p).guilds.Single(g => g.guild_id == guild_id);
+	}
+
+	// The last request of that name the server answered.
+	static Server.Req Sent(GamePlayer p, string name)
+	{
+		lock (S(p)) return p.server.Requests.Last(r => r.name == name);
+	}
+
+	// The texts shown on the labels of the objects of that name (clones included).
+	static List<string> Texts(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType<shadowText>().Where(t => t.gameObject.name == name || t.gameObject.name == name + "(Clone)").Select(t => t.text).ToList();
+	}
+
+	static string Message(GamePlayer p)
+	{
+		CommonPopup c = UnityEngine.Object.FindObjectsOfType<CommonPopup>().LastOrDefault(x => x.msg_text != null && x.gameObject.name.StartsWith("DLGConfirm"));
+		return c == null ? null : c.msg_text.text;
+	}
+
+	// Arranges the server's state: the player a member of the Iron Wolves (guild 1, led by Aldric) at that rank; the guild
+	// screen's poll then brings it to the game.
+	static void InIronWolves(GamePlayer p, int rank)
+	{
+		lock (S(p))
+		{
+			G(p, 1).members.Add(S(p).member_id);
+			G(p, 1).ranks[S(p).member_id] = rank;
+			S(p).guild_id = 1;
+			S(p).grank = rank;
+			S(p).guildEnter = DateTime.UtcNow;
+		}
+		In(p, "MenuMain GUIAction t6", "wait 400");
+		Assert.Equal(1, DataMaster.instance.userData.guildData.guild_id);
+	}
+
+	[Fact]
+	public void J43_GuildScreenShowsNoGuildThenTheGuildAndItsRank()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			In(p, "MenuMain GUIAction t6");
+			UIScreenGuild screen = Play.Get<UIScreenGuild>(p);
+			Assert.True(screen.NoGuild.activeSelf);
+			Assert.False(screen.HasGuild.activeSelf);
+
+			InIronWolves(p, 2);
+			screen = Play.Get<UIScreenGuild>(p);
+			Assert.True(screen.HasGuild.activeSelf);
+			Assert.Equal("Iron Wolves", screen.gname.text);
+			Assert.Equal("IW", screen.V_attval[0].text);
+			Assert.Equal("3", screen.V_attval[3].text);
+			Assert.Equal("Elder", screen.V_attval[4].text);
+			Assert.False(screen.gedit.gameObject.activeSelf);
+			Assert.Contains(p.server.Requests, r => r.name == "guild_keijiban");
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J44_J45_SearchByNameAndOpenTheGuildWithItsMembers()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			In(p, "MenuMain GUIAction t6", "UIScreenGuild OpenJoinGuild", "DLGGuildJoin EnterSearch", "type iron", "DLGGuildJoin DoSearch x");
+			Assert.Equal("iron", Sent(p, "guild_search").S("sword"));
+			Assert.Equal(new[] { "Iron Wolves" }, Texts("name"));
+			Assert.Equal(new[] { "2/20" }, Texts("member"));
+
+			In(p, "guild_list_base OnTap 0");
+			DLGGuildDetail detail = Play.Get<DLGGuildDetail>(p);
+			Assert.Equal("Iron Wolves", detail.V_name.text);
+			Assert.Equal("Anyone can join", detail.V_attval[1].text);
+			Assert.Equal(1, Sent(p, "guild_member").I("guild_id"));
+			Assert.Equal(new[] { "Leader", "Elder" }, Texts("role"));
+			Assert.Contains("Aldric", Texts("name"));
+			Assert.Contains("Brina", Texts("name"));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J44_SuggestListsGuildsWithRoomThatThePlayerMayEnter()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			In(p, "MenuMain GUIAction t6", "UIScreenGuild OpenJoinGuild", "DLGGuildJoin DoSuggest x");
+			Assert.Equal("YES", Sent(p, "guild_search").S("suggest"));
+			Assert.Equal(new[] { "Iron Wolves", "Silver Dawn" }, Texts("name").OrderBy(x => x));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J46_JoinAnOpenGuild()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			In(p, "MenuMain GUIAction t6", "UIScreenGuild OpenJoinGuild", "DLGGuildJoin EnterSearch", "type iron", "DLGGuildJoin DoSearch x",
+				"guild_list_base OnTap 0", "DLGGuildDetail Join x");
+			Assert.Equal("join", Sent(p, "guild_update").S("action"));
+			Assert.Equal(1, S(p).guild_id);
+			Assert.Contains(S(p).member_id, G(p, 1).members);
+			Assert.Equal(1, DataMaster.instance.userData.guildData.guild_id);
+			UIScreenGuild screen = Play.Get<UIScreenGuild>(p);
+			Assert.True(screen.HasGuild.activeSelf);
+			Assert.Equal("Iron Wolves", screen.gname.text);
+			Assert.Equal("Member", screen.V_attval[4].text);
+			Assert.Null(Play.Get<DLGGuildJoin>(p));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J47_J48_ApplyToAnApprovalGuildThenCancel()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			In(p, "MenuMain GUIAction t6", "UIScreenGuild OpenJoinGuild", "DLGGuildJoin EnterSearch", "type silver", "DLGGuildJoin DoSearch x",
+				"guild_list_base OnTap 0", "DLGGuildDetail Join x", "DLGRequestJoin EnterName", "type Please let me in", "DLGRequestJoin Request");
+			Server.Req r = Sent(p, "guild_update");
+			Assert.Equal("joinrequest", r.S("action"));
+			Assert.Equal("Please let me in", r.S("msg"));
+			Assert.Equal(new[] { 2 }, S(p).joinRequests);
+			Assert.Equal(0, S(p).guild_id);
+			Assert.Equal("Silver Dawn", DataMaster.instance.userData.guildData.shinseiList.Single().gname);
+			Assert.Equal("Silver Dawn", p.Find("guild_status_list").transform.Find("gname").GetComponent<shadowText>().text);
+
+			In(p, "rem_btn OnTap 0");
+			Assert.Equal("joincancel", Sent(p, "guild_update").S("action"));
+			Assert.Empty(S(p).joinRequests);
+			Assert.Empty(DataMaster.instance.userData.guildData.shinseiList);
+			Assert.Equal("Your application has been cancelled.", Message(p));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J47_TooFewRingsForTheGuildGetsTheGamesMessage()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			lock (S(p)) S(p).rings = 50;
+			In(p, "MenuMain RefreshUserData true", "MenuMain GUIAction t6", "UIScreenGuild OpenJoinGuild", "DLGGuildJoin EnterSearch", "type silver",
+				"DLGGuildJoin DoSearch x", "guild_list_base OnTap 0", "DLGGuildDetail Join x");
+			Assert.Equal("You do not have enough cups to join this guild.", Message(p));
+			Assert.Null(Play.Get<DLGRequestJoin>(p));
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_update");
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J49_J50_J51_MakeAGuildForGoldEditItAndLeave()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			int coins = S(p).coins;
+			In(p, "MenuMain GUIAction t6", "UIScreenGuild OpenMakeGuild", "DLGGuildMake EnterName", "type Red Foxes", "DLGGuildMake TypeSelect 1",
+				"DLGGuildMake CupAdd x", "DLGGuildMake SelectSymbol");
+			// A tap on the fifth symbol of the list.
+			Play.Get<DLGSymbolList>(p).symScroll.canvas.transform.GetChild(4).GetComponent<xUIButton>().OnTap(0);
+			p.Settle(120);
+			In(p, "DLGGuildMake Make");
+			Server.Req r = Sent(p, "guild_update");
+			Assert.Equal("make", r.S("action"));
+			Assert.Equal("RedFoxes", r.S("gname"));
+			Assert.Equal(100, r.I("gmincup"));
+			Assert.Equal(4, r.I("gsymbol"));
+			Server.Guild g = G(p, S(p).guild_id);
+			Assert.Equal("RedFoxes", g.gname);
+			Assert.Equal(1, g.ginvtype);
+			Assert.Equal(4, S(p).grank);
+			Assert.Equal(coins - 5000, S(p).coins);
+			Assert.Equal(coins - 5000, (int)DataManager.inst.coins);
+			UIScreenGuild screen = Play.Get<UIScreenGuild>(p);
+			Assert.Equal("RedFoxes", screen.gname.text);
+			Assert.Equal("Approval required", screen.V_attval[1].text);
+			Assert.Equal("100 cups", screen.V_attval[2].text);
+			Assert.Equal("Leader", screen.V_attval[4].text);
+
+			In(p, "UIScreenGuild GuildEdit", "DLGGuildMake EnterName", "type Blue Foxes", "DLGGuildMake TypeSelect 2", "DLGGuildMake Make");
+			Assert.Equal("edit", Sent(p, "guild_update").S("action"));
+			Assert.Equal("BlueFoxes", g.gname);
+			Assert.Equal(2, g.ginvtype);
+			Assert.Equal("BlueFoxes", screen.gname.text);
+			Assert.Equal("Anyone can join", screen.V_attval[1].text);
+			Assert.Equal(coins - 5000, S(p).coins);
+
+			In(p, "UIScreenGuild Leave", "DLGConfirmDeny DoConfirm 2");
+			Assert.Equal("leave", Sent(p, "guild_update").S("action"));
+			Assert.Equal(0, S(p).guild_id);
+			Assert.DoesNotContain(g, S(p).guilds);
+			Assert.Equal("You have left the guild.", Message(p));
+			Assert.True(screen.NoGuild.activeSelf);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J49_TooLittleGoldOrAShortNameGetsTheGamesMessage()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			In(p, "MenuMain GUIAction t6", "UIScreenGuild OpenMakeGuild", "DLGGuildMake Make");
+			Assert.Equal("A guild name needs at least 3 characters.", Message(p));
+			In(p, "DLGConfirm Close 0");
+			lock (S(p)) S(p).coins = 4999;
+			In(p, "MenuMain RefreshUserData true", "DLGGuildMake EnterName", "type Red Foxes", "DLGGuildMake Make");
+			Assert.Equal("Not enough gold to create a guild.", Message(p));
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_update");
+			Assert.Equal(0, S(p).guild_id);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J52_DemotePromoteAndKickAMember()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 3);
+			In(p, "MenuMain OpenProfile 200002");
+			DLGProfile profile = Play.Get<DLGProfile>(p);
+			Assert.Equal("Brina", profile.T_name.text);
+			Assert.Equal("Elder", profile.T_guildrole.text);
+			Assert.True(profile.kanri.activeSelf);
+			In(p, "demote_btn OnTap 0");
+			Assert.Equal(0, Sent(p, "guild_update").I("reply"));
+			Assert.Equal(1, G(p, 1).ranks[200002]);
+
+			In(p, "MenuMain OpenProfile 200002", "promote_btn OnTap 0");
+			Server.Req r = Sent(p, "guild_update");
+			Assert.Equal("rank", r.S("action"));
+			Assert.Equal(1, r.I("reply"));
+			Assert.Equal(200002, r.I("action_member_id"));
+			Assert.Equal(2, G(p, 1).ranks[200002]);
+
+			In(p, "MenuMain OpenProfile 200002", "kick_btn OnTap 0", "DLGConfirmDeny DoConfirm 2");
+			Assert.Equal("kick", Sent(p, "guild_update").S("action"));
+			Assert.DoesNotContain(200002, G(p, 1).members);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J52_AMemberOfHigherRankCannotBeManaged()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 3);
+			In(p, "MenuMain OpenProfile 200001");
+			DLGProfile profile = Play.Get<DLGProfile>(p);
+			Assert.Equal("Leader", profile.T_guildrole.text);
+			Assert.False(profile.kanri.activeSelf);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J53_InviteAPlayerWithoutAGuild()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 2);
+			In(p, "MenuMain OpenProfile 200004");
+			DLGProfile profile = Play.Get<DLGProfile>(p);
+			Assert.Equal("Dara", profile.T_name.text);
+			Assert.True(profile.invite_btn.gameObject.activeSelf);
+			In(p, "invite_btn OnTap 0", "DLGConfirmDeny DoConfirm 2");
+			Server.Req r = Sent(p, "guild_update");
+			Assert.Equal("invite", r.S("action"));
+			Assert.Equal(200004, r.I("action_member_id"));
+			Assert.Equal(1, r.I("guild_id"));
+			Assert.Equal("Guild invitation sent.", Message(p));
+		}
+		finally { p.Stop(); }
+	}
+
+	// The texts of the board's rows (TextMesh "msg" in each row).
+	static List<string> BoardTexts()
+	{
+		return UnityEngine.Object.FindObjectsOfType<TextMesh>().Where(t => t.gameObject.name == "msg" && t.transform.parent != null && t.transform.parent.name.StartsWith("board_msg_base")).Select(t => t.text).ToList();
+	}
+
+	[Fact]
+	public void J54_ReadTheBoardAndPostAMessage()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 1);
+			In(p, "MenuMain OpenKeijiban x");
+			Assert.NotNull(Play.Get<DLGKeijiban>(p));
+			Assert.Contains("Welcome to the Iron Wolves!", BoardTexts());
+			Assert.Contains("Troops for the weekend raid, please.", BoardTexts());
+
+			In(p, "DLGKeijiban EnterMsg", "type Hello wolves", "DLGKeijiban SendMsg x", "DLGConfirmPost DoPostMessage", "wait 200");
+			Server.Req r = p.server.Requests.Last(x => x.name == "guild_keijiban" && x.S("action") == "send");
+			Assert.Equal("Hello wolves", r.S("msg"));
+			Assert.Equal(0, r.I("mtype"));
+			Assert.Contains(S(p).board, m => m.guild_id == 1 && m.member_id == S(p).member_id && m.msg == "Hello wolves");
+			Assert.Contains("Hello wolves", BoardTexts());
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J54_TheBoardThreadReadsTheBoardFromApiGuildBoard()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 1);
+			int n;
+			lock (S(p)) n = p.server.Requests.Count;
+			In(p, "UIKeijiban GetKeiMessage");
+			Server.Req r;
+			lock (S(p)) r = p.server.Requests.Skip(n).First(x => x.name == "guild_keijiban");
+			Assert.Equal(1, r.I("guild_id"));
+			Assert.Equal("get", r.S("action"));
+			Assert.Contains(MenuMain.inst.keijiban.boardData.bmessages, m => m.msg == "Welcome to the Iron Wolves!");
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J55_AcceptAJoinRequestOnTheBoard()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 2);
+			In(p, "MenuMain OpenKeijiban x");
+			Assert.Contains("May I join the Iron Wolves?", BoardTexts());
+			In(p, "board_msg_base5(Clone)/accept_btn OnTap 0", "wait 200");
+			Server.Req r = Sent(p, "guild_update");
+			Assert.Equal("joinreply", r.S("action"));
+			Assert.Equal(1, r.I("reply"));
+			Assert.Contains(200004, G(p, 1).members);
+			// The reply's callback is empty (as the first commit left it): the next poll's data drops the request, the rows
+			// stay until a new message comes.
+			Assert.DoesNotContain(MenuMain.inst.keijiban.boardData.bmessages, m => m.member_id == 200004);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J55_ARejectedRequestLeavesTheGuildAsItWas()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 2);
+			In(p, "MenuMain OpenKeijiban x", "board_msg_base5(Clone)/deny_btn OnTap 0");
+			Assert.Equal(0, Sent(p, "guild_update").I("reply"));
+			Assert.DoesNotContain(200004, G(p, 1).members);
+			Assert.DoesNotContain(S(p).board, m => m.member_id == 200004);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J56_SendAUnitToAMembersTroopRequest()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 1);
+			int guildPoints = S(p).guild_point;
+			In(p, "MenuMain OpenKeijiban x", "board_msg_base2(Clone)/sendTroops OnTap 0");
+			Assert.NotNull(Play.Get<DLGSendTroops>(p));
+			In(p, "card_base OnTap 0");
+			Server.Req r = Sent(p, "send_engun");
+			Assert.Equal(200002, r.I("to_member_id"));
+			Assert.Contains(S(p).sentChars, c => c.sender_id == S(p).member_id && c.member_id == 200002);
+			Assert.Equal(guildPoints + 10, S(p).guild_point);
+			Assert.Null(Play.Get<DLGSendTroops>(p));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J57_AcceptAWarChallengeOnTheBoard()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 3);
+			In(p, "MenuMain OpenKeijiban x");
+			Assert.Contains("Silver Dawn has challenged your guild to a war!", BoardTexts());
+			In(p, "board_msg_base6(Clone)/acceptWar OnTap 0", "wait 200");
+			Server.Req r = Sent(p, "accept_war_challenge");
+			Assert.Equal(1, r.I("guild_id"));
+			Assert.Equal(2, r.I("challenge_guild_id"));
+			Assert.Equal(1, S(p).wars.Single().status);
+			Assert.Equal(1, DataMaster.instance.userData.guildData.wars.Single().status);
+			Assert.Contains("You accepted the guild war against Silver Dawn.", BoardTexts());
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J57_DeclineAWarChallenge()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 3);
+			In(p, "MenuMain OpenKeijiban x", "board_msg_base6(Clone)/declineWar OnTap 0", "wait 200");
+			Assert.Equal(2, Sent(p, "deny_war_challenge").I("challenge_guild_id"));
+			Assert.Empty(S(p).wars);
+			Assert.Contains("You rejected the guild war against Silver Dawn.", BoardTexts());
+		}
+		finally { p.Stop(); }
+	}
+
+	// Arranges the server's state: a running war of the Iron Wolves (the player's side, a) against the Silver Dawn, with
+	// Corvin's finished attacks on the player's castle; the player is an elder of the Iron Wolves.
+	static Server.War AtWar(GamePlayer p, params int[] corvinStars)
+	{
+		Server.War w;
+		lock (S(p))
+		{
+			w = new Server.War { guild_war_id = S(p).nextWarId++, guild_id_a = 1, guild_id_b = 2, status = 1, start = DateTime.UtcNow.AddHours(-1), end = DateTime.UtcNow.AddHours(22) };
+			foreach (int stars in corvinStars)
+			{
+				w.games.Add(new Server.WarGame { warstage_game_id = S(p).nextGameId++, warstage_id = w.guild_war_id * 1000 + 101, attack_member_id = 200003, defend_member_id = S(p).member_id, result = stars > 0 ? 1 : 0, stars = stars, finished = true, at = DateTime.UtcNow.AddMinutes(-30) });
+				w.stars_b += stars;
+			}
+			S(p).wars.Add(w);
+		}
+		InIronWolves(p, 2);
+		return w;
+	}
+
+	[Fact]
+	public void J58_AMemberBelowElderIsToldOnlyTheLeaderStartsAWar()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 1);
+			In(p, "MenuMain GUIAction t9");
+			Assert.Equal("Only the guild leader can start a guild war.", Message(p));
+			Assert.Null(Play.Get<UIScreenStartWar>(p));
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J58_J59_ChallengeAGuildFromTheWarTab()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			InIronWolves(p, 2);
+			In(p, "MenuMain GUIAction t9");
+			Assert.NotNull(Play.Get<UIScreenStartWar>(p));
+			Server.Req r = Sent(p, "get_war_guilds");
+			Assert.Equal(1, r.I("guild_id"));
+			Assert.Equal(3, r.I("member_count"));
+			Assert.Equal(new[] { "Silver Dawn" }, Texts("name"));
+
+			In(p, "button_challenge OnTap 0", "DLGConfirmDeny DoConfirm 2", "wait 200");
+			Assert.Equal(2, Sent(p, "send_war_challenge").I("challenge_guild_id"));
+			Server.War w = S(p).wars.Single(x => x.status == 1);
+			Assert.Equal(1, w.guild_id_a);
+			Assert.Equal(2, w.guild_id_b);
+			Assert.Equal("Your war challenge has been sent.", Message(p));
+			Assert.Contains(S(p).board, m => m.guild_id == 1 && m.msg == "2:5:Silver Dawn");
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J60_WarStatusShowsBothSidesStarsAndAttacksLeft()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.War w = AtWar(p, 3);
+			In(p, "MenuMain GUIAction t9");
+			UIScreenGuildWar screen = Play.Get<UIScreenGuildWar>(p);
+			Assert.NotNull(screen);
+			Assert.Equal(w.guild_war_id, Sent(p, "get_war_info").I("guild_war_id"));
+			Assert.Equal("Iron Wolves", screen.guild_name_a.text);
+			Assert.Equal("Silver Dawn", screen.guild_name_b.text);
+			Assert.Equal("0", Texts("guild_stars_a").Single());
+			Assert.Equal("3", Texts("guild_stars_b").Single());
+			Assert.Equal("Attacks left: 2", Texts("myattacks").Single());
+			Assert.Equal(new[] { "1.Corvin", "1.Veteran" }, Texts("name").OrderBy(x => x));
+			Assert.Single(DataMaster.instance.warDetail.guild_stages_b.stages);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J61_AttackAnEnemyCastleStartsTheWarBattle()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.War w = AtWar(p);
+			In(p, "MenuMain GUIAction t9", "castle_b OnTap 0");
+			DLGWarStageDetail detail = Play.Get<DLGWarStageDetail>(p);
+			Assert.NotNull(detail);
+			Assert.Contains("1.Corvin", Texts("name"));
+			In(p, "DLGWarStageDetail GoAttack x");
+			Assert.NotNull(Play.Get<UIScreenSelectParty>(p));
+			Assert.Equal(BATTLE_TYPE.WAR, MenuMain.inst.battle);
+
+			In(p, "UIScreenSelectParty StageStart x");
+			Server.Req r = Sent(p, "warattack_open");
+			Assert.Equal(w.guild_war_id * 1000 + 201, r.I("WarStageId"));
+			Server.WarGame game = w.games.Single();
+			Assert.Equal(200003, game.defend_member_id);
+			Assert.Equal(S(p).member_id, game.attack_member_id);
+			Assert.Equal("Corvin", DataMaster.instance.warData.defenderName);
+			Assert.Equal("Game", p.scene);
+
+			// The battle: start it, then withdraw; the result goes to the server and the game returns to the menu.
+			In(p, "HomeMain ConfirmAndPlay x");
+			Assert.True(p.RunUntil(() => HomeMain.home.game_state == GAME_STATE.PLAY, 6000));
+			In(p, "HomeMain GUIAction pause", "DLGGamePause Retreat", "DLGConfirmDeny DoConfirm 2");
+			Assert.True(p.RunUntil(() => p.scene == "Menu", 6000));
+			p.Settle(120);
+			Server.Req result = Sent(p, "war_result");
+			Assert.Equal(game.warstage_game_id, result.I("war_game_id"));
+			Assert.True(game.finished);
+			Assert.Equal(0, game.stars);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J62_WarHistoryListsTheGuildsWars()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.War w = AtWar(p, 2);
+			lock (S(p))
+			{
+				w.end = DateTime.UtcNow.AddHours(-2);
+				w.status = 2;
+				w.result = 2;
+			}
+			In(p, "MenuMain GUIAction t9", "UIScreenStartWar History");
+			Assert.Equal(1, Sent(p, "get_gwar_history").I("guild_id"));
+			Assert.NotNull(Play.Get<DLGGuildWarHistory>(p));
+			Assert.Equal(new[] { "Iron Wolves", "Silver Dawn" }, Texts("guild"));
+			Assert.Equal(new[] { "0", "2" }, Texts("stars"));
+			Assert.Equal("Lose", Texts("result").Single());
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J63_WarEventLogListsTheAttacks()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.War w = AtWar(p, 1, 3);
+			In(p, "MenuMain GUIAction t9", "UIScreenGuildWar Events");
+			Assert.Equal(w.guild_war_id, Sent(p, "get_gwar_events").I("guild_war_id"));
+			Assert.NotNull(Play.Get<DLGGuildWarEvents>(p));
+			Assert.Equal(new[] { "Corvin", "Corvin" }, Texts("name").Where(t => t == "Corvin"));
+			Assert.Equal(2, DataMaster.instance.warDetail.guild_stages_a.stages.Single().history.Count);
+		}
+		finally { p.Stop(); }
+	}
+}
