@@ -59,13 +59,19 @@ namespace UnityEngine
 			}
 		}
 
-		// A missing asset's renderer held one material.
+		// A missing asset's renderer held one material, with its texture.
 		Material[] Mats()
 		{
 			if (!filled)
 			{
 				filled = true;
-				if (mats.Length == 0 && go != null && go.placeholder) mats = new Material[] { (Material)Placeholders.CreateBlank(typeof(Material), go.name) };
+				if (mats.Length == 0 && go != null && go.placeholder)
+				{
+					Material m = (Material)Placeholders.CreateBlank(typeof(Material), go.name);
+					// Its art: a blank texture of the object's name.
+					m.mainTexture = (Texture)Placeholders.CreateBlank(typeof(Texture2D), go.name);
+					mats = new Material[] { m };
+				}
 			}
 			return mats;
 		}
