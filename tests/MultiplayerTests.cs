@@ -4,6 +4,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
+// Jobs J34-J39 (raids, revenge, battle history, inbox, watching and sharing replays), G2 (the raid itself), R1, R2 (the replay scene).
 public class MultiplayerTests
 {
 	static string Text(GameObject row, string path)
@@ -16,6 +17,217 @@ public class MultiplayerTests
 		return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == prefab + "(Clone)" && t.gameObject.activeInHierarchy).Select(t => t.gameObject).ToArray();
 	}
 
+	// A raid from the map's raid list on the first opponent row (the weakest, Dara), fought with auto battle to its
+	// result and back to the menu, which opens on the raid list again. Returns the game the server opened; rec is the
+	// attack's recorder and dead the side's characters that fell in it.
+	static Server.MpGame Raid(GamePlayer p, out BattleRecorder rec, out int deadAttackers, out int deadEnemies)
+	{
+		Play.Input(p, "MenuMain GUIAction t2", "UIScreenMap GoMulti x", "mp_stage_base OnTap 0", "UIScreenSelectParty StartBattle");
+		Assert.Equal("Game", p.scene);
+		Play.Input(p, "HomeMain ConfirmAndPlay x");
+		Assert.True(p.RunUntil(() => HomeMain.home.game_state == GAME_STATE.PLAY, 3000));
+		Play.Input(p, "HomeMain GUIAction autoOn");
+		Assert.True(p.RunUntil(() => p.Find("DLGGameResult") != null, 20000));
+		p.Settle();
+		rec = HomeMain.home.recorder;
+		deadAttackers = CharManager.instance.Attackers.Count(c => c.state == CHAR_STATE.DEAD);
+		deadEnemies = CharManager.instance.Enemies.Count(c => c.state == CHAR_STATE.DEAD);
+		Play.Input(p, "DLGGameResult EndStage x");
+		Assert.Equal("Menu", p.scene);
+		Assert.NotNull(p.Find("UIScreenSelectMultiPlayer"));
+		return p.server.State.mpGames.Last();
+	}
+
+	static Server.MpGame Raid(GamePlayer p)
+	{
+		BattleRecorder rec;
+		int da, de;
+		return Raid(p, out rec, out da, out de);
+	}
+
+	// J34, G2: the raid list shows each opponent and what a raid wins; a raid with auto battle sends its result with
+	// the replay it recorded, and the server pays it and keeps the replay.
+	[Fact]
+	public void RaidWithAutoBattleSendsItsResultAndReplay()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "MenuMain GUIAction t2", "UIScreenMap GoMulti x");
+			Assert.Contains(p.server.Requests, r => r.name == "get_mp_stage");
+			GameObject row = p.Find("mp_stage_base");
+			Assert.Equal("Dara", Text(row, "name"));
+			Assert.Equal(4, Rows("mp_stage_base").Length);
+
+			Play.Input(p, "mp_stage_base OnTap 0");
+			Assert.Equal(200004, MenuMain.inst.MPMemberID);
+			Play.Input(p, "UIScreenSelectParty StartBattle");
+			Assert.Equal("Game", p.scene);
+			Server.Req open = p.server.Requests.Single(r => r.name == "multip_open");
+			Assert.Equal("200004", open.S("MPMemberID"));
+			Assert.Equal("0", open.S("MPRevenge"));
+			Server.MpGame g = p.server.State.mpGames.Last();
+			Assert.Equal(g.game_id, DataMaster.instance.multipData.multip_game_id);
+			// The defender's name stands over the castle.
+			Assert.Equal("Dara", UnityEngine.Object.FindObjectsOfType<shadowText>().First(t => t.name == "nickname" && t.transform.parent.name == "mp_ui").text);
+
+			Play.Input(p, "HomeMain ConfirmAndPlay x");
+			Assert.True(p.RunUntil(() => HomeMain.home.game_state == GAME_STATE.PLAY, 3000));
+			Play.Input(p, "HomeMain GUIAction autoOn");
+			Assert.True(p.RunUntil(() => p.Find("DLGGameResult") != null, 20000));
+			p.Settle();
+			Assert.Equal(GAME_RESULT.WIN, HomeMain.home.result);
+			string coins = Text(p.Find("DLGGameResult"), "coin_V");
+
+			Play.Input(p, "DLGGameResult EndStage x");
+			Server.Req res = p.server.Requests.Single(r => r.name == "multip_result");
+			Assert.Equal(g.game_id.ToString(), res.S("multip_game_id"));
+			Assert.Equal("1", res.S("Result"));
+			Assert.True(res.files.ContainsKey("rp_2_" + g.game_id));
+			Assert.Equal(res.files["rp_2_" + g.game_id], p.server.State.replays["rp_2_" + g.game_id]);
+			Assert.True(g.finished);
+			Assert.Equal(g.gold.ToString(), coins);
+			Assert.Equal(120 + g.rings, p.server.State.rings);
+			Assert.Equal("Menu", p.scene);
+			Assert.Equal(p.server.State.rings, (int)DataManager.inst.rings);
+		}
+		finally { p.Stop(); }
+	}
+
+	// J38, R1: the raid's row in the history plays its replay: the scene shows the two players, then the squads, the
+	// deaths and the fallen buildings that the attack recorded, and its end goes back to the menu.
+	[Fact]
+	public void WatchingARaidsReplayPlaysWhatTheRaidRecorded()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			BattleRecorder attack;
+			int deadAttackers, deadEnemies;
+			Server.MpGame g = Raid(p, out attack, out deadAttackers, out deadEnemies);
+			Play.Input(p, "UIScreenSelectMultiPlayer History");
+			GameObject row = Assert.Single(Rows("mp_hist_base"));
+			Assert.Equal("Dara", Text(row, "name"));
+			Assert.Equal(g.rings.ToString(), Text(row, "rings"));
+
+			Play.Input(p, "watch_button OnTap 0");
+			Assert.Equal("replay", p.scene);
+			Server.Req req = p.server.Requests.Single(r => r.name == "get_replay_data");
+			Assert.Equal(p.server.State.member_id.ToString(), req.S("attack_member_id"));
+			Assert.Equal("200004", req.S("defend_member_id"));
+			GameObject start = p.Find("DLGStartReplay");
+			Assert.Equal("Veteran", Text(start, "attackName"));
+			Assert.Equal("Dara", Text(start, "defendName"));
+
+			BattleRecorder replay = ReplayMain.replay.replayer;
+			Assert.Equal(attack.AunitCount, replay.PAnunits);
+			Assert.Equal(attack.EunitDie.Length, replay.PEnunits);
+			Play.Input(p, "DLGStartReplay Close x");
+			Assert.True(p.RunUntil(() => p.Find("DLGReplayFinished") != null, 20000));
+			for (int i = 0; i < replay.PAnunits; i++) Assert.Equal(attack.AunitDie[i] == 0, replay.PAunits[i].flag.gameObject.activeSelf);
+			for (int i = 0; i < replay.PEnunits; i++) Assert.Equal(attack.EunitDie[i] == 0, replay.PEunits[i].flag.gameObject.activeSelf);
+			Assert.Equal(deadAttackers, replay.Pattackers.Count(c => c.gchar.state == CHAR_STATE.DEAD));
+			Assert.Equal(deadEnemies, replay.Penemies.Count(c => c.gchar.state == CHAR_STATE.DEAD));
+			Assert.Contains(replay.Ptowers, t => t.mapBuild != null && t.mapBuild.type == BUILDING_TYPE.HOMEBASE && t.mapBuild.state == OBJECT_STATE.DESTROYED);
+
+			p.Settle();
+			Play.Input(p, "DLGReplayFinished Close x");
+			Assert.Equal("Menu", p.scene);
+			Assert.Contains("all_data", p.server.Requests.SkipWhile(r => r.name != "get_replay_data").Select(r => r.name));
+		}
+		finally { p.Stop(); }
+	}
+
+	// R2: leaving a replay while it plays goes back to the menu at once, without its end.
+	[Fact]
+	public void LeavingAReplayEarlyReturnsToTheMenu()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Raid(p);
+			Play.Input(p, "UIScreenSelectMultiPlayer History", "watch_button OnTap 0", "DLGStartReplay Close x");
+			Assert.Equal(GAME_STATE.PLAY, ReplayMain.replay.game_state);
+			Play.Input(p, "ReplayMain ReturnToHome");
+			Assert.Equal("Menu", p.scene);
+			Assert.Null(p.Find("DLGReplayFinished"));
+			Assert.Equal(new[] { "replay", "Menu" }, p.scenes.Skip(p.scenes.Count - 2));
+		}
+		finally { p.Stop(); }
+	}
+
+	// J39: a guild member shares a raid's replay from the history with a comment: it is posted on the guild board.
+	[Fact]
+	public void SharingAReplayPostsItOnTheGuildBoard()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "MenuMain OpenMPHistory x", "DLGMultiPlayerHistory ShowInbox", "accept_button OnTap 0", "DLGMultiPlayerHistory Close x");
+			Server.MpGame g = Raid(p);
+			Play.Input(p, "UIScreenSelectMultiPlayer History", "share_button OnTap 0");
+			Assert.Null(p.Find("DLGMultiPlayerHistory"));
+			Play.Input(p, "DLGPostReplay EnterName", "type What a raid!", "DLGPostReplay SendReplay x");
+			Server.Req req = p.server.Requests.Single(r => r.name == "send_replay");
+			Assert.Equal("What a raid!", req.S("comment"));
+			Assert.Equal(g.game_id.ToString(), req.S("gameid"));
+			Assert.Equal("2", req.S("gametype"));
+			Assert.Equal("2", req.S("guild_id"));
+			Server.BoardMessage post = p.server.State.board.Last();
+			Assert.Equal(2, post.guild_id);
+			Assert.Equal("What a raid!:2:" + g.game_id, post.msg);
+			Assert.Null(p.Find("DLGPostReplay"));
+		}
+		finally { p.Stop(); }
+	}
+
+	// J34: with a shield up, a raid asks first: declining sends nothing, agreeing opens the raid and ends the shield.
+	[Fact]
+	public void RaidingWhileShieldedAsksFirstAndEndsTheShield()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Play.Input(p, "UIScreenHome AddShield", "DLGPurchaseShield BuyShield x");
+			Assert.True(p.server.State.shieldUntil > DateTime.UtcNow);
+			Play.Input(p, "MenuMain GUIAction t2", "UIScreenMap GoMulti x", "mp_stage_base OnTap 0", "UIScreenSelectParty StartBattle");
+			Assert.Equal("Attacking will remove your shield. Attack anyway?", p.Find("DLGConfirmDeny").GetComponent<CommonPopup>().msg_text.text);
+			Play.Input(p, "DLGConfirmDeny DoConfirm 1");
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "multip_open");
+			Assert.NotNull(p.Find("UIScreenSelectParty"));
+
+			Play.Input(p, "UIScreenSelectParty StartBattle", "DLGConfirmDeny DoConfirm 2");
+			Assert.Contains(p.server.Requests, r => r.name == "multip_open");
+			Assert.True(p.server.State.shieldUntil < DateTime.UtcNow);
+			Assert.Equal("Game", p.scene);
+		}
+		finally { p.Stop(); }
+	}
+
+	// J35: a revenge raid is the last on that attack: back in the history its revenge button is gone.
+	[Fact]
+	public void ARevengeRaidHidesTheRevengeButton()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			Server.MpGame raided = p.server.State.mpGames.Single();
+			Play.Input(p, "MenuMain OpenMPHistory x", "DLGMultiPlayerHistory ShowDefense", "revenge_button OnTap 0", "DLGConfirmRevenge GoRevenge x", "UIScreenSelectParty StartBattle");
+			Assert.Equal(raided.game_id.ToString(), p.server.Requests.Single(r => r.name == "multip_open").S("MPRevenge"));
+			Assert.True(raided.revenge);
+			Play.Input(p, "HomeMain ConfirmAndPlay x");
+			Assert.True(p.RunUntil(() => HomeMain.home.game_state == GAME_STATE.PLAY, 3000));
+			Play.Input(p, "HomeMain GUIAction autoOn");
+			Assert.True(p.RunUntil(() => p.Find("DLGGameResult") != null, 20000));
+			p.Settle();
+			Play.Input(p, "DLGGameResult EndStage x", "UIScreenSelectMultiPlayer History", "DLGMultiPlayerHistory ShowDefense");
+			GameObject row = Assert.Single(Rows("mp_hist_base"));
+			Assert.Equal("Aldric", Text(row, "name"));
+			Assert.False(row.transform.Find("revenge_button").gameObject.activeSelf);
+		}
+		finally { p.Stop(); }
+	}
+
 	// J36: the history popup from the menu; the defense tab lists the raid on the player.
 	[Fact]
 	public void BattleHistoryListsTheRaidOnThePlayerOnTheDefenseTab()
@@ -24,7 +236,6 @@ public class MultiplayerTests
 		try
 		{
 			Play.Input(p, "MenuMain OpenMPHistory x");
-			Dump("menu");
 			Assert.Contains(p.server.Requests, r => r.name == "get_mp_history");
 			Assert.Empty(Rows("mp_hist_base"));
 
@@ -111,62 +322,6 @@ public class MultiplayerTests
 			Assert.Equal(0, p.server.State.guild_id);
 			GameObject left = Assert.Single(Rows("mp_inbox_base"));
 			Assert.Equal("Join the Silver Dawn!", Text(left, "msgbg/message"));
-		}
-		finally { p.Stop(); }
-	}
-
-	static string Path(Transform t)
-	{
-		return t.parent == null ? "/" + t.name : Path(t.parent) + "/" + t.name;
-	}
-
-	static void Dump(string what)
-	{
-		Console.WriteLine("==== " + what);
-		foreach (shadowText st in UnityEngine.Object.FindObjectsOfType<shadowText>())
-			if (!Path(st.transform).StartsWith("/kuni") && st.text != "") Console.WriteLine(Path(st.transform) + " = " + st.text);
-	}
-
-	[Fact]
-	public void Scratch()
-	{
-		GamePlayer p = Play.Boot();
-		try
-		{
-			Action<Component> prev = EngineLoop.inspectorValues;
-			if (false) EngineLoop.inspectorValues = c => { prev(c); exSpriteAnimation a = c as exSpriteAnimation; if (a != null && a.animations.Count == 0) for (int k = 0; k < 41; k++) { exSpriteAnimClip clip = new exSpriteAnimClip(); clip.name = "a" + k; clip.length = 1f; a.animations.Add(clip); } };
-			System.IO.MemoryStream ms = new System.IO.MemoryStream();
-			System.IO.BinaryWriter w = new System.IO.BinaryWriter(ms);
-			w.Write(p.server.State.member_id); w.Write(0); w.Write(200001); w.Write(1);
-			w.Write(2); w.Write(0); w.Write(101);
-			w.Write(183f); w.Write(5f); w.Write(0.1f);
-			w.Write(1); w.Write(101); w.Write(1); w.Write(1); w.Write(1); w.Write(1);
-			w.Write(0); // enemy units
-			w.Write(0); // towers
-			w.Write(1); w.Write(0); // attackers
-			w.Write(0);
-			w.Write(50);
-			for (int k = 0; k < 50; k++) { w.Write(0); w.Write(100 - k); w.Write(1000f + k); w.Write(0f); w.Write(500f); w.Write(0f); w.Write(1000f + k); w.Write(0f); w.Write(500f); w.Write(0f); w.Write(0f); w.Write(0f); w.Write(0); }
-			w.Write(4.5f); w.Write(4.5f);
-			w.Write(0); w.Write(0); w.Write(0); w.Write(0); w.Write(0);
-			w.Flush();
-			p.server.State.replays["rp_2_77"] = CLZF2.Compress(ms.ToArray());
-			MenuMain.inst.WatchReplay(2, 77); p.Settle();
-			Console.WriteLine("scene " + p.scene);
-			Dump("replay");
-			foreach (GameObject g in UnityEngine.Object.FindObjectsOfType<GameObject>())
-				if (g.transform.parent == null || Path(g.transform).StartsWith("/GUI")) Console.WriteLine(Path(g.transform) + " " + g.activeSelf);
-			Play.Input(p, "DLGStartReplay Close x");
-			Console.WriteLine("state " + ReplayMain.replay.game_state);
-			p.RunUntil(() => p.Find("DLGReplayFinished") != null, 3000);
-			Console.WriteLine("state " + (ReplayMain.replay == null ? "none" : ReplayMain.replay.game_state.ToString()) + " frame " + p.frame);
-			Dump("end");
-			p.RunFrames(30);
-			Play.Input(p, "DLGReplayFinished Close x");
-			Console.WriteLine("scene " + p.scene + " state " + (ReplayMain.replay == null ? "none" : ReplayMain.replay.game_state.ToString()));
-			Play.Input(p, "MenuMain OpenMPHistory x");
-			Dump("menu");
-			Console.WriteLine(string.Join(",", p.server.Requests.Select(r => r.name)));
 		}
 		finally { p.Stop(); }
 	}
