@@ -119,6 +119,8 @@ public class BattleTests
 			Assert.Equal("Menu", p.scene);
 			Assert.True(p.server.State.coins > coins);
 			Assert.Equal(p.server.State.coins, (int)DataManager.inst.coins);
+			// Leaving the battle's scene destroys it once, with no exception on the way.
+			Assert.Equal(0, EngineLoop.exceptions);
 		}
 		finally { p.Stop(); }
 	}

@@ -63,6 +63,9 @@ namespace Player
 			Directory.CreateDirectory(dataFolder);
 			EngineLoop.dataFolder = dataFolder;
 
+			// The server reads the game's clock: the same time passes on both sides, however fast frames run.
+			DateTime started = DateTime.UtcNow;
+			GameServer.Clock = () => started.AddSeconds(Time.time);
 			server = new GameServer(newPlayer);
 			baseUrl = server.Start();
 			EngineLoop.trustedCertificate = server.Certificate;

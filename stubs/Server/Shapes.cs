@@ -9,7 +9,10 @@ namespace Server
 	{
 		// ---- time ----
 
-		public static DateTime Now { get { return DateTime.UtcNow; } }
+		// The server's clock: the wall clock, unless the player hands over the game's own clock for the run.
+		public static Func<DateTime> Clock = () => DateTime.UtcNow;
+
+		public static DateTime Now { get { return Clock(); } }
 
 		static int Stamp(DateTime t)
 		{

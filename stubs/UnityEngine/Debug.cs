@@ -43,6 +43,7 @@ namespace UnityEngine
 			foreach (string line in exception.ToString().Split('\n'))
 				if (!line.TrimStart().StartsWith("at System.Reflection.")) sb.Append(line.TrimEnd('\r')).Append('\n');
 			Console.Write("exception: " + sb);
+			EngineLoop.exceptions++;
 		}
 	}
 }

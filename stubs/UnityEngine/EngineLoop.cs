@@ -72,6 +72,9 @@ namespace UnityEngine
 		// The scene last loaded.
 		public static string loadedLevelName = "";
 
+		// The exceptions logged since the start (a message's or a coroutine's, as Unity logs them).
+		public static int exceptions;
+
 		public static int frameCount
 		{
 			get { return frame; }
@@ -97,6 +100,7 @@ namespace UnityEngine
 			frame = 0;
 			time = 0f;
 			loadedLevelName = "";
+			exceptions = 0;
 			Time.timeScale = 1f;
 			Input.Reset();
 			TouchScreenKeyboard.current = null;
@@ -526,6 +530,7 @@ namespace UnityEngine
 			Component c = obj as Component;
 			if (c != null)
 			{
+				if (c.go != null && c.go.dying) return;
 				if (c is Transform)
 				{
 					Debug.LogError("Destroying the transform component is not allowed.");
@@ -554,8 +559,10 @@ namespace UnityEngine
 
 		static void DestroyGameObject(GameObject go)
 		{
+			if (go.dying) return;
 			List<GameObject> tree = new List<GameObject>();
 			CollectTree(go, tree);
+			foreach (GameObject g in tree) g.dying = true;
 			foreach (GameObject g in tree)
 			{
 				foreach (Component c in g.components.ToArray())
@@ -575,7 +582,7 @@ namespace UnityEngine
 		static void CollectTree(GameObject go, List<GameObject> tree)
 		{
 			tree.Add(go);
-			foreach (Transform c in go.tr.children) CollectTree(c.go, tree);
+			foreach (Transform c in go.tr.children) if (!c.go.dying) CollectTree(c.go, tree);
 		}
 	}
 }

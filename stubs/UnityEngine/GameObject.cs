@@ -10,6 +10,8 @@ namespace UnityEngine
 		internal List<Component> components = new List<Component>();
 		internal bool activeFlag = true;
 		internal bool keepOnLoad;
+		// True from the start of its destruction: OnDestroy runs once, as in Unity.
+		internal bool dying;
 		// A prefab or other loaded asset: not in the scene, gets no messages.
 		internal bool isAsset;
 		// Stands for a missing asset: answers what the scripts ask of it (see Placeholders).
