@@ -119,7 +119,7 @@ public class AccountTests
 			DLGWeeklyStart w = Open<DLGWeeklyStart>();
 			Assert.Single(Sent(p, "weekly_detail"));
 			Assert.Equal("Most rings won this week", w.playerText.text);
-			DateTime now = DateTime.Now;
+			DateTime now = Server.GameServer.Now;
 			DateTime monday = now.Date.AddDays(-(((int)now.DayOfWeek + 6) % 7));
 			Assert.Equal(monday.ToString("yyyy-MM-dd") + "~" + monday.AddDays(6).ToString("yyyy-MM-dd"), w.weekRange.text);
 			Assert.Equal((ByRings(p).IndexOf("Veteran") + 1).ToString(), w.selfNow.text);
@@ -285,8 +285,8 @@ public class AccountTests
 			lock (p.server.State)
 			{
 				Server.PlayerState s = p.server.State;
-				s.presents.Insert(0, new Server.Present { member_present_id = 900, ptype = 0, pkey = 111, pamount = 1, title = "A new unit", sent = DateTime.Now });
-				for (int i = 0; i < 60; i++) s.chars.Add(new Server.OwnedChar { uniqueID = (uint)(5000 + i), cardID = 101, stamAt = DateTime.Now });
+				s.presents.Insert(0, new Server.Present { member_present_id = 900, ptype = 0, pkey = 111, pamount = 1, title = "A new unit", sent = Server.GameServer.Now });
+				for (int i = 0; i < 60; i++) s.chars.Add(new Server.OwnedChar { uniqueID = (uint)(5000 + i), cardID = 101, stamAt = Server.GameServer.Now });
 			}
 			// The menu refreshes the user data (as the board's poll does), then the box opens.
 			Play.Input(p, "MenuMain RefreshUserData", "MenuMain OpenPresents x", "present_list_base(Clone)/get_button OnTap 0");
@@ -361,7 +361,7 @@ public class AccountTests
 		lock (p.server.State)
 		{
 			p.server.State.transfer_code = "KQ7M2PXA";
-			p.server.State.transfer_until = DateTime.Now.AddDays(7).ToString("yyyy-MM-dd HH:mm:ss");
+			p.server.State.transfer_until = Server.GameServer.Now.AddDays(7).ToString("yyyy-MM-dd HH:mm:ss");
 		}
 		PlayerPrefs.SetInt("SOME_SETTING", 3);
 		Play.Input(p, "MenuMain LoadScreen ScreenDevice");

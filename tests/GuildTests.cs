@@ -57,7 +57,7 @@ public class GuildTests
 			G(p, 1).ranks[S(p).member_id] = rank;
 			S(p).guild_id = 1;
 			S(p).grank = rank;
-			S(p).guildEnter = DateTime.UtcNow;
+			S(p).guildEnter = Server.GameServer.Now;
 		}
 		In(p, "MenuMain GUIAction t6", "wait 400");
 		Assert.Equal(1, DataMaster.instance.userData.guildData.guild_id);
@@ -462,10 +462,10 @@ public class GuildTests
 		Server.War w;
 		lock (S(p))
 		{
-			w = new Server.War { guild_war_id = S(p).nextWarId++, guild_id_a = 1, guild_id_b = 2, status = 1, start = DateTime.UtcNow.AddHours(-1), end = DateTime.UtcNow.AddHours(22) };
+			w = new Server.War { guild_war_id = S(p).nextWarId++, guild_id_a = 1, guild_id_b = 2, status = 1, start = Server.GameServer.Now.AddHours(-1), end = Server.GameServer.Now.AddHours(22) };
 			foreach (int stars in corvinStars)
 			{
-				w.games.Add(new Server.WarGame { warstage_game_id = S(p).nextGameId++, warstage_id = w.guild_war_id * 1000 + 101, attack_member_id = 200003, defend_member_id = S(p).member_id, result = stars > 0 ? 1 : 0, stars = stars, finished = true, at = DateTime.UtcNow.AddMinutes(-30) });
+				w.games.Add(new Server.WarGame { warstage_game_id = S(p).nextGameId++, warstage_id = w.guild_war_id * 1000 + 101, attack_member_id = 200003, defend_member_id = S(p).member_id, result = stars > 0 ? 1 : 0, stars = stars, finished = true, at = Server.GameServer.Now.AddMinutes(-30) });
 				w.stars_b += stars;
 			}
 			S(p).wars.Add(w);
@@ -582,7 +582,7 @@ public class GuildTests
 			Server.War w = AtWar(p, 2);
 			lock (S(p))
 			{
-				w.end = DateTime.UtcNow.AddHours(-2);
+				w.end = Server.GameServer.Now.AddHours(-2);
 				w.status = 2;
 				w.result = 2;
 			}

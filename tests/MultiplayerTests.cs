@@ -189,7 +189,7 @@ public class MultiplayerTests
 		try
 		{
 			Play.Input(p, "UIScreenHome AddShield", "DLGPurchaseShield BuyShield x");
-			Assert.True(p.server.State.shieldUntil > DateTime.UtcNow);
+			Assert.True(p.server.State.shieldUntil > Server.GameServer.Now);
 			Play.Input(p, "MenuMain GUIAction t2", "UIScreenMap GoMulti x", "mp_stage_base OnTap 0", "UIScreenSelectParty StartBattle");
 			Assert.Equal("Attacking will remove your shield. Attack anyway?", p.Find("DLGConfirmDeny").GetComponent<CommonPopup>().msg_text.text);
 			Play.Input(p, "DLGConfirmDeny DoConfirm 1");
@@ -198,7 +198,7 @@ public class MultiplayerTests
 
 			Play.Input(p, "UIScreenSelectParty StartBattle", "DLGConfirmDeny DoConfirm 2");
 			Assert.Contains(p.server.Requests, r => r.name == "multip_open");
-			Assert.True(p.server.State.shieldUntil < DateTime.UtcNow);
+			Assert.True(p.server.State.shieldUntil < Server.GameServer.Now);
 			Assert.Equal("Game", p.scene);
 		}
 		finally { p.Stop(); }

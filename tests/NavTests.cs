@@ -282,10 +282,9 @@ public class NavTests
 		try
 		{
 			BuildVault(p, 20);
-			// The vault takes 30 s: the server's clock has passed it, and the plot's gauge runs out.
-			Built(p, 20).finishAt = DateTime.UtcNow.AddSeconds(-1);
-			KuniGridBlock plot = Plot(20);
-			Assert.True(p.RunUntil(() => plot.isKansei, 3000));
+			// The vault takes 30 s of the clock that the game and the server share: the plot's gauge runs out.
+			Play.Input(p, "wait 1800");
+			Assert.True(Plot(20).isKansei);
 			Play.Input(p, "tap block20");
 
 			Assert.Contains(p.server.Requests, r => r.name == "build_kansei");
@@ -418,7 +417,7 @@ public class NavTests
 		try
 		{
 			Server.PlayerState s = p.server.State;
-			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = DateTime.UtcNow });
+			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = Server.GameServer.Now });
 			Server.Guild g = s.guilds.First(x => x.guild_id == 1);
 			g.members.Add(s.member_id);
 			g.ranks[s.member_id] = 3;
@@ -448,7 +447,7 @@ public class NavTests
 		try
 		{
 			Server.PlayerState s = p.server.State;
-			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = DateTime.UtcNow });
+			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = Server.GameServer.Now });
 			Play.Input(p, "DataControl OnApplicationPause True", "tap block100", "ScreenHome KuniMenu engun");
 			Assert.NotNull(Message("Join a guild to request reinforcements."));
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_keijiban");

@@ -22,6 +22,7 @@ namespace Player
 					GameObject kuni = Root("kuni");
 					Set(menu, "MenuMain", "kuni", kuni);
 					Camera3D("RTSCam4");
+					Ground(13);
 					Gui();
 					break;
 				}
@@ -40,6 +41,7 @@ namespace Player
 					GameObject kuni = Root("kuni");
 					Set(visit, "VisitMain", "kuni", kuni);
 					Camera3D("RTSCam4");
+					Ground(13);
 					Gui();
 					break;
 				}
@@ -76,6 +78,7 @@ namespace Player
 		{
 			GameObject go = Root(main, main);
 			Camera3D("RTSCam3");
+			Ground(15);
 			// The camera reports zoom to, and asks drag state of, the scene's main.
 			Set(GameObject.Find("/CameraRig/Main Camera"), "RTSCam3", "reciever", Script(go, main));
 			GameObject gui = Gui();
@@ -104,6 +107,14 @@ namespace Player
 			cam.transform.localPosition = new Vector3(0f, 60f, -60f);
 			cam.transform.localEulerAngles = new Vector3(45f, 0f, 0f);
 			AddScript(cam, camScript);
+		}
+
+		// The ground that the camera scripts look for on their layer (RTSCam4 13, RTSCam3 15): a wide flat box at height 0.
+		static void Ground(int layer)
+		{
+			GameObject ground = Root("Ground");
+			ground.layer = layer;
+			ground.AddComponent<BoxCollider>().size = new Vector3(100000f, 1f, 100000f);
 		}
 
 		static GameObject Root(string name, params string[] scripts)

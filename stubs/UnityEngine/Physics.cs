@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Physics: a raycast hits only what lies under the player's finger.
 // With the finger on an object of an asked layer, the ray hits that object; else it hits, at the world point under
-// the finger, the collider of an asked layer that covers that point (or, when the asked layers hold no collider at all,
-// not even a switched-off one, only the point: the missing ground).
+// the finger, the collider of an asked layer that covers that point, or nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -59,10 +58,8 @@ namespace UnityEngine
 				hitInfo.collider = c;
 				return true;
 			}
-			bool layerHasColliders;
-			hitInfo.collider = ColliderAt(p, layerMask, out layerHasColliders);
-			// Layers that hold colliders are hit only on one; a layer with none stands for the missing ground.
-			if (hitInfo.collider == null && layerHasColliders)
+			hitInfo.collider = ColliderAt(p, layerMask);
+			if (hitInfo.collider == null)
 			{
 				hitInfo = new RaycastHit();
 				return false;
@@ -71,9 +68,8 @@ namespace UnityEngine
 		}
 
 		// The enabled collider on an asked layer whose box holds the point (seen from above), nearest first.
-		static Collider ColliderAt(Vector3 p, int layerMask, out bool any)
+		static Collider ColliderAt(Vector3 p, int layerMask)
 		{
-			any = false;
 			Collider best = null;
 			float bestDist = float.MaxValue;
 			foreach (GameObject go in EngineLoop.SceneObjects())
@@ -83,8 +79,6 @@ namespace UnityEngine
 				{
 					Collider c = comp as Collider;
 					if (c == null || c.destroyed) continue;
-					// A layer whose colliders are all switched off is still not the ground.
-					any = true;
 					if (!c.enabled || !go.activeInHierarchy) continue;
 					Bounds b = c.bounds;
 					if (p.x < b.min.x || p.x > b.max.x || p.z < b.min.z || p.z > b.max.z) continue;
