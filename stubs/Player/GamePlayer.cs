@@ -188,6 +188,19 @@ namespace Player
 			return false;
 		}
 
+		// The headless stand-in for the screen, one line: the scene, the Menu's current screen and the open popups with their message.
+		public string Screen()
+		{
+			string s = "screen: " + scene;
+			if (MenuMain.inst != null && MenuMain.inst.curScreen != null) s += " | " + MenuMain.inst.curScreen.GetType().Name;
+			foreach (CommonPopup c in UnityEngine.Object.FindObjectsOfType<CommonPopup>())
+			{
+				s += " | " + c.gameObject.name.Replace("(Clone)", "");
+				if (c.msg_text != null && !string.IsNullOrEmpty(c.msg_text.text)) s += ": " + c.msg_text.text.Replace('\n', ' ');
+			}
+			return s;
+		}
+
 		// The active object of that name (or path; a clone's "(Clone)" may be left out), else the first active object
 		// carrying a script of that type name.
 		public GameObject Find(string nameOrType)

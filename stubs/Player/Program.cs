@@ -17,13 +17,15 @@ public static class Program
 		}
 		GamePlayer player = new GamePlayer(data, newPlayer);
 		player.Start(scene);
+		player.Settle();
+		Console.WriteLine(player.Screen());
 		string line;
 		while ((line = Console.In.ReadLine()) != null)
 		{
-			player.Settle();
 			player.Send(line);
+			player.Settle();
+			Console.WriteLine(player.Screen());
 		}
-		player.Settle();
 		player.Stop();
 		return 0;
 	}
