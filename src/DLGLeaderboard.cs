@@ -321,7 +321,8 @@ public class DLGLeaderboard : CommonPopup
 			
 			if(null != script) {
 				script.zPosition = -1400;
-				script.type = lbtype;
+				// The popup reads 100 as the person ranking and 200 as the guild one.
+				script.type = lbtype == 200 ? 100 : 200;
 				script.OnClose = delegate(int x) {
 				};
 			}

@@ -912,7 +912,7 @@ public class MenuMain : xUIBase
 		}
 	}
 	/// <summary>
-	/// Popup chain, in order: login bonus, then rate us, then push token registration. It runs only
+	/// Popup chain, in order: login bonus, then weekly ranking, then rate us, then push token registration. It runs only
 	/// after tutorial step 6 and when no tutorial is open. An outcome value of "0" means show the
 	/// popup.
 	/// </summary>
@@ -933,12 +933,12 @@ public class MenuMain : xUIBase
 								PlayerPrefs.SetInt("MAD_TUTORIAL_END", 1);
 								NativeAPI.MadInstall(DataControl.MAD_TUTORIAL, SystemInfo.deviceUniqueIdentifier);
 							}
-							CheckRateUs();
+							CheckWeekly();
 						};
 					}
 				}
 			} else {
-				CheckRateUs();
+				CheckWeekly();
 			}
 		}
 	}

@@ -182,7 +182,8 @@ public class RTSCam3 : xTouchable
 		ProcAnimateMove();
 		AnimateCam();
 		ProcShake();
-		if (!enabled) return;
+		// The reset below runs while it keeps the input locked.
+		if (!enabled && camResetTime <= 0) return;
 		
 		float dt = Time.deltaTime;
 		// A zero frame time falls back to 0.02 so zoom and pan still advance.

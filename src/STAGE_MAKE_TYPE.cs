@@ -1,7 +1,8 @@
 /// <summary>
-/// What the stage editor builds (StageMaker.makety); anything else is an event stage.
+/// What the stage editor builds (StageMaker.makety): a story stage or an event stage.
 /// </summary>
 public enum STAGE_MAKE_TYPE
 {
 	STAGE,
+	EVENT,
 }

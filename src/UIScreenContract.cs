@@ -21,17 +21,20 @@ public class UIScreenContract : UIScreen
 	}
 
 	/// <summary>
-	/// Every case is empty, so no option opens anything yet.
+	/// Opens the licence text or the terms of use (notices 4 and 3 of GET_TERMS), or the community page.
 	/// </summary>
 	public void OpenWin(string w)
 	{
 		switch (w)
 		{
 		case "license":
+			((DLGTerms)OpenDialog("DlgTerms", null)).type = "4";
 			break;
 		case "terms":
+			((DLGTerms)OpenDialog("DlgTerms", null)).type = "3";
 			break;
 		case "social":
+			main.GUIAction("t8");
 			break;
 		}
 	}

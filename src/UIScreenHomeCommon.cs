@@ -222,6 +222,7 @@ public class UIScreenHomeCommon : UIScreen
 					if (!this.selBlock.bSpecial)
 					{
 						list.Add("move");
+						list.Add("ex");
 					}
 				}
 				if (this.selBlock.build.data.build_id == 30)

@@ -52,6 +52,18 @@ public class xUIScreen : xUICanvas
 		return screen;
 	}
 
+	/// <summary>
+	/// The menu shows the page's title in its header as it makes the page, before the page's Init
+	/// has set it; once Init has run, the header takes the title again.
+	/// </summary>
+	protected override void Start()
+	{
+		base.Start();
+		if (MenuMain.inst != null && MenuMain.inst.curScreen == this) {
+			MenuMain.inst.Header.UpdateHeader(GetTitleName(), CanGoBack);
+		}
+	}
+
 	public virtual void Proc()
 	{
 	}

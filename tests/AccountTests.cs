@@ -135,25 +135,27 @@ public class AccountTests
 		GamePlayer p = Play.Boot();
 		try
 		{
+			// From the players' weekly tab the popup opens on the person rewards.
 			Play.Input(p, "MenuMain OpenLeader x", "DLGLeaderboard ShowPlayersWeekly", "DLGLeaderboard ShowRewards");
 			DLGWeeklyReward w = Open<DLGWeeklyReward>();
 			Server.Req r = Sent(p, "weekly_reward").Last();
-			Assert.Equal(200, r.I("lbtype"));
-			Assert.Equal(0, r.I("week"));
-			List<Transform> rows = Rows(w.rewScroll);
-			Assert.Single(rows);
-			Assert.Equal("500 guild points", Label(rows[0], "getbg/getdesc"));
-
-			Play.Input(p, "DLGWeeklyReward ToggleType x", "DLGWeeklyReward ToggleDate x");
-			r = Sent(p, "weekly_reward").Last();
 			Assert.Equal(100, r.I("lbtype"));
-			Assert.Equal(1, r.I("week"));
+			Assert.Equal(0, r.I("week"));
 			Assert.Equal("Individual", w.type_button_text.text);
-			Assert.Equal("This week", w.date_button_text.text);
-			rows = Rows(w.rewScroll);
+			List<Transform> rows = Rows(w.rewScroll);
 			Assert.Equal(2, rows.Count);
 			Assert.Equal("1st", Label(rows[0], "getbg/desc"));
 			Assert.Equal("20 crystals", Label(rows[1], "getbg/getdesc"));
+
+			Play.Input(p, "DLGWeeklyReward ToggleType x", "DLGWeeklyReward ToggleDate x");
+			r = Sent(p, "weekly_reward").Last();
+			Assert.Equal(200, r.I("lbtype"));
+			Assert.Equal(1, r.I("week"));
+			Assert.Equal("Guild", w.type_button_text.text);
+			Assert.Equal("This week", w.date_button_text.text);
+			rows = Rows(w.rewScroll);
+			Assert.Single(rows);
+			Assert.Equal("500 guild points", Label(rows[0], "getbg/getdesc"));
 		}
 		finally { p.Stop(); }
 	}
@@ -181,6 +183,8 @@ public class AccountTests
 			Assert.Equal("Aldric", other.T_name.text);
 			Assert.Equal("8", other.V_rank.text);
 			Assert.Equal("320", other.V_ring.text);
+			// Each of the player's three units gets a card in the party row.
+			Assert.Equal(new[] { 121, 101, 111 }, other.party.Where(s => s.transform.childCount > 0).Select(s => s.transform.GetChild(0).GetComponent<UICard>().card.id));
 		}
 		finally { p.Stop(); }
 	}
@@ -412,18 +416,21 @@ public class AccountTests
 	// ---- J76-J78 menu screens ----
 
 	[Fact]
-	public void OtherMenuTabOpensTheOtherScreen()
+	public void OtherScreenOpensTheTermsTheLicenceAndTheCommunity()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
 			Play.Input(p, "MenuMain GUIAction t7");
 			UIScreenContract other = Assert.IsType<UIScreenContract>(MenuMain.inst.curScreen);
-			Assert.Equal("Other", other.GetTitleName());
-			// Its links (license, terms, social) are empty in the first commit: nothing opens, nothing is sent.
-			int sent = p.server.Requests.Count;
 			Play.Input(p, "UIScreenContract OpenWin terms");
-			Assert.Equal(sent, p.server.Requests.Count);
+			Assert.Equal("3", Sent(p, "get_terms").Last().S("type"));
+			Assert.StartsWith("Terms of use:", Open<DLGTerms>().termstr.text);
+			Play.Input(p, "DLGTerms Close x", "UIScreenContract OpenWin license");
+			Assert.Equal("4", Sent(p, "get_terms").Last().S("type"));
+			Assert.StartsWith("Licences:", Open<DLGTerms>().termstr.text);
+			Play.Input(p, "DLGTerms Close x");
+			Assert.Contains("OpenURL: https://community.example/android/chats", Output(p, "UIScreenContract OpenWin social"));
 			Assert.Same(other, MenuMain.inst.curScreen);
 		}
 		finally { p.Stop(); }
@@ -475,7 +482,10 @@ public class AccountTests
 
 			Play.Input(p, "DLGGetPresent Close x");
 			Assert.Null(p.Find("DLGLoginBonus"));
-			// The chain goes on to the rate-us question.
+			// The chain goes on to this week's ranking (outcome "ranking" 0), then to the rate-us question.
+			Open<DLGWeeklyStart>();
+			Assert.Null(p.Find("DLGRateUs"));
+			Play.Input(p, "DLGWeeklyStart Close x");
 			Open<DLGRateUs>();
 		}
 		finally { p.Stop(); }
@@ -488,7 +498,7 @@ public class AccountTests
 		try
 		{
 			int crystals = p.server.State.crystals;
-			Play.Input(p, "DLGLoginBonus OpenGetPresent", "DLGGetPresent Close x");
+			Play.Input(p, "DLGLoginBonus OpenGetPresent", "DLGGetPresent Close x", "DLGWeeklyStart Close x");
 			string log = Output(p, "DLGRateUs Rate");
 			Assert.Equal(1, Sent(p, "send_rating").Single().I("resp"));
 			Assert.Equal(crystals + 5, p.server.State.crystals);
@@ -506,7 +516,7 @@ public class AccountTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			Play.Input(p, "DataControl SendRegId push-token-42", "DLGLoginBonus OpenGetPresent", "DLGGetPresent Close x");
+			Play.Input(p, "DataControl SendRegId push-token-42", "DLGLoginBonus OpenGetPresent", "DLGGetPresent Close x", "DLGWeeklyStart Close x");
 			Assert.Empty(Sent(p, "get_pushid_send"));
 			Play.Input(p, "DLGRateUs NoRate");
 			Assert.Equal(0, Sent(p, "send_rating").Single().I("resp"));

@@ -327,7 +327,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void DraggingTheFieldPansTheCameraAndSelectingASquadFocusesIt()
+	public void DraggingTheFieldPansTheCameraResetBringsItBackAndSelectingASquadFocusesIt()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -340,6 +340,13 @@ public class BattleTests
 			Drag(p, ground, ground.transform.position + new Vector3(300f, 0f, 0f));
 			p.RunFrames(30);
 			Assert.True(cam._tf.position.x - rig.x > 100f);
+
+			// The reset moves the camera back onto its rig, then gives the input back (checked then: the battle's shakes
+			// move the camera again).
+			Assert.True(cam._camtf.localPosition.magnitude > 50f);
+			p.Send("HomeMain GUIAction camreset");
+			Assert.True(p.RunUntil(() => cam.enabled, 120));
+			Assert.True(cam._camtf.localPosition.magnitude < 1f);
 
 			string card;
 			UnitObject squad = FirstSquad(p, out card);

@@ -232,6 +232,12 @@ public class CharTests
 			Play.Input(p, "DLGConfirmEvolve OKButton");
 			Assert.IsType<UIScreenConfirmEvolve>(Screen(p));
 			Assert.Equal("Knight", Label(p, "ScreenConfirmEvolve", "E_DV_name"));
+			// The material list shows each material held and how many.
+			Play.Input(p, "UIScreenConfirmEvolve EvoList x");
+			Transform rows = Play.Get<UIEvoSozaiListScroll>(p).canvas.transform;
+			Assert.Equal(new[] { "x2 Ember Stone", "x1 Tide Pearl" }, Enumerable.Range(0, rows.childCount)
+				.Select(i => rows.GetChild(i).Find("snum").GetComponent<shadowText>().text + " " + rows.GetChild(i).Find("sname").GetComponent<shadowText>().text));
+			Play.Input(p, "DLGEvoSozaiList Close x");
 			p.Send("UIScreenConfirmEvolve StartEvolve");
 			Assert.True(p.RunUntil(() => Screen(p) is UIScreenShinkaAnimate, 2000));
 			Assert.True(p.RunUntil(() => Screen(p) is UIScreenShinkaResult, 3000));

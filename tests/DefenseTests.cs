@@ -34,7 +34,7 @@ public class DefenseTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			Play.Input(p, "MenuMain OpenProfile 200002", "DLGProfile GoVillage", "tap block0", "ScreenVisitHome KuniMenu info");
+			Play.Input(p, "MenuMain OpenProfile 200002", "DLGProfile GoVillage", "tap block0", "kuni_info OnTap 0");
 			DLGBuildDetail detail = Play.Get<DLGBuildDetail>(p);
 			Assert.NotNull(detail);
 			Assert.StartsWith(DataMaster.instance.kuniData.GetBuildById(30).name + " Lv.", detail.V_name.text);

@@ -76,7 +76,7 @@ public class NavTests
 			Assert.IsType<UIScreenGuild>(MenuMain.inst.curScreen);
 			Play.Input(p, "MenuMain GUIAction t7");
 			Assert.IsType<UIScreenContract>(MenuMain.inst.curScreen);
-			Assert.Equal("Other", MenuMain.inst.curScreen.GetTitleName());
+			Assert.Equal("Other", MenuMain.inst.Header.title_text.text);
 			Play.Input(p, "MenuMain GUIAction t1");
 			Assert.IsType<UIScreenHome>(MenuMain.inst.curScreen);
 			Assert.True(MenuMain.inst.kuni.activeSelf);
@@ -217,7 +217,7 @@ public class NavTests
 		try
 		{
 			int coins = p.server.State.coins;
-			Play.Input(p, "tap block0", "ScreenHome KuniMenu lv");
+			Play.Input(p, "tap block0", "kuni_lv0 OnTap 0");
 			DLGBuildUpgrade dlg = Play.Get<DLGBuildUpgrade>(p);
 			Assert.Equal("Meeting House Lv.1→2", dlg.V_name.text);
 			Assert.Equal("2000", dlg.buttonText.text);
@@ -241,7 +241,7 @@ public class NavTests
 		{
 			int lumber = p.server.State.lumber;
 			BuildVault(p, 20);
-			Play.Input(p, "tap block20", "ScreenHome KuniMenu cancel", "DLGBuildConfirmCancel DoCancel");
+			Play.Input(p, "tap block20", "kuni_cancel OnTap 0", "DLGBuildConfirmCancel DoCancel");
 
 			Assert.Contains(p.server.Requests, r => r.name == "build_cancel");
 			Assert.Null(Built(p, 20));
@@ -259,8 +259,8 @@ public class NavTests
 		try
 		{
 			int crystals = p.server.State.crystals;
-			Play.Input(p, "tap block0", "ScreenHome KuniMenu lv", "DLGBuildUpgrade DoUpgrade");
-			Play.Input(p, "tap block0", "ScreenHome KuniMenu now");
+			Play.Input(p, "tap block0", "kuni_lv0 OnTap 0", "DLGBuildUpgrade DoUpgrade");
+			Play.Input(p, "tap block0", "kuni_now OnTap 0");
 			Assert.Equal("Finish now for 1 crystals?", p.Find("DLGBuildConfirmNow").GetComponent<CommonPopup>().msg_text.text);
 			Play.Input(p, "DLGBuildConfirmNow DoNow");
 
@@ -324,7 +324,7 @@ public class NavTests
 		try
 		{
 			int coins = p.server.State.coins, lumber = p.server.State.lumber;
-			Play.Input(p, "tap block0", "ScreenHome KuniMenu collectall");
+			Play.Input(p, "tap block0", "kuni_collecta OnTap 0");
 
 			Assert.Contains(p.server.Requests, r => r.name == "build_collect_all");
 			Assert.InRange(p.server.State.coins - coins, 360, 362);
@@ -340,7 +340,7 @@ public class NavTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			Play.Input(p, "tap block4", "ScreenHome KuniMenu move");
+			Play.Input(p, "tap block4", "kuni_move OnTap 0");
 			Assert.NotNull(p.Find("bldmoveui"));
 			Play.Input(p, "tap block30");
 
@@ -361,7 +361,10 @@ public class NavTests
 		try
 		{
 			int coins = p.server.State.coins;
-			Play.Input(p, "tap block4", "ScreenHome KuniMenu ex");
+			// The meeting house stays where it is: its menu offers no scrap; the arrow tower's does.
+			Play.Input(p, "tap block0");
+			Assert.Null(p.Find("kuni_ex"));
+			Play.Input(p, "tap block4", "kuni_ex OnTap 0");
 			Assert.NotNull(Message("Remove this building? You get 120 gold back."));
 			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
 
@@ -380,7 +383,7 @@ public class NavTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			Play.Input(p, "tap block4", "ScreenHome KuniMenu info");
+			Play.Input(p, "tap block4", "kuni_info OnTap 0");
 			DLGBuildDetail dlg = Play.Get<DLGBuildDetail>(p);
 			Assert.Equal("Arrow Tower Lv.1", dlg.V_name.text);
 			Assert.Equal(LocalStrings.getText("DEFENSE_FACILITY"), dlg.V_type.text);
@@ -428,7 +431,7 @@ public class NavTests
 			// The guild board polls the server from now on: the steps run frames instead of waiting for quiet.
 			p.Send("tap block100");
 			p.RunFrames(30);
-			p.Send("ScreenHome KuniMenu engun");
+			p.Send("kuni_engun OnTap 0");
 			Assert.True(p.RunUntil(() => s.board.Any(m => m.mtype == 1 && m.member_id == s.member_id), 600));
 
 			Server.Req req = p.server.Requests.Last(r => r.name == "guild_keijiban" && r.S("action") == "send");
@@ -449,7 +452,7 @@ public class NavTests
 		{
 			Server.PlayerState s = p.server.State;
 			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = DateTime.UtcNow });
-			Play.Input(p, "DataControl OnApplicationPause True", "tap block100", "ScreenHome KuniMenu engun");
+			Play.Input(p, "DataControl OnApplicationPause True", "tap block100", "kuni_engun OnTap 0");
 			Assert.NotNull(Message("Join a guild to request reinforcements."));
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_keijiban");
 		}
@@ -516,7 +519,7 @@ public class NavTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			Play.Input(p, "tap block4", "ScreenHome KuniMenu lv", "DLGBuildUpgrade DoUpgrade");
+			Play.Input(p, "tap block4", "kuni_lv0 OnTap 0", "DLGBuildUpgrade DoUpgrade");
 			Assert.NotNull(Message("Your meeting house level is too low."));
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "build_lv");
 			Assert.Equal(1, Built(p, 4).level);

@@ -198,4 +198,31 @@ public class TutorialTests
 		}
 		finally { p.Stop(); }
 	}
+
+	// S1, S3 for an event stage: the editor chosen on the command line (--edit event:9101) opens it with EVENT_OPEN, and
+	// EVENT_EDIT saves the moved building into the server's event stage.
+	[Fact]
+	public void StageEditorOpensAndSavesAnEventStage()
+	{
+		Scenes.editorChoice = "event:9101";
+		GamePlayer p = new GamePlayer(null, false);
+		p.Start("StageMaker");
+		try
+		{
+			p.Settle();
+			p.Send("DLGConfirm Close 1");
+			p.Settle();
+			Assert.Equal(9101, p.server.Requests.Single(r => r.name == "event_open").I("EventID"));
+			Assert.Equal(BATTLE_TYPE.EVENT, GameCurrentData.battle);
+			Assert.Equal(GAME_STATE.SET, HomeMain.home.game_state);
+
+			Play.Input(p, "drag tower_1(Clone) 1260 0 710", "StageMaker SaveChanges x");
+			Assert.Equal(9101, p.server.Requests.Single(r => r.name == "event_edit").I("eventID"));
+			Dictionary<string, object> stage = Server.Json.Obj(Server.Json.List(Server.Json.Obj(Server.Json.List(p.server.M["events"])[0])["stages"])[0]);
+			Dictionary<string, object> tower = Server.Json.Obj(Server.Json.List(stage["tower"])[0]);
+			Assert.Equal(1250, Server.Json.Int(tower["start_x"]));
+			Assert.Equal(700, Server.Json.Int(tower["start_y"]));
+		}
+		finally { Scenes.editorChoice = "stage:1-1"; p.Stop(); }
+	}
 }

@@ -13,6 +13,7 @@ public static class Program
 		{
 			if (args[i] == "--returning") newPlayer = false;
 			else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+			else if (args[i] == "--edit" && i + 1 < args.Length) Scenes.editorChoice = args[++i];
 			else scene = args[i];
 		}
 		GamePlayer player = new GamePlayer(data, newPlayer);

@@ -7,6 +7,9 @@ namespace Player
 {
 	public static class Scenes
 	{
+		// The stage editor's inspector choice, from the player's command line: "stage:<area>-<stage>" or "event:<event stage id>".
+		public static string editorChoice = "stage:1-1";
+
 		public static void Build(string name)
 		{
 			switch (name)
@@ -45,7 +48,8 @@ namespace Player
 				}
 				case "StageMaker":
 				{
-					// The stage editor's own scene: TopMain that loads no menu, an inactive HomeMain that StageMaker turns on, area 1 stage 1.
+					// The stage editor's own scene: TopMain that loads no menu, an inactive HomeMain that StageMaker turns on, the
+					// stage or event chosen (area 1 stage 1 unless another is).
 					Root("DataControl", "DataControl");
 					GameObject top = Root("TopMain", "TopMain");
 					Set(top, "TopMain", "isLoadMenu", false);
@@ -56,9 +60,12 @@ namespace Player
 					Set(maker, "StageMaker", "main", Script(home, "HomeMain"));
 					Set(maker, "StageMaker", "rtscam", Script(GameObject.Find("/CameraRig/Main Camera"), "RTSCam3"));
 					Set(maker, "StageMaker", "gui", GameObject.Find("/GUI"));
-					Set(maker, "StageMaker", "makety", "STAGE");
-					Set(maker, "StageMaker", "AreaIndex", 1);
-					Set(maker, "StageMaker", "StageIndex", 1);
+					string[] choice = editorChoice.Split(':', '-');
+					Set(maker, "StageMaker", "makety", choice[0].ToUpperInvariant());
+					bool ev = choice[0] == "event";
+					Set(maker, "StageMaker", "EventID", ev ? int.Parse(choice[1]) : 0);
+					Set(maker, "StageMaker", "AreaIndex", ev ? 1 : int.Parse(choice[1]));
+					Set(maker, "StageMaker", "StageIndex", ev ? 1 : int.Parse(choice[2]));
 					// No friend's monster joins an edited stage.
 					Set(maker, "StageMaker", "FriendID", 0);
 					Set(maker, "StageMaker", "FriendMonsterID", 0);
