@@ -47,20 +47,14 @@ public class GuildTests
 		return c == null ? null : c.msg_text.text;
 	}
 
-	// Arranges the server's state: the player a member of the Iron Wolves (guild 1, led by Aldric) at that rank; the guild
-	// screen's poll then brings it to the game.
-	static void InIronWolves(GamePlayer p, int rank)
+	// The returning player's inbox holds Aldric's letter asking them back to the Iron Wolves (guild 1) as sub-leader:
+	// accepting it makes them an officer of a guild with an elder below them, Dara's join request and the Silver Dawn's
+	// war challenge on its board. The guild screen, open behind the inbox, sees the new guild and starts the board.
+	static void SubLeader(GamePlayer p)
 	{
-		lock (S(p))
-		{
-			G(p, 1).members.Add(S(p).member_id);
-			G(p, 1).ranks[S(p).member_id] = rank;
-			S(p).guild_id = 1;
-			S(p).grank = rank;
-			S(p).guildEnter = DateTime.UtcNow;
-		}
-		In(p, "MenuMain GUIAction t6", "wait 400");
+		In(p, "MenuMain GUIAction t6", "MenuMain OpenMPHistory x", "DLGMultiPlayerHistory ShowInbox", "accept_button OnTap 0", "DLGMultiPlayerHistory Close x");
 		Assert.Equal(1, DataMaster.instance.userData.guildData.guild_id);
+		Assert.Equal(3, DataMaster.instance.userData.guildData.grank);
 	}
 
 	[Fact]
@@ -74,14 +68,14 @@ public class GuildTests
 			Assert.True(screen.NoGuild.activeSelf);
 			Assert.False(screen.HasGuild.activeSelf);
 
-			InIronWolves(p, 2);
+			SubLeader(p);
 			screen = Play.Get<UIScreenGuild>(p);
 			Assert.True(screen.HasGuild.activeSelf);
 			Assert.Equal("Iron Wolves", screen.gname.text);
 			Assert.Equal("IW", screen.V_attval[0].text);
 			Assert.Equal("3", screen.V_attval[3].text);
-			Assert.Equal("Elder", screen.V_attval[4].text);
-			Assert.False(screen.gedit.gameObject.activeSelf);
+			Assert.Equal("Sub-leader", screen.V_attval[4].text);
+			Assert.True(screen.gedit.gameObject.activeSelf);
 			Assert.Contains(p.server.Requests, r => r.name == "guild_keijiban");
 		}
 		finally { p.Stop(); }
@@ -257,7 +251,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 3);
+			SubLeader(p);
 			In(p, "MenuMain OpenProfile 200002");
 			DLGProfile profile = Play.Get<DLGProfile>(p);
 			Assert.Equal("Brina", profile.T_name.text);
@@ -287,7 +281,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 3);
+			SubLeader(p);
 			In(p, "MenuMain OpenProfile 200001");
 			DLGProfile profile = Play.Get<DLGProfile>(p);
 			Assert.Equal("Leader", profile.T_guildrole.text);
@@ -302,7 +296,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 2);
+			SubLeader(p);
 			In(p, "MenuMain OpenProfile 200004");
 			DLGProfile profile = Play.Get<DLGProfile>(p);
 			Assert.Equal("Dara", profile.T_name.text);
@@ -329,7 +323,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 1);
+			SubLeader(p);
 			In(p, "MenuMain OpenKeijiban x");
 			Assert.NotNull(Play.Get<DLGKeijiban>(p));
 			Assert.Contains("Welcome to the Iron Wolves!", BoardTexts());
@@ -351,7 +345,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 1);
+			SubLeader(p);
 			int n;
 			lock (S(p)) n = p.server.Requests.Count;
 			In(p, "UIKeijiban GetKeiMessage");
@@ -370,7 +364,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 2);
+			SubLeader(p);
 			In(p, "MenuMain OpenKeijiban x");
 			Assert.Contains("May I join the Iron Wolves?", BoardTexts());
 			In(p, "board_msg_base5(Clone)/accept_btn OnTap 0", "wait 200");
@@ -391,7 +385,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 2);
+			SubLeader(p);
 			In(p, "MenuMain OpenKeijiban x", "board_msg_base5(Clone)/deny_btn OnTap 0");
 			Assert.Equal(0, Sent(p, "guild_update").I("reply"));
 			Assert.DoesNotContain(200004, G(p, 1).members);
@@ -400,13 +394,20 @@ public class GuildTests
 		finally { p.Stop(); }
 	}
 
+	// A label of the member list's row of that member.
+	static string MemberLabel(string nickname, string label)
+	{
+		shadowText name = UnityEngine.Object.FindObjectsOfType<shadowText>().Single(t => t.gameObject.name == "name" && t.text == nickname && t.transform.parent.name.StartsWith("gldmember_list_base"));
+		return name.transform.parent.Find(label).GetComponent<shadowText>().text;
+	}
+
 	[Fact]
-	public void J56_SendAUnitToAMembersTroopRequest()
+	public void J56_J45_SendAUnitToAMembersTroopRequestThenTheMemberListCountsIt()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 1);
+			SubLeader(p);
 			int guildPoints = S(p).guild_point;
 			In(p, "MenuMain OpenKeijiban x", "board_msg_base2(Clone)/sendTroops OnTap 0");
 			Assert.NotNull(Play.Get<DLGSendTroops>(p));
@@ -416,6 +417,12 @@ public class GuildTests
 			Assert.Contains(S(p).sentChars, c => c.sender_id == S(p).member_id && c.member_id == 200002);
 			Assert.Equal(guildPoints + 10, S(p).guild_point);
 			Assert.Null(Play.Get<DLGSendTroops>(p));
+
+			// The member list counts the units each sent and got: the player's to Brina, and Brina's that Aldric holds.
+			In(p, "DLGKeijiban Close x", "UIScreenGuild GuildInfo");
+			Assert.Equal(new[] { "1", "0" }, new[] { MemberLabel("Veteran", "sentV"), MemberLabel("Veteran", "getV") });
+			Assert.Equal(new[] { "1", "1" }, new[] { MemberLabel("Brina", "sentV"), MemberLabel("Brina", "getV") });
+			Assert.Equal(new[] { "0", "1" }, new[] { MemberLabel("Aldric", "sentV"), MemberLabel("Aldric", "getV") });
 		}
 		finally { p.Stop(); }
 	}
@@ -426,15 +433,16 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 3);
+			SubLeader(p);
 			In(p, "MenuMain OpenKeijiban x");
 			Assert.Contains("Silver Dawn has challenged your guild to a war!", BoardTexts());
 			In(p, "board_msg_base6(Clone)/acceptWar OnTap 0", "wait 200");
 			Server.Req r = Sent(p, "accept_war_challenge");
 			Assert.Equal(1, r.I("guild_id"));
 			Assert.Equal(2, r.I("challenge_guild_id"));
-			Assert.Equal(1, S(p).wars.Single().status);
-			Assert.Equal(1, DataMaster.instance.userData.guildData.wars.Single().status);
+			Server.War war = S(p).wars.Single(w => w.status == 1);
+			Assert.Equal(2, war.guild_id_a);
+			Assert.Contains(DataMaster.instance.userData.guildData.wars, w => w.guild_war_id == war.guild_war_id && w.status == 1);
 			Assert.Contains("You accepted the guild war against Silver Dawn.", BoardTexts());
 		}
 		finally { p.Stop(); }
@@ -446,32 +454,22 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 3);
+			SubLeader(p);
 			In(p, "MenuMain OpenKeijiban x", "board_msg_base6(Clone)/declineWar OnTap 0", "wait 200");
 			Assert.Equal(2, Sent(p, "deny_war_challenge").I("challenge_guild_id"));
-			Assert.Empty(S(p).wars);
+			Assert.DoesNotContain(S(p).wars, w => w.status < 2);
 			Assert.Contains("You rejected the guild war against Silver Dawn.", BoardTexts());
 		}
 		finally { p.Stop(); }
 	}
 
-	// Arranges the server's state: a running war of the Iron Wolves (the player's side, a) against the Silver Dawn, with
-	// Corvin's finished attacks on the player's castle; the player is an elder of the Iron Wolves.
-	static Server.War AtWar(GamePlayer p, params int[] corvinStars)
+	// As sub-leader, accepts the Silver Dawn's challenge on the board (J57): the war runs, the Silver Dawn on side a,
+	// one castle a side (Corvin's and the player's).
+	static Server.War AtWar(GamePlayer p)
 	{
-		Server.War w;
-		lock (S(p))
-		{
-			w = new Server.War { guild_war_id = S(p).nextWarId++, guild_id_a = 1, guild_id_b = 2, status = 1, start = DateTime.UtcNow.AddHours(-1), end = DateTime.UtcNow.AddHours(22) };
-			foreach (int stars in corvinStars)
-			{
-				w.games.Add(new Server.WarGame { warstage_game_id = S(p).nextGameId++, warstage_id = w.guild_war_id * 1000 + 101, attack_member_id = 200003, defend_member_id = S(p).member_id, result = stars > 0 ? 1 : 0, stars = stars, finished = true, at = DateTime.UtcNow.AddMinutes(-30) });
-				w.stars_b += stars;
-			}
-			S(p).wars.Add(w);
-		}
-		InIronWolves(p, 2);
-		return w;
+		SubLeader(p);
+		In(p, "MenuMain OpenKeijiban x", "board_msg_base6(Clone)/acceptWar OnTap 0", "wait 200", "DLGKeijiban Close x");
+		return S(p).wars.Single(w => w.status == 1);
 	}
 
 	[Fact]
@@ -480,8 +478,8 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 1);
-			In(p, "MenuMain GUIAction t9");
+			In(p, "MenuMain GUIAction t6", "UIScreenGuild OpenJoinGuild", "DLGGuildJoin EnterSearch", "type iron", "DLGGuildJoin DoSearch x",
+				"guild_list_base OnTap 0", "DLGGuildDetail Join x", "MenuMain GUIAction t9");
 			Assert.Equal("Only the guild leader can start a guild war.", Message(p));
 			Assert.Null(Play.Get<UIScreenStartWar>(p));
 		}
@@ -494,7 +492,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			InIronWolves(p, 2);
+			SubLeader(p);
 			In(p, "MenuMain GUIAction t9");
 			Assert.NotNull(Play.Get<UIScreenStartWar>(p));
 			Server.Req r = Sent(p, "get_war_guilds");
@@ -519,7 +517,7 @@ public class GuildTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			Server.War w = AtWar(p, 3);
+			Server.War w = AtWar(p);
 			In(p, "MenuMain GUIAction t9");
 			UIScreenGuildWar screen = Play.Get<UIScreenGuildWar>(p);
 			Assert.NotNull(screen);
@@ -527,7 +525,7 @@ public class GuildTests
 			Assert.Equal("Iron Wolves", screen.guild_name_a.text);
 			Assert.Equal("Silver Dawn", screen.guild_name_b.text);
 			Assert.Equal("0", Texts("guild_stars_a").Single());
-			Assert.Equal("3", Texts("guild_stars_b").Single());
+			Assert.Equal("0", Texts("guild_stars_b").Single());
 			Assert.Equal("Attacks left: 2", Texts("myattacks").Single());
 			Assert.Equal(new[] { "1.Corvin", "1.Veteran" }, Texts("name").OrderBy(x => x));
 			Assert.Single(DataMaster.instance.warDetail.guild_stages_b.stages);
@@ -536,7 +534,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J61_AttackAnEnemyCastleStartsTheWarBattle()
+	public void J61_J63_AttackAnEnemyCastleThenTheEventLogListsTheAttack()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -552,7 +550,7 @@ public class GuildTests
 
 			In(p, "UIScreenSelectParty StageStart x");
 			Server.Req r = Sent(p, "warattack_open");
-			Assert.Equal(w.guild_war_id * 1000 + 201, r.I("WarStageId"));
+			Assert.Equal(w.guild_war_id * 1000 + 101, r.I("WarStageId"));
 			Server.WarGame game = w.games.Single();
 			Assert.Equal(200003, game.defend_member_id);
 			Assert.Equal(S(p).member_id, game.attack_member_id);
@@ -569,45 +567,33 @@ public class GuildTests
 			Assert.Equal(game.warstage_game_id, result.I("war_game_id"));
 			Assert.True(game.finished);
 			Assert.Equal(0, game.stars);
-		}
-		finally { p.Stop(); }
-	}
 
-	[Fact]
-	public void J62_WarHistoryListsTheGuildsWars()
-	{
-		GamePlayer p = Play.Boot();
-		try
-		{
-			Server.War w = AtWar(p, 2);
-			lock (S(p))
-			{
-				w.end = DateTime.UtcNow.AddHours(-2);
-				w.status = 2;
-				w.result = 2;
-			}
-			In(p, "MenuMain GUIAction t9", "UIScreenStartWar History");
-			Assert.Equal(1, Sent(p, "get_gwar_history").I("guild_id"));
-			Assert.NotNull(Play.Get<DLGGuildWarHistory>(p));
-			Assert.Equal(new[] { "Iron Wolves", "Silver Dawn" }, Texts("guild"));
-			Assert.Equal(new[] { "0", "2" }, Texts("stars"));
-			Assert.Equal("Lose", Texts("result").Single());
-		}
-		finally { p.Stop(); }
-	}
-
-	[Fact]
-	public void J63_WarEventLogListsTheAttacks()
-	{
-		GamePlayer p = Play.Boot();
-		try
-		{
-			Server.War w = AtWar(p, 1, 3);
-			In(p, "MenuMain GUIAction t9", "UIScreenGuildWar Events");
+			// The event log shows the attack as made the seconds ago since it opened.
+			In(p, "MenuMain GUIAction t9", "wait 600", "UIScreenGuildWar Events");
 			Assert.Equal(w.guild_war_id, Sent(p, "get_gwar_events").I("guild_war_id"));
 			Assert.NotNull(Play.Get<DLGGuildWarEvents>(p));
-			Assert.Equal(new[] { "Corvin", "Corvin" }, Texts("name").Where(t => t == "Corvin"));
-			Assert.Equal(2, DataMaster.instance.warDetail.guild_stages_a.stages.Single().history.Count);
+			Assert.Contains("Veteran", Texts("name"));
+			double ago = (Server.GameServer.Now - game.at).TotalSeconds;
+			Assert.InRange(TimeSpan.Parse(Texts("date").Single().Replace(" ago", "")).TotalSeconds, ago - 5, ago);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void J62_WarHistoryListsTheEndedWarsOnly()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			AtWar(p);
+			In(p, "MenuMain GUIAction t9", "UIScreenGuildWar History");
+			Assert.Equal(1, Sent(p, "get_gwar_history").I("guild_id"));
+			Assert.NotNull(Play.Get<DLGGuildWarHistory>(p));
+			// The seed's war that ended three days ago, not the running one.
+			Assert.Equal(new[] { "Iron Wolves", "Silver Dawn" }, Texts("guild"));
+			Assert.Equal(new[] { "4", "2" }, Texts("stars"));
+			Assert.Equal("Win", Texts("result").Single());
+			Assert.StartsWith("72:0", Texts("date").Single());
 		}
 		finally { p.Stop(); }
 	}

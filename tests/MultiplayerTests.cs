@@ -172,9 +172,9 @@ public class MultiplayerTests
 			Assert.Equal("What a raid!", req.S("comment"));
 			Assert.Equal(g.game_id.ToString(), req.S("gameid"));
 			Assert.Equal("2", req.S("gametype"));
-			Assert.Equal("2", req.S("guild_id"));
+			Assert.Equal("1", req.S("guild_id"));
 			Server.BoardMessage post = p.server.State.board.Last();
-			Assert.Equal(2, post.guild_id);
+			Assert.Equal(1, post.guild_id);
 			Assert.Equal("What a raid!:2:" + g.game_id, post.msg);
 			Assert.Null(p.Find("DLGPostReplay"));
 		}
@@ -282,7 +282,8 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J37: the inbox tab lists the messages; accepting a guild invitation joins that guild and removes it.
+	// J37: the inbox tab lists the messages; accepting a guild invitation joins that guild at the rank it offers and
+	// removes it.
 	[Fact]
 	public void InboxAcceptingAGuildInvitationJoinsThatGuild()
 	{
@@ -293,14 +294,15 @@ public class MultiplayerTests
 			Assert.Contains(p.server.Requests, r => r.name == "get_inbox");
 			GameObject[] rows = Rows("mp_inbox_base");
 			Assert.Equal(2, rows.Length);
-			GameObject invite = rows.Single(r => Text(r, "msgbg/message") == "Join the Silver Dawn!");
-			Assert.Equal("Corvin", Text(invite, "name"));
-			Assert.Equal("Silver Dawn", Text(invite, "guild"));
+			GameObject invite = rows.Single(r => Text(r, "msgbg/message") == "Rejoin us as sub-leader!");
+			Assert.Equal("Aldric", Text(invite, "name"));
+			Assert.Equal("Iron Wolves", Text(invite, "guild"));
 
 			Play.Input(p, "accept_button OnTap 0");
 			Server.Req req = p.server.Requests.Last(r => r.name == "respond_inbox");
 			Assert.Equal("1", req.S("resp"));
-			Assert.Equal(2, p.server.State.guild_id);
+			Assert.Equal(1, p.server.State.guild_id);
+			Assert.Equal(3, p.server.State.grank);
 			GameObject left = Assert.Single(Rows("mp_inbox_base"));
 			Assert.Equal("Welcome! Your village is waiting.", Text(left, "msgbg/message"));
 		}
@@ -321,7 +323,7 @@ public class MultiplayerTests
 			Assert.Equal("0", p.server.Requests.Last(r => r.name == "respond_inbox").S("resp"));
 			Assert.Equal(0, p.server.State.guild_id);
 			GameObject left = Assert.Single(Rows("mp_inbox_base"));
-			Assert.Equal("Join the Silver Dawn!", Text(left, "msgbg/message"));
+			Assert.Equal("Rejoin us as sub-leader!", Text(left, "msgbg/message"));
 		}
 		finally { p.Stop(); }
 	}

@@ -377,7 +377,7 @@ namespace Server
 			return new Dictionary<string, object> { { "messages", list }, { "user", U() } };
 		}
 
-		// resp 1 on a guild invitation (mtype 1) joins that guild; any answer removes the message.
+		// resp 1 on a guild invitation (mtype 1) joins that guild at the rank it offers; any answer removes the message.
 		Dictionary<string, object> RespondInbox(Req r)
 		{
 			InboxMessage m = State.inbox.FirstOrDefault(x => x.inbox_id == r.I("inbox_id"));
@@ -386,7 +386,7 @@ namespace Server
 				if (r.I("resp") == 1 && m.mtype == 1 && State.guild_id == 0)
 				{
 					Guild g = FindGuild(m.guild_invite_id);
-					if (g != null) JoinGuild(g, 1);
+					if (g != null) JoinGuild(g, Math.Max(1, m.grank));
 				}
 				State.inbox.Remove(m);
 			}

@@ -372,6 +372,7 @@ namespace Server
 			};
 		}
 
+		// The attacks of a war, each with the seconds since it was made (the log shows them as time ago).
 		Dictionary<string, object> GetWarEvents(Req r)
 		{
 			War w = State.wars.FirstOrDefault(x => x.guild_war_id == r.I("guild_war_id"));
@@ -383,7 +384,7 @@ namespace Server
 				{
 					list.Add(new Dictionary<string, object> {
 						{ "warstage_game_id", g.warstage_game_id }, { "warstage_id", g.warstage_id }, { "result", g.result }, { "stars", g.stars },
-						{ "fromendseconds", (int)Math.Max(0, (w.end - g.at).TotalSeconds) }, { "junban", ++n },
+						{ "fromendseconds", (int)Math.Max(0, (Now - g.at).TotalSeconds) }, { "junban", ++n },
 						{ "attacker", NameOf(g.attack_member_id) }, { "defender", NameOf(g.defend_member_id) },
 					});
 				}
@@ -391,11 +392,12 @@ namespace Server
 			return new Dictionary<string, object> { { "events", list } };
 		}
 
+		// The guild's ended wars, each with the seconds since it ended.
 		Dictionary<string, object> GetWarHistory(Req r)
 		{
 			UpdateWars();
 			int gid = r.I("guild_id");
-			List<object> list = State.wars.Where(w => w.status > 0 && (w.guild_id_a == gid || w.guild_id_b == gid)).OrderByDescending(w => w.guild_war_id).Select(w => (object)new Dictionary<string, object> {
+			List<object> list = State.wars.Where(w => w.status == 2 && (w.guild_id_a == gid || w.guild_id_b == gid)).OrderByDescending(w => w.guild_war_id).Select(w => (object)new Dictionary<string, object> {
 				{ "guild_war_id", w.guild_war_id }, { "guild_a_obj", G(FindGuild(w.guild_id_a)) }, { "guild_b_obj", G(FindGuild(w.guild_id_b)) },
 				{ "status", w.status }, { "result", w.result }, { "stars_a", w.stars_a }, { "stars_b", w.stars_b },
 				{ "fromendseconds", (int)Math.Max(0, (Now - w.end).TotalSeconds) },

@@ -57,6 +57,8 @@ namespace Server
 		public int sender_id;
 		public int mtype;
 		public int guild_invite_id;
+		// the guild rank that an invitation offers (0: member)
+		public int grank;
 		public DateTime sent;
 	}
 
@@ -112,7 +114,7 @@ namespace Server
 		public int sender_id;
 		public int char_id;
 		public int level;
-		// the troop request (board message) it answers; 0 for a unit sent to the player
+		// the troop request (board message) it answers; 0 for a unit sent to the player or in the seed
 		public int stamp;
 	}
 

@@ -196,6 +196,21 @@ namespace Server
 				s.guilds.Add(guild);
 				s.nextGuildId = Math.Max(s.nextGuildId, guild.guild_id + 1);
 			}
+			// A unit a member holds from another ("engun": sender, char, level) was sent to them.
+			foreach (object o in Json.List(M["players"]))
+			{
+				Dictionary<string, object> pl = Json.Obj(o);
+				List<object> e = Json.List(pl.ContainsKey("engun") ? pl["engun"] : null);
+				if (e.Count >= 3) s.sentChars.Add(new SentChar { member_id = Json.Int(pl["member_id"]), sender_id = Json.Int(e[0]), char_id = Json.Int(e[1]), level = Json.Int(e[2]) });
+			}
+			// Past wars: over since days_ago, won by the side with more stars.
+			foreach (object o in Json.List(M["wars"]))
+			{
+				Dictionary<string, object> w = Json.Obj(o);
+				DateTime end = Now.AddDays(-Json.Int(w["days_ago"]));
+				s.wars.Add(new War { guild_war_id = s.nextWarId++, guild_id_a = Json.Int(w["guild_id_a"]), guild_id_b = Json.Int(w["guild_id_b"]), status = 1, stars_a = Json.Int(w["stars_a"]), stars_b = Json.Int(w["stars_b"]), start = end.AddHours(-Rule("war_hours")), end = end });
+			}
+			UpdateWars();
 			foreach (object o in Json.List(M["board"]))
 			{
 				Dictionary<string, object> b = Json.Obj(o);
@@ -206,7 +221,7 @@ namespace Server
 			foreach (object o in Json.List(M["inbox"]))
 			{
 				Dictionary<string, object> m = Json.Obj(o);
-				s.inbox.Add(new InboxMessage { inbox_id = s.nextInboxId++, message = Json.Str(m["message"]), sender_id = Json.Int(m["sender_id"]), mtype = Json.Int(m["mtype"]), guild_invite_id = Json.Int(m["guild_invite_id"]), sent = Now.AddHours(-1) });
+				s.inbox.Add(new InboxMessage { inbox_id = s.nextInboxId++, message = Json.Str(m["message"]), sender_id = Json.Int(m["sender_id"]), mtype = Json.Int(m["mtype"]), guild_invite_id = Json.Int(m["guild_invite_id"]), grank = m.ContainsKey("grank") ? Json.Int(m["grank"]) : 0, sent = Now.AddHours(-1) });
 			}
 			foreach (object o in Json.List(M["mp_history"]))
 			{
@@ -523,7 +538,9 @@ namespace Server
 		{
 			Guild g = FindGuild(guild_id);
 			int rank = g != null && g.ranks.ContainsKey(member_id) ? g.ranks[member_id] : 0;
-			Dictionary<string, object> m = new Dictionary<string, object> { { "guild_id", guild_id }, { "member_id", member_id }, { "grank", rank }, { "engun_sent", 0 }, { "engun_get", 0 } };
+			// troops sent and got: the units sent to troop requests, the seed's included
+			Dictionary<string, object> m = new Dictionary<string, object> { { "guild_id", guild_id }, { "member_id", member_id }, { "grank", rank },
+				{ "engun_sent", State.sentChars.Count(c => c.sender_id == member_id) }, { "engun_get", State.sentChars.Count(c => c.member_id == member_id) } };
 			if (member_id == State.member_id)
 			{
 				OwnedChar leader = Leader();
