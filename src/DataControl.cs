@@ -298,6 +298,8 @@ public class DataControl : MonoBehaviour {
 						string alertMsg = www.responseHeaders["alert"];
 						alertMsg = xUtil.ResolveTextSize(alertMsg,12,4,true,true,false);
 						cd.SetMessage(alertMsg);
+						// The alert is not the loading dialog that the request's end closes.
+						PopupScript = null;
 					}
 				}
 				

@@ -354,18 +354,20 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// Sets an unexpired code on the server (as another device would have issued it) and opens the transfer screen.
+	// Opens the transfer screen and issues a code there (J74), with a setting of the game's saved before.
 	static GamePlayer TransferScreen()
 	{
 		GamePlayer p = Play.Boot();
-		lock (p.server.State)
-		{
-			p.server.State.transfer_code = "KQ7M2PXA";
-			p.server.State.transfer_until = DateTime.Now.AddDays(7).ToString("yyyy-MM-dd HH:mm:ss");
-		}
 		PlayerPrefs.SetInt("SOME_SETTING", 3);
-		Play.Input(p, "MenuMain LoadScreen ScreenDevice");
+		Play.Input(p, "MenuMain LoadScreen ScreenDevice", "UIScreenDevice CreateCode x");
 		return p;
+	}
+
+	// Takes the account over with its member id and that code (J75).
+	static void TakeOver(GamePlayer p, string code)
+	{
+		Play.Input(p, "UIScreenDevice EnterID", "type " + p.server.State.member_id, "UIScreenDevice EnterCode", "type " + code,
+			"UIScreenDevice SumbitCode x", "DLGConfirmDeny DoConfirm 2");
 	}
 
 	[Fact]
@@ -374,10 +376,10 @@ public class AccountTests
 		GamePlayer p = TransferScreen();
 		try
 		{
-			Play.Input(p, "UIScreenDevice EnterID", "type " + p.server.State.member_id, "UIScreenDevice EnterCode", "type kq7m2pxa",
-				"UIScreenDevice SumbitCode x", "DLGConfirmDeny DoConfirm 2");
+			string code = p.server.State.transfer_code.ToLowerInvariant();
+			TakeOver(p, code);
 			Server.Req r = Sent(p, "request_transfer").Single();
-			Assert.Equal("kq7m2pxa", r.S("code"));
+			Assert.Equal(code, r.S("code"));
 			Assert.Equal(p.server.State.member_id.ToString(), r.S("tfid"));
 			Assert.Equal("", p.server.State.transfer_code);
 			Assert.Equal(-1, PlayerPrefs.GetInt("SOME_SETTING", -1));
@@ -399,10 +401,11 @@ public class AccountTests
 			Assert.Equal("Please enter your ID and code.", Message(p));
 			Assert.Empty(Sent(p, "request_transfer"));
 
-			Play.Input(p, "DLGConfirm Close x", "UIScreenDevice EnterID", "type " + p.server.State.member_id, "UIScreenDevice EnterCode", "type WRONG123",
-				"UIScreenDevice SumbitCode x", "DLGConfirmDeny DoConfirm 2");
+			string code = p.server.State.transfer_code;
+			Play.Input(p, "DLGConfirm Close x");
+			TakeOver(p, "WRONG123");
 			Assert.Single(Sent(p, "request_transfer"));
-			Assert.Equal("KQ7M2PXA", p.server.State.transfer_code);
+			Assert.Equal(code, p.server.State.transfer_code);
 			Assert.Equal(3, PlayerPrefs.GetInt("SOME_SETTING", -1));
 			Assert.Equal("Wrong member id or transfer code.", Message(p));
 		}
@@ -519,15 +522,24 @@ public class AccountTests
 
 	// ---- B6 ----
 
+	// A take-over ends the session it was made from: the game's next request, with the old token, is answered gotop, and
+	// the game goes back through Boot (a new login; the take-over wiped the settings, so the download is offered again)
+	// to the Menu.
 	[Fact]
-	public void GotopAnswerSendsTheGameBackToBoot()
+	public void AccountTakeOverEndsTheSessionAndTheNextRequestGoesBackToBoot()
 	{
-		GamePlayer p = Play.Boot();
+		GamePlayer p = TransferScreen();
 		try
 		{
-			p.server.GoTop.Add("member_profile");
-			Play.Input(p, "MenuMain OpenMyProfile");
-			Assert.Equal(new[] { "Boot", "Menu", "Boot" }, p.scenes.Take(3));
+			string token = DataManager.inst.tokenStr;
+			TakeOver(p, p.server.State.transfer_code);
+			Play.Input(p, "DLGConfirm Close x", "MenuMain OpenMyProfile");
+			Assert.Equal(token, Sent(p, "member_profile").Single().S("access_token"));
+			Assert.Equal(new[] { "Boot", "Menu", "Boot" }, p.scenes);
+			Play.Input(p, "DLGConfirm Close 1");
+			Assert.Equal(new[] { "Boot", "Menu", "Boot", "Menu" }, p.scenes);
+			Assert.Equal(p.server.State.access_token, DataManager.inst.tokenStr);
+			Assert.NotEqual(token, DataManager.inst.tokenStr);
 		}
 		finally { p.Stop(); }
 	}

@@ -8,14 +8,6 @@ using Xunit;
 // Jobs J33 (the bonus stage) and G7 (the catapult and slinger in battle).
 public class BonusStageTests
 {
-	// Gives the player a catapult (building 44) at that level on a free plot and reloads the player's data.
-	static void GiveCatapult(GamePlayer p, int level)
-	{
-		Server.PlayerState s = p.server.State;
-		s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 44, kuni_slot = 20, level = level, collectedAt = Server.GameServer.Now });
-		Play.Input(p, "MenuMain RefreshUserData");
-	}
-
 	static void TapButton(GamePlayer p, xUIButton b)
 	{
 		b.OnTap(0);
@@ -31,16 +23,17 @@ public class BonusStageTests
 			&& b.transform.Find("label").GetComponent<shadowText>().text == label));
 	}
 
+	// The player's catapult (building 44, level 1) and slinger (55) stand in the village from the start.
 	[Fact]
 	public void BonusStageOpensWithoutAPartyAndRunsInGoldShootMode()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
-			GiveCatapult(p, 2);
+			int coins = p.server.State.coins;
 			OpenEventRow(p, "EX-2");
 			UIScreenBonusStage screen = p.Find("UIScreenBonusStage").GetComponent<UIScreenBonusStage>();
-			Assert.Equal("2", screen.att_lv.text);
+			Assert.Equal("1", screen.att_lv.text);
 			Assert.Equal("250", screen.hutGold[1].text);
 			Assert.Equal("600", screen.hutHP[1].text);
 
@@ -57,6 +50,42 @@ public class BonusStageTests
 			Assert.Null(HomeMain.home.slinger);
 			Play.Input(p, "HomeMain ConfirmAndPlay x");
 			Assert.Equal(GAME_STATE.PLAY, HomeMain.home.game_state);
+
+			// Ten shots at the level-1 gold hut destroy it: its 100 gold is the bonus. The stage ends with the last shot.
+			SiegeCatapult cat = HomeMain.home.catapult;
+			GoldBonusBuilding hut = BuildingManager.instance.GetAllTargets(CHAR_SIDE.ATTACKER).OfType<GoldBonusBuilding>().First(b => b.Level == 1);
+			while (cat.nShots > 0)
+			{
+				Assert.True(p.RunUntil(() => { p.Send("HomeMain GUIAction catapultopen"); return HomeMain.home.catapultFire.pullStart.activeInHierarchy; }, 600));
+				PullSpring(p, HomeMain.home.catapultFire, -250f, 0f);
+				Assert.True(p.RunUntil(() => !cat.isFiring || cat.nShots == 0, 600));
+			}
+			Assert.True(p.RunUntil(() => p.Find("DLGGameResult") != null, 600));
+			Assert.Equal(BUILDING_STATE.DESTROYED, hut.state);
+			Assert.Equal(100, HomeMain.home.BonusGoldGet);
+			Assert.Equal(GAME_RESULT.WIN, HomeMain.home.result);
+			Play.Input(p, "DLGGameResult EndStage x");
+			Assert.Equal(100, p.server.Requests.Single(r => r.name == "event_result").I("bonusGold"));
+			Assert.Equal(coins + 300 + 100, p.server.State.coins);
+		}
+		finally { p.Stop(); }
+	}
+
+	// The ore bonus stage (game mode 10) opens UIScreenBonusStage2 with the player's slinger, which has ten shots there.
+	[Fact]
+	public void OreBonusStageRunsWithTheSlinger()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			OpenEventRow(p, "EX-3");
+			UIScreenBonusStage2 screen = p.Find("UIScreenBonusStage2").GetComponent<UIScreenBonusStage2>();
+			Assert.Equal("1", screen.att_lv.text);
+			Play.Input(p, "UIScreenBonusStage2 StartBattle", "HomeMain ConfirmAndPlay x");
+			Assert.Equal(GAME_MODE.ORESHOOT, HomeMain.home.game_mode);
+			Assert.Equal(10, HomeMain.home.slinger.nShots);
+			Assert.Null(HomeMain.home.catapult);
+			Assert.Equal(3, BuildingManager.instance.GetAllTargets(CHAR_SIDE.ATTACKER).OfType<OreBonusBuilding>().Count());
 		}
 		finally { p.Stop(); }
 	}
@@ -83,7 +112,6 @@ public class BonusStageTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			GiveCatapult(p, 1);
 			Play.Input(p, "MenuMain GUIAction t2", "area1 OnTap 0");
 			TapButton(p, UnityEngine.Object.FindObjectsOfType<xUIButton>().First(b => b.name.StartsWith("stage_base")
 				&& b.transform.Find("label").GetComponent<shadowText>().text == "1-1"));

@@ -1,9 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs B1, B2, B6: the boot from the Boot scene to the menu.
+// Jobs B1, B2, B4: the boot from the Boot scene to the menu, and the store's receipts that DataControl verifies.
 public class BootTests
 {
 	[Fact]
@@ -35,6 +38,31 @@ public class BootTests
 			Assert.Equal("Game", p.scenes.Last());
 		}
 		finally { p.Stop(); }
+	}
+
+	// B4: a purchase the store says is paid (a test's own answer: the store stand-in answers cancelled) has its receipt
+	// verified; the server finds it unpaid and answers an HTTP error, so the store listener is told the receipt failed.
+	[Fact]
+	public void UnpaidReceiptIsRefusedAndTheStoreListenerIsTold()
+	{
+		GamePlayer p = Play.Boot();
+		TextWriter stdout = Console.Out;
+		StringWriter log = new StringWriter();
+		try
+		{
+			int crystals = p.server.State.crystals;
+			Play.Input(p, "MenuMain GUIAction t5");
+			NativeAPI.nextPurchaseAnswer = new Dictionary<string, string> { { "result", "PURCHASED" }, { "receipt", "receipt-1" }, { "checksum", "sum-1" } };
+			Console.SetOut(log);
+			Play.Input(p, "button_buy OnTap 0");
+			Console.SetOut(stdout);
+			Server.Req r = p.server.Requests.Single(x => x.name == "verify_purchase");
+			Assert.Equal("receipt-1", r.S("receipt"));
+			Assert.Matches("AppleIAPListener: receipt failed to post \\w+ 403", log.ToString());
+			Assert.Equal(crystals, p.server.State.crystals);
+			Assert.Equal(crystals, (int)DataManager.inst.crystals);
+		}
+		finally { Console.SetOut(stdout); NativeAPI.nextPurchaseAnswer = null; p.Stop(); }
 	}
 
 	[Fact]

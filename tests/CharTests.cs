@@ -67,7 +67,8 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J18: ten draws for crystals go through the ten-draw animation to the result list.
+	// J18: ten draws for crystals with the decide ticket, the race picked (Elf), go through the ten-draw animation to the
+	// result list.
 	[Fact]
 	public void GachaTenCrystalDrawsShowTheResultList()
 	{
@@ -78,15 +79,16 @@ public class CharTests
 			s.crystals = 300;
 			DataManager.inst.crystals = 300;
 			int count = s.chars.Count;
-			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 4");
+			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 4", "DLGGachaConfirmWithType SetRace 2");
 			Assert.Equal("250 " + LocalStrings.getText("INDIVIDUAL"), Label(p, "DLGGachaConfirm", "price"));
 			p.Send("DLGGachaConfirm RequestGacha");
 			Assert.True(p.RunUntil(() => Screen(p) != null && Screen(p).gameObject.name == "ScreenGachaAnimate10", 2000));
 			Assert.IsType<UIScreenGachaAnimate>(Screen(p));
 			p.Settle();
-			Assert.Equal(50, s.crystals);
-			Assert.Equal(50, (int)DataManager.inst.crystals);
+			Assert.Equal("2", p.server.Requests.Single(r => r.name == "gacha").S("race"));
+			Assert.Equal(0, s.ticketdecide);
 			Assert.Equal(count + 10, s.chars.Count);
+			Assert.All(s.chars.Skip(count), c => Assert.Equal(2, DataMaster.instance.charData.GetCardDataByID(c.cardID).race));
 			UIScreenGachaResult result = Assert.IsType<UIScreenGachaResult>(Screen(p));
 			Assert.Equal(10, result.gachaList.cards.Count);
 		}

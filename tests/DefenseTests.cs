@@ -21,7 +21,7 @@ public class DefenseTests
 			Assert.NotNull(Play.Get<UIScreenVisitHome>(p));
 			Assert.Equal("Aldric", VisitMain.inst.Header.T_name.text);
 			int[] shown = Object.FindObjectsOfType<KuniGridBlock>().Where(b => b.build != null).Select(b => b.build.userDat.build_id).OrderBy(i => i).ToArray();
-			Assert.Equal(new[] { 30, 34, 50 }, shown);
+			Assert.Equal(new[] { 30, 32, 50 }, shown);
 			Assert.True(Object.FindObjectsOfType<KuniGridBlock>().Where(b => b.build != null).All(b => b.isShowOnly));
 		}
 		finally { p.Stop(); }

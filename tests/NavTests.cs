@@ -36,10 +36,10 @@ public class NavTests
 		p.Settle();
 	}
 
-	// The message of an open popup that says it, or null.
+	// The message of an open popup that says it (wrapped at the popup's width), or null.
 	static string Message(string text)
 	{
-		CommonPopup c = UnityEngine.Object.FindObjectsOfType<CommonPopup>().FirstOrDefault(x => x.msg_text != null && x.msg_text.text == text);
+		CommonPopup c = UnityEngine.Object.FindObjectsOfType<CommonPopup>().FirstOrDefault(x => x.msg_text != null && x.msg_text.text.Replace("\n", " ") == text);
 		return c == null ? null : c.msg_text.text;
 	}
 
@@ -170,16 +170,23 @@ public class NavTests
 			Play.Input(p, "DLGConfirmBuildPurchase DoPurchase 1");
 
 			Server.Req req = Last(p, "build_add");
-			Assert.Equal("32", req.S("build_id"));
+			Assert.Equal("34", req.S("build_id"));
 			Assert.Equal("20", req.S("slot"));
 			Server.OwnedBuilding b = Built(p, 20);
-			Assert.Equal(32, b.build_id);
+			Assert.Equal(34, b.build_id);
 			Assert.Equal(1, b.state);
 			Assert.Equal(lumber - 500, p.server.State.lumber);
 			Assert.Equal(lumber - 500, (int)DataManager.inst.lumber);
 			Assert.Equal("Gold Vault", Plot(20).build.data.name);
 			Assert.Equal(1, Plot(20).build.userDat.state);
 			Assert.Null(p.Find("DLGBuildList"));
+
+			// The one builder is busy now: a Builder's Hut needs none.
+			Play.Input(p, "tap block101");
+			TapRow(p, "Builder's Hut");
+			Play.Input(p, "DLGConfirmBuildPurchase DoPurchase 1");
+			Assert.Equal(40, Built(p, 101).build_id);
+			Assert.Equal("Builder's Hut", Plot(101).build.data.name);
 		}
 		finally { p.Stop(); }
 	}
@@ -201,7 +208,7 @@ public class NavTests
 			Play.Input(p, "DLGBuyWithCrystal DoCrystalPurchase");
 
 			Assert.Equal("1", Last(p, "build_add").S("crystalUse"));
-			Assert.Equal(33, Built(p, 20).build_id);
+			Assert.Equal(35, Built(p, 20).build_id);
 			Assert.Equal(0, p.server.State.coins);
 			Assert.Equal(crystals - 1, p.server.State.crystals);
 			Assert.Equal(crystals - 1, (int)DataManager.inst.crystals);
@@ -281,11 +288,13 @@ public class NavTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			BuildVault(p, 20);
-			// The vault takes 30 s: the server's clock has passed it, and the plot's gauge runs out.
-			Built(p, 20).finishAt = DateTime.UtcNow.AddSeconds(-1);
-			KuniGridBlock plot = Plot(20);
-			Assert.True(p.RunUntil(() => plot.isKansei, 3000));
+			// A Gold Mine takes 20 s; the game and the server see them pass, then the game resumes (all_data).
+			Play.Input(p, "tap block20");
+			TapRow(p, "Gold Mine");
+			Play.Input(p, "DLGConfirmBuildPurchase DoPurchase 1", "wait 1300", "DataControl OnApplicationPause True");
+			Assert.Equal(1, Built(p, 20).state);
+			Assert.True(Plot(20).isKansei);
+			Assert.Equal(0, EngineLoop.exceptions);
 			Play.Input(p, "tap block20");
 
 			Assert.Contains(p.server.Requests, r => r.name == "build_kansei");
@@ -330,6 +339,8 @@ public class NavTests
 			Assert.InRange(p.server.State.coins - coins, 360, 362);
 			Assert.InRange(p.server.State.lumber - lumber, 360, 362);
 			Assert.Null(Home().selBlock);
+			Assert.False(Plot(2).collectOn);
+			Assert.False(Plot(3).collectOn);
 		}
 		finally { p.Stop(); }
 	}
@@ -340,7 +351,12 @@ public class NavTests
 		GamePlayer p = Play.Boot();
 		try
 		{
-			Play.Input(p, "tap block4", "ScreenHome KuniMenu move");
+			// The mine's plot is taken: the server refuses, and the game shows the alert that says so.
+			Play.Input(p, "tap block4", "ScreenHome KuniMenu move", "tap block2");
+			Assert.Equal("2", Last(p, "build_move").S("move_slot"));
+			Assert.NotNull(Message("That lot is taken."));
+			Assert.Equal(50, Built(p, 4).build_id);
+			Play.Input(p, "DLGConfirm Close 1", "tap block4", "ScreenHome KuniMenu move");
 			Assert.NotNull(p.Find("bldmoveui"));
 			Play.Input(p, "tap block30");
 
@@ -370,6 +386,10 @@ public class NavTests
 			Assert.Equal(coins + 120, p.server.State.coins);
 			Assert.Equal(coins + 120, (int)DataManager.inst.coins);
 			Assert.Null(Plot(4).build);
+
+			Play.Input(p, "tap block0", "ScreenHome KuniMenu ex", "DLGConfirmDeny DoConfirm 2");
+			Assert.NotNull(Message("The Meeting House can't be pulled down."));
+			Assert.Equal(30, Built(p, 0).build_id);
 		}
 		finally { p.Stop(); }
 	}
@@ -463,11 +483,12 @@ public class NavTests
 		try
 		{
 			// The lumber went elsewhere since the game last heard: the game still offers the build, the server refuses it
-			// and answers the player's state (the village's callback shows no message for it).
+			// and answers the player's state (the village's callback reads no error: the alert header carries it).
 			p.server.State.lumber = 0;
 			BuildVault(p, 20);
 			Assert.Contains(p.server.Requests, r => r.name == "build_add");
 			Assert.Equal("Not enough lumber.", DataMaster.instance.allDataReciever.error);
+			Assert.NotNull(Message("Not enough lumber."));
 			Assert.Null(Built(p, 20));
 			Assert.Null(Plot(20).build);
 			Assert.Equal(0, (int)DataManager.inst.lumber);

@@ -14,6 +14,9 @@ namespace Player
 				case "Boot":
 					Root("DataControl", "DataControl");
 					Root("TopMain", "TopMain");
+					// The store plug-ins' listeners, which DataControl finds by path; like the plug-ins' own, they outlive the scene.
+					Listener("AppleIAPListener", "AppleIAPListener");
+					Listener("AndroidApListener", "AndroidAPListen");
 					Gui();
 					break;
 				case "Menu":
@@ -104,6 +107,12 @@ namespace Player
 			cam.transform.localPosition = new Vector3(0f, 60f, -60f);
 			cam.transform.localEulerAngles = new Vector3(45f, 0f, 0f);
 			AddScript(cam, camScript);
+		}
+
+		// A root kept across scenes, made once (a later boot finds it there).
+		static void Listener(string name, string script)
+		{
+			if (GameObject.Find("/" + name) == null) UnityEngine.Object.DontDestroyOnLoad(Root(name, script));
 		}
 
 		static GameObject Root(string name, params string[] scripts)

@@ -5,7 +5,7 @@ public class AndroidAPListen : MonoBehaviour
 {
 	static AndroidAPListen instance;
 
-	// The listener lives on the object the game finds as "/AndroidApListener"; it is made when first asked for.
+	// The listener lives on the object the game finds as "/AndroidApListener" (a root of the Boot scene), or one made when first asked for.
 	public static AndroidAPListen inst
 	{
 		get

@@ -157,6 +157,8 @@ namespace Server
 				return AE(Text("transfer_wrong"));
 			State.transfer_code = "";
 			State.transfer_until = "";
+			// The take-over ends the session it was made from: the next request with the old token goes back to the start.
+			State.access_token = "tok-" + Guid.NewGuid().ToString("N");
 			return AE();
 		}
 
@@ -214,9 +216,10 @@ namespace Server
 			return U();
 		}
 
-		// Every purchase answers unpaid.
+		// Every purchase answers unpaid, with an HTTP error status: the game takes any other answer as a receipt taken.
 		Dictionary<string, object> VerifyPurchase(Req r)
 		{
+			answerStatus = 402;
 			return AE(Text("purchase_unpaid"));
 		}
 

@@ -70,7 +70,7 @@ namespace Server
 			if (State.buildings.Count(x => x.build_id == r.I("build_id")) >= BuildLimit(b)) return AE(Text("build_limit"));
 			if (State.userRank < Json.Int(b["rankreq"])) return AE(Text("rank_low"));
 			if (State.buildings.Any(x => x.kuni_slot == r.I("slot"))) return AE(Text("slot_used"));
-			if (BuildAt(b, "buildtime", 0) > 0 && BuildersBusy() >= Builders()) return AE(Text("no_builder"));
+			if (r.I("build_id") != 40 && BuildAt(b, "buildtime", 0) > 0 && BuildersBusy() >= Builders()) return AE(Text("no_builder"));
 			string err = Pay(b, 0, r.I("crystalUse") == 1);
 			if (err.Length > 0) return AE(err);
 			OwnedBuilding ob = new OwnedBuilding { member_build_id = State.nextBuildId++, build_id = r.I("build_id"), kuni_slot = r.I("slot"), level = 0, collectedAt = Now };

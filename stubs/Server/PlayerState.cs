@@ -21,7 +21,7 @@ namespace Server
 		public int build_id;
 		public int kuni_slot;
 		public int level;
-		// 0 idle, 1 building, 2 done, 3 pending
+		// 0 idle, 1 building (also once its time is up, until build_kansei completes it)
 		public int state;
 		public int buildtime;
 		public DateTime finishAt;

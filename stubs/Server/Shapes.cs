@@ -451,10 +451,9 @@ namespace Server
 		Dictionary<string, object> BuildObj(OwnedBuilding b)
 		{
 			int left = b.state == 1 ? SecondsLeft(b.finishAt) : 0;
-			int state = b.state == 1 && left == 0 ? 2 : b.state;
 			return new Dictionary<string, object> {
 				{ "member_build_id", b.member_build_id }, { "build_id", b.build_id }, { "kuni_slot", b.kuni_slot }, { "level", b.level },
-				{ "state", state }, { "secondsToFinish", left }, { "resourceElapsed", (int)(Now - b.collectedAt).TotalSeconds }, { "buildtime", b.buildtime },
+				{ "state", b.state }, { "secondsToFinish", left }, { "resourceElapsed", (int)(Now - b.collectedAt).TotalSeconds }, { "buildtime", b.buildtime },
 			};
 		}
 
