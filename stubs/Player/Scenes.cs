@@ -17,6 +17,9 @@ namespace Player
 				case "Boot":
 					Root("DataControl", "DataControl");
 					Root("TopMain", "TopMain");
+					// The store plug-ins' listeners, which DataControl finds by path; like the plug-ins' own, they outlive the scene.
+					Listener("AppleIAPListener", "AppleIAPListener");
+					Listener("AndroidApListener", "AndroidAPListen");
 					Gui();
 					break;
 				case "Menu":
@@ -122,6 +125,12 @@ namespace Player
 			GameObject ground = Root("Ground");
 			ground.layer = layer;
 			ground.AddComponent<BoxCollider>().size = new Vector3(100000f, 1f, 100000f);
+		}
+
+		// A root kept across scenes, made once (a later boot finds it there).
+		static void Listener(string name, string script)
+		{
+			if (GameObject.Find("/" + name) == null) UnityEngine.Object.DontDestroyOnLoad(Root(name, script));
 		}
 
 		static GameObject Root(string name, params string[] scripts)
