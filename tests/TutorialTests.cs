@@ -161,18 +161,25 @@ public class TutorialTests
 		finally { p.Stop(); }
 	}
 
+	// The stage editor's scene (dotnet run --project stubs/Player -- StageMaker), past its download popup.
+	static GamePlayer StageMaker()
+	{
+		GamePlayer p = new GamePlayer(null, false);
+		p.Start("StageMaker");
+		p.Settle();
+		p.Send("DLGConfirm Close 1");
+		p.Settle();
+		return p;
+	}
+
 	// S1-S3: the developer's stage editor opens stage 1-1 (STAGE_OPEN), a building is moved and an enemy squad's path is
 	// drawn, and STAGE_EDIT saves the layout into the server's stage.
 	[Fact]
 	public void StageEditorSavesTheEditedLayout()
 	{
-		GamePlayer p = new GamePlayer(null, false);
-		p.Start("StageMaker");
+		GamePlayer p = StageMaker();
 		try
 		{
-			p.Settle();
-			p.Send("DLGConfirm Close 1");
-			p.Settle();
 			Server.Req open = p.server.Requests.Single(r => r.name == "stage_open");
 			Assert.Equal(1, open.I("AreaID"));
 			Assert.Equal(1001, open.I("StageID"));
@@ -205,13 +212,9 @@ public class TutorialTests
 	public void StageEditorOpensAndSavesAnEventStage()
 	{
 		Scenes.editorChoice = "event:9101";
-		GamePlayer p = new GamePlayer(null, false);
-		p.Start("StageMaker");
+		GamePlayer p = StageMaker();
 		try
 		{
-			p.Settle();
-			p.Send("DLGConfirm Close 1");
-			p.Settle();
 			Assert.Equal(9101, p.server.Requests.Single(r => r.name == "event_open").I("EventID"));
 			Assert.Equal(BATTLE_TYPE.EVENT, GameCurrentData.battle);
 			Assert.Equal(GAME_STATE.SET, HomeMain.home.game_state);
