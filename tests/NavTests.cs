@@ -430,6 +430,7 @@ public class NavTests
 		finally { p.Stop(); }
 	}
 
+	// Reinforcements need a guild: a camp asks the guild's board for them only once the player is in one.
 	[Fact]
 	public void AskTheGuildForReinforcements()
 	{
@@ -437,16 +438,23 @@ public class NavTests
 		try
 		{
 			Server.PlayerState s = p.server.State;
-			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = Server.GameServer.Now });
-			Server.Guild g = s.guilds.First(x => x.guild_id == 1);
-			g.members.Add(s.member_id);
-			g.ranks[s.member_id] = 3;
-			s.guild_id = 1;
-			s.grank = 3;
-			Play.Input(p, "DataControl OnApplicationPause True");
-			// The guild board polls the server from now on: the steps run frames instead of waiting for quiet.
-			p.Send("tap block100");
-			p.RunFrames(30);
+			// A Reinforcement Camp (600 lumber, 60 s) on a special plot, finished; then the guild's invitation, accepted.
+			Play.Input(p, "tap block100");
+			TapRow(p, "Reinforcement Camp");
+			Play.Input(p, "DLGConfirmBuildPurchase DoPurchase 1", "wait 3600", "tap block100");
+			Assert.Equal(1, Built(p, 100).level);
+			// With no guild the camp asks for none.
+			Play.Input(p, "tap block100", "kuni_engun OnTap 0");
+			Assert.NotNull(Message("Join a guild to request reinforcements."));
+			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_keijiban");
+			Play.Input(p, "DLGConfirm Close 1");
+			// The guild board polls the server once the guild screen knows the guild: the steps wait for shorter quiet.
+			foreach (string line in new[] { "MenuMain GUIAction t6", "MenuMain OpenMPHistory x", "DLGMultiPlayerHistory ShowInbox",
+				"accept_button OnTap 0", "DLGMultiPlayerHistory Close x", "MenuMain GUIAction t1", "tap block100" })
+			{
+				Assert.True(p.Send(line), line);
+				p.Settle(120);
+			}
 			p.Send("kuni_engun OnTap 0");
 			Assert.True(p.RunUntil(() => s.board.Any(m => m.mtype == 1 && m.member_id == s.member_id), 600));
 
@@ -459,21 +467,6 @@ public class NavTests
 	}
 
 	// The rules the village rests on.
-
-	[Fact]
-	public void ReinforcementsNeedAGuild()
-	{
-		GamePlayer p = Play.Boot();
-		try
-		{
-			Server.PlayerState s = p.server.State;
-			s.buildings.Add(new Server.OwnedBuilding { member_build_id = s.nextBuildId++, build_id = 45, kuni_slot = 100, level = 1, collectedAt = Server.GameServer.Now });
-			Play.Input(p, "DataControl OnApplicationPause True", "tap block100", "kuni_engun OnTap 0");
-			Assert.NotNull(Message("Join a guild to request reinforcements."));
-			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_keijiban");
-		}
-		finally { p.Stop(); }
-	}
 
 	[Fact]
 	public void ServerRefusesABuildThePlayerCannotPayFor()
