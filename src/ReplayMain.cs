@@ -727,7 +727,7 @@ public class ReplayMain : BaseMain {
 	
 	private void LoadAttackCatapult(int ix, int lvl)
 	{
-		if(game_mode == GAME_MODE.ANNIHILATE)
+		if(game_mode != GAME_MODE.DEFEND)
 		{
 			GameObject obj = null;
 			obj = new GameObject("tower_"+9);
@@ -760,7 +760,7 @@ public class ReplayMain : BaseMain {
 		if(lvl == 0)
 			return;
 		
-		if(game_mode == GAME_MODE.ANNIHILATE)
+		if(game_mode != GAME_MODE.DEFEND)
 		{
 			GameObject obj = null;
 			 obj = new GameObject("tower_"+13);

@@ -92,7 +92,7 @@ public class BonusStageTests
 
 	// The player's finger on the catapult's pull spring: down on its grip, pulled back by (dx, dy) GUI points over ten
 	// frames and let go (the spring takes screen points, which are GUI points less its toCenter).
-	static void PullSpring(GamePlayer p, CatapultUI ui, float dx, float dy)
+	internal static void PullSpring(GamePlayer p, CatapultUI ui, float dx, float dy)
 	{
 		xUIPullSpring spring = ui.pullSpring;
 		Vector2 grip = new Vector2(ui.pullStart.transform.position.x, ui.pullStart.transform.position.y) - spring.toCenter;

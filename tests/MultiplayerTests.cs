@@ -19,13 +19,22 @@ public class MultiplayerTests
 
 	// A raid from the map's raid list on the first opponent row (the weakest, Dara), fought with auto battle to its
 	// result and back to the menu, which opens on the raid list again. Returns the game the server opened; rec is the
-	// attack's recorder and dead the side's characters that fell in it.
-	static Server.MpGame Raid(GamePlayer p, out BattleRecorder rec, out int deadAttackers, out int deadEnemies)
+	// attack's recorder and dead the side's characters that fell in it. With shots, the catapult and then the slinger
+	// throw one shot each before auto battle.
+	static Server.MpGame Raid(GamePlayer p, out BattleRecorder rec, out int deadAttackers, out int deadEnemies, bool shots = false)
 	{
 		Play.Input(p, "MenuMain GUIAction t2", "UIScreenMap GoMulti x", "mp_stage_base OnTap 0", "UIScreenSelectParty StartBattle");
 		Assert.Equal("Game", p.scene);
 		Play.Input(p, "HomeMain ConfirmAndPlay x");
 		Assert.True(p.RunUntil(() => HomeMain.home.game_state == GAME_STATE.PLAY, 3000));
+		for (int i = 0; shots && i < 2; i++)
+		{
+			SiegeCatapult siege = i == 0 ? HomeMain.home.catapult : HomeMain.home.slinger;
+			CatapultUI ui = i == 0 ? HomeMain.home.catapultFire : HomeMain.home.slingerFire;
+			Assert.True(p.RunUntil(() => { p.Send("HomeMain GUIAction " + (i == 0 ? "catapultopen" : "slingeropen")); return ui.pullStart.activeInHierarchy; }, 1200));
+			BonusStageTests.PullSpring(p, ui, -325f, 0f);
+			Assert.True(p.RunUntil(() => !siege.isFiring, 600));
+		}
 		Play.Input(p, "HomeMain GUIAction autoOn");
 		Assert.True(p.RunUntil(() => p.Find("DLGGameResult") != null, 20000));
 		p.Settle();
@@ -104,7 +113,9 @@ public class MultiplayerTests
 		{
 			BattleRecorder attack;
 			int deadAttackers, deadEnemies;
-			Server.MpGame g = Raid(p, out attack, out deadAttackers, out deadEnemies);
+			Server.MpGame g = Raid(p, out attack, out deadAttackers, out deadEnemies, true);
+			Assert.Single(attack.AcatapultEvents);
+			Assert.Single(attack.AslingerEvents);
 			Play.Input(p, "UIScreenSelectMultiPlayer History");
 			GameObject row = Assert.Single(Rows("mp_hist_base"));
 			Assert.Equal("Dara", Text(row, "name"));
@@ -129,6 +140,14 @@ public class MultiplayerTests
 			Assert.Equal(deadAttackers, replay.Pattackers.Count(c => c.gchar.state == CHAR_STATE.DEAD));
 			Assert.Equal(deadEnemies, replay.Penemies.Count(c => c.gchar.state == CHAR_STATE.DEAD));
 			Assert.Contains(replay.Ptowers, t => t.mapBuild != null && t.mapBuild.type == BUILDING_TYPE.HOMEBASE && t.mapBuild.state == OBJECT_STATE.DESTROYED);
+			// The catapult and the slinger stand on the attacker's edge, as in the raid, and each threw its shot.
+			foreach (SiegeCatapult engine in new SiegeCatapult[] { ReplayMain.replay.catapult, ReplayMain.replay.slinger })
+			{
+				Assert.Equal(CHAR_SIDE.ATTACKER, engine.side);
+				Assert.Equal(200f, engine.transform.position.x);
+				Assert.Equal(2, engine.nShots);
+			}
+			Assert.Equal(0, EngineLoop.exceptions);
 
 			p.Settle();
 			Play.Input(p, "DLGReplayFinished Close x");
