@@ -580,12 +580,12 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J62_WarHistoryListsTheEndedWarsOnly()
+	public void J62_WarHistoryListsTheEndedWarsOnlyAndItsDetailAgrees()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
-			AtWar(p);
+			Server.War running = AtWar(p);
 			In(p, "MenuMain GUIAction t9", "UIScreenGuildWar History");
 			Assert.Equal(1, Sent(p, "get_gwar_history").I("guild_id"));
 			Assert.NotNull(Play.Get<DLGGuildWarHistory>(p));
@@ -594,6 +594,13 @@ public class GuildTests
 			Assert.Equal(new[] { "4", "2" }, Texts("stars"));
 			Assert.Equal("Win", Texts("result").Single());
 			Assert.StartsWith("72:0", Texts("date").Single());
+
+			// Its detail: the castles it started with (not the player, who joined later) and the stars of its castle battles.
+			In(p, "detail_button OnTap 0");
+			Assert.NotEqual(running.guild_war_id, Sent(p, "get_war_info").I("guild_war_id"));
+			Assert.Equal("4", Texts("guild_stars_a").Single());
+			Assert.Equal("2", Texts("guild_stars_b").Single());
+			Assert.Equal(new[] { "1.Aldric", "1.Corvin" }, Texts("name").OrderBy(x => x));
 		}
 		finally { p.Stop(); }
 	}

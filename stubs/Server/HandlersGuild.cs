@@ -281,7 +281,8 @@ namespace Server
 			UpdateWars();
 			if (own == null || other == null || own == other || RankIn(own, State.member_id) < 2 || State.wars.Any(w => w.status == 1 && (w.guild_id_a == own.guild_id || w.guild_id_b == own.guild_id)))
 				return new Dictionary<string, object> { { "error", Text("war_cannot") } };
-			War war = new War { guild_war_id = State.nextWarId++, guild_id_a = own.guild_id, guild_id_b = other.guild_id, status = 1, start = Now, end = Now.AddHours(Rule("war_hours")) };
+			War war = new War { guild_war_id = State.nextWarId++, guild_id_a = own.guild_id, guild_id_b = other.guild_id };
+			StartWar(war);
 			State.wars.Add(war);
 			Post(own.guild_id, other.members.First(), MsgWarConfirm, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
 			return new Dictionary<string, object> { { "error", "" } };
@@ -298,9 +299,7 @@ namespace Server
 			State.board.RemoveAll(m => m.guild_id == own.guild_id && m.mtype == MsgWarDeclaration && m.msg.StartsWith(other.guild_id + ":"));
 			if (accept)
 			{
-				war.status = 1;
-				war.start = Now;
-				war.end = Now.AddHours(Rule("war_hours"));
+				StartWar(war);
 				Post(own.guild_id, State.member_id, MsgAcceptedSent, other.guild_id + ":" + other.gsymbol + ":" + other.gname);
 			}
 			else
@@ -311,15 +310,20 @@ namespace Server
 			return AE();
 		}
 
-		// One castle a member, as many on each side as the smaller guild has (the player always takes part); ids are
-		// war*1000 + side*100 + place.
-		List<int> WarSide(War w, int side)
+		// A war starts with one castle a member, as many on each side as the smaller guild has (the player always takes
+		// part), and keeps them; ids are war*1000 + side*100 + place.
+		void StartWar(War w)
 		{
 			Guild a = FindGuild(w.guild_id_a), b = FindGuild(w.guild_id_b);
-			int n = Math.Min(a != null ? a.members.Count : 0, b != null ? b.members.Count : 0);
-			Guild g = side == 1 ? a : b;
-			return g == null ? new List<int>() : g.members.OrderBy(m => m == State.member_id ? 0 : 1).Take(n).ToList();
+			int n = Math.Min(a.members.Count, b.members.Count);
+			w.castles_a = a.members.OrderBy(m => m == State.member_id ? 0 : 1).Take(n).ToList();
+			w.castles_b = b.members.OrderBy(m => m == State.member_id ? 0 : 1).Take(n).ToList();
+			w.status = 1;
+			w.start = Now;
+			w.end = Now.AddHours(Rule("war_hours"));
 		}
+
+		List<int> WarSide(War w, int side) { return side == 1 ? w.castles_a : w.castles_b; }
 
 		int WarStageId(War w, int side, int place) { return w.guild_war_id * 1000 + side * 100 + place; }
 

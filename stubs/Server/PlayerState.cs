@@ -148,6 +148,8 @@ namespace Server
 		public int stars_b;
 		public DateTime start;
 		public DateTime end;
+		// the members whose castles the war has, each side's taken at its start
+		public List<int> castles_a = new List<int>(), castles_b = new List<int>();
 		public List<WarGame> games = new List<WarGame>();
 	}
 

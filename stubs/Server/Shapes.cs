@@ -203,12 +203,25 @@ namespace Server
 				List<object> e = Json.List(pl.ContainsKey("engun") ? pl["engun"] : null);
 				if (e.Count >= 3) s.sentChars.Add(new SentChar { member_id = Json.Int(pl["member_id"]), sender_id = Json.Int(e[0]), char_id = Json.Int(e[1]), level = Json.Int(e[2]) });
 			}
-			// Past wars: over since days_ago, won by the side with more stars.
+			// Past wars: over since days_ago, with the castles they started with and their castle battles ([attacker,
+			// defender, stars, result]); a side's stars are the best of each castle it attacked, and the side with more wins.
 			foreach (object o in Json.List(M["wars"]))
 			{
 				Dictionary<string, object> w = Json.Obj(o);
 				DateTime end = Now.AddDays(-Json.Int(w["days_ago"]));
-				s.wars.Add(new War { guild_war_id = s.nextWarId++, guild_id_a = Json.Int(w["guild_id_a"]), guild_id_b = Json.Int(w["guild_id_b"]), status = 1, stars_a = Json.Int(w["stars_a"]), stars_b = Json.Int(w["stars_b"]), start = end.AddHours(-Rule("war_hours")), end = end });
+				War war = new War { guild_war_id = s.nextWarId++, guild_id_a = Json.Int(w["guild_id_a"]), guild_id_b = Json.Int(w["guild_id_b"]), status = 1, start = end.AddHours(-Rule("war_hours")), end = end,
+					castles_a = Json.List(w["castles_a"]).Select(Json.Int).ToList(), castles_b = Json.List(w["castles_b"]).Select(Json.Int).ToList() };
+				foreach (object g in Json.List(w["games"]))
+				{
+					List<object> x = Json.List(g);
+					int defender = Json.Int(x[1]), side = war.castles_a.Contains(defender) ? 1 : 2;
+					war.games.Add(new WarGame { warstage_game_id = s.nextGameId++, warstage_id = WarStageId(war, side, WarSide(war, side).IndexOf(defender) + 1), attack_member_id = Json.Int(x[0]),
+						defend_member_id = defender, stars = Json.Int(x[2]), result = Json.Int(x[3]), finished = true, at = war.start.AddHours(war.games.Count + 1) });
+				}
+				Func<int, int> stars = side => war.games.Where(g => g.warstage_id / 100 % 10 == side).GroupBy(g => g.warstage_id).Sum(c => c.Max(g => g.stars));
+				war.stars_a = stars(2);
+				war.stars_b = stars(1);
+				s.wars.Add(war);
 			}
 			UpdateWars();
 			foreach (object o in Json.List(M["board"]))
