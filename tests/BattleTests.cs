@@ -240,34 +240,31 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void PartyShortOfStaminaIsRechargedWithCrystalsAndTheStageStarts()
+	public void PartyThatJustPlayedADearStageIsRechargedWithCrystalsToPlayItAgain()
 	{
 		GamePlayer p = Play.Boot();
 		try
 		{
 			Server.PlayerState s = p.server.State;
-			MasterStage(p, "areas", 1001)["usestamina"] = 60L;
-			foreach (uint uid in s.parties[s.defaultParty])
-			{
-				Server.OwnedChar c = s.chars.First(x => x.uniqueID == uid);
-				c.stamina = 0;
-				c.stamAt = Server.GameServer.Now;
-			}
-			Play.Input(p, "MenuMain RefreshUserData");
 			int crystals = s.crystals;
-			OpenStage(p, 1, "1-1");
+			// 2-1 costs more than half of a full party's stamina (seconds of rest): played and left, it cannot be played again at once.
+			OpenStage(p, 2, "2-1");
+			Play.Input(p, "HomeMain ConfirmAndPlay x", "HomeMain GUIAction pause", "DLGGamePause Retreat", "DLGConfirmDeny DoConfirm 2");
+			Assert.Equal("Menu", p.scene);
+			OpenStage(p, 2, "2-1");
 			DLGStaminaCharge charge = p.Find("DLGStaminaCharge").GetComponent<DLGStaminaCharge>();
 			Assert.Equal(crystals.ToString(), charge.crs_hasV.text);
 			Assert.Equal(s.parties[s.defaultParty].Count.ToString(), charge.crs_needV.text);
-			Assert.DoesNotContain(p.server.Requests, r => r.name == "stage_open");
+			Assert.Single(p.server.Requests, r => r.name == "stage_open");
 
 			Play.Input(p, "DLGStaminaCharge Accept x");
 			Server.Req req = p.server.Requests.Single(r => r.name == "party_charge");
 			Assert.Equal(s.defaultParty + 1, req.I("partyindex"));
-			Assert.Equal(1001, req.I("stageID"));
+			Assert.Equal(2001, req.I("stageID"));
 			Assert.Equal(crystals - s.parties[s.defaultParty].Count, s.crystals);
 			// The start is tried again and now goes through.
-			Assert.Equal(1001, p.server.Requests.Single(r => r.name == "stage_open").I("StageID"));
+			Assert.Equal(2001, p.server.Requests.Last(r => r.name == "stage_open").I("StageID"));
+			Assert.Equal(2, p.server.Requests.Count(r => r.name == "stage_open"));
 			Assert.Equal("Game", p.scene);
 		}
 		finally { p.Stop(); }
