@@ -96,21 +96,35 @@ public class AccountTests
 			Assert.Equal(Color.red, lb.Tabs[1].color);
 			Assert.StartsWith("1.", Label(Rows(lb.lbScroll)[0], "name"));
 
+			// The weekly boards rank by the rings won this week (the seed's), not by the rings held; Brina won none.
 			Play.Input(p, "DLGLeaderboard ShowPlayersWeekly");
 			Assert.Equal(200, Sent(p, "get_leaderboard").Last().I("lbtype"));
-			Assert.Equal("Rings", Label(Rows(lb.lbScroll)[0], "scorebg/score_text"));
+			rows = Rows(lb.lbScroll);
+			Assert.Equal(new[] { "1.Aldric", "2.Dara", "3.Veteran", "4.Corvin" }, rows.Select(r => Label(r, "name")));
+			Assert.Equal(new[] { "40", "30", "25", "10" }, rows.Select(r => Label(r, "scorebg/score")));
+			Assert.Equal("Rings", Label(rows[0], "scorebg/score_text"));
 			Assert.False(lb.nextButton.activeSelf);
 
 			Play.Input(p, "DLGLeaderboard ShowGuildsWeekly");
 			Assert.Equal(100, Sent(p, "get_leaderboard").Last().I("lbtype"));
 			Assert.Equal(Color.red, lb.Tabs[3].color);
+			rows = Rows(lb.lbScroll);
+			Assert.Equal(new[] { "1.Iron Wolves", "2.Silver Dawn" }, rows.Select(r => Label(r, "name")));
+			Assert.Equal(new[] { "40", "10" }, rows.Select(r => Label(r, "ringbg/rings")));
 			Assert.True(lb.rewardButton.activeSelf);
 		}
 		finally { p.Stop(); }
 	}
 
+	static string Week(DateTime monday)
+	{
+		return monday.ToString("yyyy-MM-dd") + "~" + monday.AddDays(6).ToString("yyyy-MM-dd");
+	}
+
+	// The weekly info shows this week's rank and last week's with its gift, by the rings won in each week; once seen the
+	// login chain skips it, until the server's clock passes into the next week: then the chain opens it once, a week on.
 	[Fact]
-	public void WeeklyInfoShowsTheWeekAndTheOwnRank()
+	public void WeeklyInfoShowsTheRanksAndOpensOnceANewWeek()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -121,10 +135,28 @@ public class AccountTests
 			Assert.Equal("Most rings won this week", w.playerText.text);
 			DateTime now = Server.GameServer.Now;
 			DateTime monday = now.Date.AddDays(-(((int)now.DayOfWeek + 6) % 7));
-			Assert.Equal(monday.ToString("yyyy-MM-dd") + "~" + monday.AddDays(6).ToString("yyyy-MM-dd"), w.weekRange.text);
-			Assert.Equal((ByRings(p).IndexOf("Veteran") + 1).ToString(), w.selfNow.text);
-			Assert.Equal("N/A", w.selfLast.text);
+			Assert.Equal(Week(monday), w.weekRange.text);
+			Assert.Equal("3", w.selfNow.text);
+			Assert.Equal("2", w.selfLast.text);
+			Assert.Equal("20 crystals", w.lastPlayerGiftDesc.text);
+			Assert.Equal("N/A", w.guildNow.text);
 			Assert.Equal("1", p.server.State.outcome["ranking"]);
+
+			Play.Input(p, "DLGWeeklyStart Close x", "DLGLoginBonus OpenGetPresent", "DLGGetPresent Close x", "DLGRateUs NoRate");
+			Assert.Null(p.Find("DLGWeeklyStart"));
+
+			// A week later the player comes back to the game.
+			Func<DateTime> clock = Server.GameServer.Clock;
+			Server.GameServer.Clock = () => clock().AddDays(7);
+			Play.Input(p, "DataControl OnApplicationPause True", "DLGLoginBonus OpenGetPresent", "DLGGetPresent Close x");
+			w = Open<DLGWeeklyStart>();
+			Assert.Equal(Week(monday.AddDays(7)), w.weekRange.text);
+			Assert.Equal("N/A", w.selfNow.text);
+			Assert.Equal("3", w.selfLast.text);
+			Assert.Equal("20 crystals", w.lastPlayerGiftDesc.text);
+			Play.Input(p, "DLGWeeklyStart Close x", "DataControl OnApplicationPause True");
+			Assert.Null(p.Find("DLGWeeklyStart"));
+			Assert.Equal(2, Sent(p, "weekly_detail").Count);
 		}
 		finally { p.Stop(); }
 	}
@@ -153,6 +185,10 @@ public class AccountTests
 			Assert.Equal(1, r.I("week"));
 			Assert.Equal("Guild", w.type_button_text.text);
 			Assert.Equal("This week", w.date_button_text.text);
+			// Last week's rewards, of last week's dates.
+			DateTime now = Server.GameServer.Now;
+			DateTime monday = now.Date.AddDays(-(((int)now.DayOfWeek + 6) % 7) - 7);
+			Assert.Equal(Week(monday), w.weekRange.text);
 			rows = Rows(w.rewScroll);
 			Assert.Single(rows);
 			Assert.Equal("500 guild points", Label(rows[0], "getbg/getdesc"));
@@ -236,16 +272,15 @@ public class AccountTests
 			Play.Input(p, "MenuMain OpenAnnounce x");
 			DLGAnnounceList list = Open<DLGAnnounceList>();
 			List<Transform> rows = Rows(list.msgScroll);
-			Assert.Single(rows);
-			Assert.Equal("Welcome", Label(rows[0], "title"));
-			Assert.Equal("2024-01-01 00:00:00", Label(rows[0], "date"));
+			Assert.Equal(new[] { "Weekly ranking", "Guild wars", "Welcome" }, rows.Select(r => Label(r, "title")));
+			Assert.Equal("2024-01-01 00:00:00", Label(rows[2], "date"));
 			Assert.Equal("1 / 1", list.ShowRange.text);
-			Assert.Equal(1704067200, PlayerPrefs.GetInt("ANNOUNCE_LAST_STAMP", 0));
+			Assert.Equal(1709510400, PlayerPrefs.GetInt("ANNOUNCE_LAST_STAMP", 0));
 
 			Play.Input(p, "shirase_list_base OnTap 0");
 			DLGAnnounce one = Open<DLGAnnounce>();
-			Assert.Equal(1, one.announce_id);
-			Assert.Equal("1. Welcome", Label(Rows(one.msgScroll)[0], "title"));
+			Assert.Equal(3, one.announce_id);
+			Assert.Equal("1. Weekly ranking", Label(Rows(one.msgScroll)[0], "title"));
 		}
 		finally { p.Stop(); }
 	}

@@ -87,6 +87,7 @@ public class CharTests
 			p.Settle();
 			Assert.Equal("2", p.server.Requests.Single(r => r.name == "gacha").S("race"));
 			Assert.Equal(0, s.ticketdecide);
+			Assert.Equal(50, s.crystals);
 			Assert.Equal(count + 10, s.chars.Count);
 			Assert.All(s.chars.Skip(count), c => Assert.Equal(2, DataMaster.instance.charData.GetCardDataByID(c.cardID).race));
 			UIScreenGachaResult result = Assert.IsType<UIScreenGachaResult>(Screen(p));
@@ -375,6 +376,15 @@ public class CharTests
 			Assert.IsType<UIScreenShopCrystal>(Screen(p));
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "gacha");
 			Assert.Equal(300, s.guild_point);
+			Assert.Equal(200, s.crystals);
+
+			// The race draw costs its crystals besides the decide ticket: the server refuses a client that counts more
+			// crystals than it holds, the game shows the refusal after the draw, and the ticket stays.
+			DataManager.inst.crystals = 300;
+			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 4", "DLGGachaConfirmWithType SetRace 2", "DLGGachaConfirm RequestGacha");
+			Assert.Equal("2", p.server.Requests.Single(r => r.name == "gacha").S("race"));
+			Assert.Equal("Not enough crystals.", Message(p, "DLGConfirm"));
+			Assert.Equal(1, s.ticketdecide);
 			Assert.Equal(200, s.crystals);
 		}
 		finally { p.Stop(); }

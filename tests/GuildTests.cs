@@ -307,6 +307,11 @@ public class GuildTests
 			Assert.Equal(200004, r.I("action_member_id"));
 			Assert.Equal(1, r.I("guild_id"));
 			Assert.Equal("Guild invitation sent.", Message(p));
+
+			// A player in another guild is refused, with a text that says why.
+			In(p, "DLGConfirm Close x", "DLGProfile Close x", "MenuMain OpenProfile 200003", "invite_btn OnTap 0", "DLGConfirmDeny DoConfirm 2");
+			Assert.Equal(200003, Sent(p, "guild_update").I("action_member_id"));
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<CommonPopup>(), c => c.msg_text != null && c.msg_text.text.Replace("\n", " ") == "That player is already in a guild.");
 		}
 		finally { p.Stop(); }
 	}

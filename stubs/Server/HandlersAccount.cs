@@ -341,30 +341,71 @@ namespace Server
 			List<Dictionary<string, object>> guilds = State.guilds.Select(g => G(g)).OrderByDescending(g => Json.Int(g["ringtotal"])).ToList();
 			if (type == 0) ans["leaders"] = leaders.Skip(from).Take(50).Cast<object>().ToList();
 			else if (type == 1) ans["guilds"] = guilds.Skip(from).Take(50).Cast<object>().ToList();
-			else if (type == 100)
-			{
-				foreach (Dictionary<string, object> g in guilds) g["score"] = g["ringtotal"];
-				ans["guildweekly"] = guilds.Skip(from).Take(50).Cast<object>().ToList();
-			}
-			else if (type == 200)
-			{
-				foreach (Dictionary<string, object> p in leaders) p["score"] = p["ring_has"];
-				ans["playerweekly"] = leaders.Skip(from).Take(50).Cast<object>().ToList();
-			}
+			else if (type == 100) ans["guildweekly"] = WeekGuilds(Monday(Now)).Skip(from).Take(50).Cast<object>().ToList();
+			else if (type == 200) ans["playerweekly"] = WeekPlayers(Monday(Now)).Skip(from).Take(50).Cast<object>().ToList();
 			return ans;
 		}
 
+		static DateTime Monday(DateTime t)
+		{
+			return t.Date.AddDays(-(((int)t.DayOfWeek + 6) % 7));
+		}
+
+		// Rings a member won in the week from that Monday: the seed's week_rings (the week before the server's first week,
+		// and the first week up to its start), and the raids won.
+		int WeekRings(int member_id, DateTime monday)
+		{
+			Dictionary<string, object> p = OtherPlayer(member_id);
+			List<int> seed = member_id == State.member_id ? State.weekRings : Json.List(p != null ? p["week_rings"] : null).Select(Json.Int).ToList();
+			int i = (monday - State.firstWeek).Days / 7 + 1;
+			return (i >= 0 && i < seed.Count ? seed[i] : 0)
+				+ State.mpGames.Where(g => g.attack_member_id == member_id && g.result == 1 && g.created >= monday && g.created < monday.AddDays(7)).Sum(g => g.rings);
+		}
+
+		// The weekly boards of that week: those who won rings in it, most first; a guild scores its members' rings.
+		List<Dictionary<string, object>> WeekPlayers(DateTime monday)
+		{
+			List<Dictionary<string, object>> all = Leaders();
+			foreach (Dictionary<string, object> p in all) p["score"] = WeekRings(Json.Int(p["member_id"]), monday);
+			return all.Where(p => Json.Int(p["score"]) > 0).OrderByDescending(p => Json.Int(p["score"])).ToList();
+		}
+
+		List<Dictionary<string, object>> WeekGuilds(DateTime monday)
+		{
+			List<Dictionary<string, object>> all = new List<Dictionary<string, object>>();
+			foreach (Guild g in State.guilds)
+			{
+				Dictionary<string, object> d = G(g);
+				d["score"] = g.members.Sum(m => WeekRings(m, monday));
+				all.Add(d);
+			}
+			return all.Where(g => Json.Int(g["score"]) > 0).OrderByDescending(g => Json.Int(g["score"])).ToList();
+		}
+
+		// The row of the reward table ("person" or "guild") that a rank reaches, or null.
+		Dictionary<string, object> RewardFor(string key, int rank)
+		{
+			return Json.List(Json.Obj(Json.Obj(M["weekly"])["rewards"])[key]).Select(Json.Obj).FirstOrDefault(x => Json.Int(x["rankt"]) <= rank && rank <= Json.Int(x["rankb"]));
+		}
+
+		// This week's and last week's ranks (0 for none) and last week's gifts; seeing them answers the popup for the week.
 		Dictionary<string, object> WeeklyDetail(Req r)
 		{
 			Dictionary<string, object> w = (Dictionary<string, object>)Json.Copy(M["weekly"]);
-			DateTime monday = Now.Date.AddDays(-(((int)Now.DayOfWeek + 6) % 7));
+			DateTime monday = Monday(Now), last = monday.AddDays(-7);
 			w["weekfrom"] = monday.ToString("yyyy-MM-dd");
 			w["weekto"] = monday.AddDays(6).ToString("yyyy-MM-dd");
-			w["nowSelfRank"] = Leaders().FindIndex(p => Json.Int(p["member_id"]) == State.member_id) + 1;
-			Guild own = FindGuild(State.guild_id);
-			w["nowGuildRank"] = own == null ? 0 : State.guilds.OrderByDescending(g => g.members.Sum(m => MemberRings(m))).ToList().IndexOf(own) + 1;
-			w["lastSelfRank"] = 0;
-			w["lastGuildRank"] = 0;
+			w["nowSelfRank"] = WeekPlayers(monday).FindIndex(p => Json.Int(p["member_id"]) == State.member_id) + 1;
+			w["nowGuildRank"] = WeekGuilds(monday).FindIndex(g => Json.Int(g["guild_id"]) == State.guild_id) + 1;
+			int self = WeekPlayers(last).FindIndex(p => Json.Int(p["member_id"]) == State.member_id) + 1;
+			int guild = WeekGuilds(last).FindIndex(g => Json.Int(g["guild_id"]) == State.guild_id) + 1;
+			Dictionary<string, object> pg = RewardFor("person", self), gg = RewardFor("guild", guild);
+			w["lastSelfRank"] = self;
+			w["lastGuildRank"] = guild;
+			w["lastPlayerGift"] = pg != null ? pg["image"] : "";
+			w["lastPlayerGiftDesc"] = pg != null ? pg["desc"] : "";
+			w["lastGuildGift"] = gg != null ? gg["image"] : "";
+			w["lastGuildGiftDesc"] = gg != null ? gg["desc"] : "";
 			w.Remove("rewards");
 			State.outcome["ranking"] = "1";
 			w["user"] = U();
@@ -375,6 +416,13 @@ namespace Server
 		Dictionary<string, object> WeeklyReward(Req r)
 		{
 			Dictionary<string, object> ans = WeeklyDetail(r);
+			// week 1 is last week
+			if (r.I("week") == 1)
+			{
+				DateTime last = Monday(Now).AddDays(-7);
+				ans["weekfrom"] = last.ToString("yyyy-MM-dd");
+				ans["weekto"] = last.AddDays(6).ToString("yyyy-MM-dd");
+			}
 			Dictionary<string, object> rewards = Json.Obj(Json.Obj(M["weekly"])["rewards"]);
 			string key = r.I("lbtype") == 200 ? "guild" : "person";
 			List<object> list = new List<object>();

@@ -57,8 +57,8 @@ namespace Server
 		}
 
 		// ty 1 is the crystal gacha, any other the normal one. A single ticket draw uses a 5-star ticket before a
-		// 6-star one; a draw with a race uses a decide ticket and draws only that race. Draws past the box go
-		// to the present box.
+		// 6-star one; a draw with a race uses a decide ticket besides its price and draws only that race. Draws past
+		// the box go to the present box.
 		Dictionary<string, object> Gacha(Req r)
 		{
 			Dictionary<string, object> tables = Json.Obj(M["gacha"]);
@@ -74,7 +74,6 @@ namespace Server
 					int race = r.I("race");
 					table = Json.List(tables["crystal"]).Where(o => CardInt(Json.Int(Json.List(o)[0]), "race") == race).ToList();
 					if (table.Count == 0) fail = Error(Text("gacha_empty"));
-					else State.ticketdecide--;
 				}
 			}
 			else if (payment == "ticket")
@@ -84,18 +83,19 @@ namespace Server
 				else if (State.ticket6star > 0) { State.ticket6star--; table = Json.List(tables["ticket6"]); }
 				else fail = Error(Text("no_ticket"));
 			}
-			else if (payment == "guild_point")
+			if (fail == null && payment == "guild_point")
 			{
 				int cost = Rule("gacha_point") * n;
 				if (State.guild_point < cost) fail = Error(Text("no_points"));
 				else State.guild_point -= cost;
 			}
-			else
+			else if (fail == null && payment != "ticket")
 			{
 				int cost = Rule("gacha_crystal") * n;
 				if (State.crystals < cost) fail = Error(Text("no_crystals"));
 				else State.crystals -= cost;
 			}
+			if (fail == null && r.S("race").Length > 0) State.ticketdecide--;
 			if (fail != null)
 			{
 				fail["user"] = U();

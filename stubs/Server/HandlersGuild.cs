@@ -79,7 +79,8 @@ namespace Server
 				break;
 			case "invite":
 				if (own == null || RankIn(own, State.member_id) < 2) return AE(Text("guild_rank"));
-				if (OtherPlayer(target) == null || GuildOf(target) != null) return AE(Text("player_unknown"));
+				if (OtherPlayer(target) == null) return AE(Text("player_unknown"));
+				if (GuildOf(target) != null) return AE(Text("player_in_guild"));
 				break;
 			case "kick":
 				if (own == null || !own.members.Contains(target) || target == State.member_id) return AE(Text("player_unknown"));

@@ -194,6 +194,11 @@ namespace Server
 		public string transfer_code = "";
 		public string transfer_until = "";
 		public Dictionary<string, string> outcome = new Dictionary<string, string>();
+		// rings won the week before the server's first week and in the first week before it started (seeded)
+		public List<int> weekRings = new List<int>();
+		// the Monday of the server's first week, and of the week the weekly ranking popup was last asked for
+		public DateTime firstWeek;
+		public DateTime rankingWeek;
 
 		public uint nextUid = 1;
 		public List<OwnedChar> chars = new List<OwnedChar>();

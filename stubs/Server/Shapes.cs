@@ -155,6 +155,8 @@ namespace Server
 			s.ticket6star = Json.Int(st["ticket6star"]);
 			s.ticketdecide = Json.Int(st["ticketdecide"]);
 			foreach (KeyValuePair<string, object> kv in Json.Obj(st["outcome"])) s.outcome[kv.Key] = Json.Str(kv.Value);
+			s.weekRings = Json.List(st["week_rings"]).Select(Json.Int).ToList();
+			s.firstWeek = s.rankingWeek = Monday(Now);
 
 			foreach (object o in Json.List(st["chars"]))
 			{
@@ -381,6 +383,12 @@ namespace Server
 		// The popups the menu opens ("0" opens one): the daily bonus until today's is taken, and the others as set.
 		Dictionary<string, object> Outcome()
 		{
+			// A new week on the server's clock opens the weekly ranking popup again, once.
+			if (Monday(Now) > State.rankingWeek)
+			{
+				State.rankingWeek = Monday(Now);
+				State.outcome["ranking"] = "0";
+			}
 			Dictionary<string, object> o = State.outcome.ToDictionary(kv => kv.Key, kv => (object)kv.Value);
 			o["daily"] = State.dailyTaken.Contains(Stamp(Now.Date) / 86400) ? "1" : "0";
 			return o;
