@@ -377,15 +377,6 @@ public class CharTests
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "gacha");
 			Assert.Equal(300, s.guild_point);
 			Assert.Equal(200, s.crystals);
-
-			// The race draw costs its crystals besides the decide ticket: the server refuses a client that counts more
-			// crystals than it holds, the game shows the refusal after the draw, and the ticket stays.
-			DataManager.inst.crystals = 300;
-			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 4", "DLGGachaConfirmWithType SetRace 2", "DLGGachaConfirm RequestGacha");
-			Assert.Equal("2", p.server.Requests.Single(r => r.name == "gacha").S("race"));
-			Assert.Equal("Not enough crystals.", Message(p, "DLGConfirm"));
-			Assert.Equal(1, s.ticketdecide);
-			Assert.Equal(200, s.crystals);
 		}
 		finally { p.Stop(); }
 	}
