@@ -224,8 +224,8 @@ public class xUIBase : MonoBehaviour
 		float d = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position);
 		if (lastPinchDist >= 0f && d != lastPinchDist) {
 			PinchInfo pi = new PinchInfo();
-			// Positive when the fingers close.
-			pi.magnitude = (lastPinchDist - d) / Mathf.Max(1f, Screen.height);
+			// In pixels, positive when the fingers close.
+			pi.magnitude = lastPinchDist - d;
 			OnPinch(pi);
 		}
 		lastPinchDist = d;

@@ -218,6 +218,8 @@ namespace Player
 		//   <object> <method> [<argument>]   SendMessage to that object (a button's tap, a plug-in's message)
 		//   tap <object>                     finger down on the object for one frame, then up
 		//   drag <object> <x> <y> <z>        finger down on the object, moved over ten frames to that world point, lifted
+		//   pinch <pixels>                   two fingers down on the screen, moved that far apart (together when negative)
+		//                                    over ten frames, lifted
 		//   type <text>                      types into the open on-screen keyboard and closes it
 		//   wait <frames>                    runs that many frames
 		// Returns false when the line could not be delivered (the reason is printed).
@@ -245,6 +247,7 @@ namespace Player
 				return false;
 			}
 			if (verb == "tap") return Tap(parts[1]);
+			if (verb == "pinch") return Pinch(float.Parse(parts[1], CultureInfo.InvariantCulture));
 			if (verb == "drag")
 			{
 				string[] p = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -321,6 +324,20 @@ namespace Player
 				EngineLoop.Step();
 			}
 			EngineLoop.FingerUp();
+			EngineLoop.Step();
+			return true;
+		}
+
+		public bool Pinch(float pixels)
+		{
+			EngineLoop.PinchDown();
+			EngineLoop.Step();
+			for (int i = 1; i <= 10; i++)
+			{
+				EngineLoop.PinchMove(pixels / 10f);
+				EngineLoop.Step();
+			}
+			EngineLoop.PinchUp();
 			EngineLoop.Step();
 			return true;
 		}

@@ -193,6 +193,23 @@ namespace UnityEngine
 			Input.FingerUp();
 		}
 
+		// Two fingers on the screen for a pinch; the second is moved that many pixels away from the first (toward it when
+		// negative); both are lifted.
+		public static void PinchDown()
+		{
+			Input.PinchDown();
+		}
+
+		public static void PinchMove(float by)
+		{
+			Input.PinchMove(by);
+		}
+
+		public static void PinchUp()
+		{
+			Input.PinchUp();
+		}
+
 		// Types into the open on-screen keyboard and closes it; false when none is open.
 		public static bool TypeText(string text)
 		{

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Input: one finger, put down, moved and lifted only by the player's input lines.
-// The mouse mirrors the finger, as Unity does on a touch screen.
+// Stand-in for UnityEngine.Input: one finger, put down, moved and lifted only by the player's input lines, or two for
+// a pinch. The mouse mirrors the one finger, as Unity does on a touch screen.
 namespace UnityEngine
 {
 	public enum TouchPhase
@@ -38,6 +38,12 @@ namespace UnityEngine
 		internal static Vector3 worldPoint;
 		internal static GameObject target;
 
+		// A pinch: two fingers on the screen, on nothing of the world (raycasts hit nothing): the first a quarter of
+		// the width in, the second gap pixels to its right (half the width at first).
+		static bool pinchOn;
+		static TouchPhase pinchPhase;
+		static float gap, gapDelta;
+
 		internal static bool down
 		{
 			get { return fingerOn; }
@@ -46,6 +52,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			fingerOn = false;
+			pinchOn = false;
 			target = null;
 		}
 
@@ -75,9 +82,38 @@ namespace UnityEngine
 			delta = Vector2.zero;
 		}
 
+		internal static void PinchDown()
+		{
+			pinchOn = true;
+			pinchPhase = TouchPhase.Began;
+			gap = Screen.width / 2f;
+			gapDelta = 0f;
+		}
+
+		internal static void PinchMove(float by)
+		{
+			if (!pinchOn) return;
+			pinchPhase = TouchPhase.Moved;
+			gap += by;
+			gapDelta = by;
+		}
+
+		internal static void PinchUp()
+		{
+			if (!pinchOn) return;
+			pinchPhase = TouchPhase.Ended;
+			gapDelta = 0f;
+		}
+
 		// After each frame: a begun or moved finger rests, a lifted one is gone.
 		internal static void EndFrame()
 		{
+			if (pinchOn)
+			{
+				pinchOn = pinchPhase != TouchPhase.Ended;
+				pinchPhase = TouchPhase.Stationary;
+				gapDelta = 0f;
+			}
 			if (!fingerOn) return;
 			if (phase == TouchPhase.Ended)
 			{
@@ -101,12 +137,22 @@ namespace UnityEngine
 
 		public static int touchCount
 		{
-			get { return fingerOn ? 1 : 0; }
+			get { return pinchOn ? 2 : fingerOn ? 1 : 0; }
 		}
 
 		public static Touch GetTouch(int index)
 		{
 			Touch t = new Touch();
+			if (pinchOn && (index == 0 || index == 1))
+			{
+				t.fingerId = index;
+				t.position = new Vector2(Screen.width / 4f + index * gap, Screen.height / 2f);
+				t.deltaPosition = new Vector2(index * gapDelta, 0f);
+				t.deltaTime = Time.deltaTime;
+				t.tapCount = 1;
+				t.phase = index == 0 && pinchPhase == TouchPhase.Moved ? TouchPhase.Stationary : pinchPhase;
+				return t;
+			}
 			if (!fingerOn || index != 0) return t;
 			t.fingerId = 0;
 			t.position = ScreenPoint();
