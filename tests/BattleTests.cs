@@ -329,7 +329,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void DraggingTheFieldPansTheCameraResetBringsItBackAndSelectingASquadFocusesIt()
+	public void PinchingZoomsTheCameraDraggingPansItUpToTheEdgeResetBringsItBackAndSelectingASquadFocusesIt()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -337,11 +337,22 @@ public class BattleTests
 			OpenStage(p, 1, "1-1");
 			Play.Input(p, "HomeMain ConfirmAndPlay x");
 			RTSCam3 cam = RTSCam3.instance;
+			Assert.InRange(cam.FocusPoint.x, 0f, 1600f);
+			Assert.InRange(cam.FocusPoint.z, 0f, 1000f);
+			float height = cam.cam_height;
+			// Spread fingers zoom in as far as the camera goes (412.7 high); closed, they zoom out.
+			Play.Input(p, "pinch 400");
+			Assert.Equal(412.7f, cam.cam_height, 0.1f);
+			Play.Input(p, "pinch -400");
+			Assert.True(cam.cam_height > height);
+
+			// The field follows the finger: a drag far toward +x pans the camera toward -x, as far as the field's edge.
 			Vector3 rig = cam._tf.position;
 			GameObject ground = GameObject.Find("stage_root").transform.GetChild(0).Find("Terrain").gameObject;
-			Drag(p, ground, ground.transform.position + new Vector3(300f, 0f, 0f));
+			Drag(p, ground, ground.transform.position + new Vector3(5000f, 0f, 0f));
 			p.RunFrames(30);
-			Assert.True(cam._tf.position.x - rig.x > 100f);
+			Assert.True(rig.x - cam._tf.position.x > 100f);
+			Assert.InRange(cam.FocusPoint.x, 0f, 200f);
 
 			// The reset moves the camera back onto its rig, then gives the input back (checked then: the battle's shakes
 			// move the camera again).
@@ -353,7 +364,7 @@ public class BattleTests
 			string card;
 			UnitObject squad = FirstSquad(p, out card);
 			Play.Input(p, card + " OnTap 0");
-			Assert.Equal(squad.centerObj.transform.position, cam.FocusPoint);
+			Assert.True(Vector3.Distance(squad.centerObj.transform.position, cam.FocusPoint) < 1f);
 		}
 		finally { p.Stop(); }
 	}

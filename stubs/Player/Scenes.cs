@@ -88,6 +88,7 @@ namespace Player
 		{
 			GameObject go = Root(main, main);
 			Camera3D("RTSCam3");
+			BattleCamera(GameObject.Find("/CameraRig/Main Camera"));
 			Ground(15);
 			// The camera reports zoom to, and asks drag state of, the scene's main.
 			Set(GameObject.Find("/CameraRig/Main Camera"), "RTSCam3", "reciever", Script(go, main));
@@ -98,6 +99,29 @@ namespace Player
 			GameObject bgm = Root("BGM", "soundbgm");
 			bgm.AddComponent<AudioSource>();
 			return go;
+		}
+
+		// RTSCam3's inspector values, as its code implies: the camera sits on the rig (the reset slides it there) and
+		// looks down the field's z (yaw 180, as the reset and the zoom set it). Mode 1 at pitch 50 and height 596.55
+		// spans the heights of its pan speed (412.7-1515.804) over its zoom range (-1500..300, 0.8 of it along the
+		// view) and faces (524.4, 0, 614.7), the start that SetFocusUnitPos moves from; mode 0 (pitch 45, zoom
+		// -5000..5000) starts at the middle of its heights and faces the field's middle. Pans keep the focus on the
+		// field (1600 x 1000 from the origin).
+		static void BattleCamera(GameObject cam)
+		{
+			cam.transform.localPosition = Vector3.zero;
+			Set(cam, "RTSCam3", "gameStartEuler", new Vector3(50f, 180f, 0f));
+			Set(cam, "RTSCam3", "gameStartPosition", new Vector3(524.4f, 596.55f, 614.7f + 596.55f / Mathf.Tan(50f * Mathf.Deg2Rad)));
+			Set(cam, "RTSCam3", "preStartEuler", new Vector3(45f, 180f, 0f));
+			Set(cam, "RTSCam3", "preStartPosition", new Vector3(800f, 3898.46f, 500f + 3898.46f));
+			Set(cam, "RTSCam3", "preZoomThreshLow", -5000f);
+			foreach (string pre in new[] { "", "PRE_" })
+			{
+				Set(cam, "RTSCam3", pre + "CAM_MINX", 0f);
+				Set(cam, "RTSCam3", pre + "CAM_MAXX", 1600f);
+				Set(cam, "RTSCam3", pre + "CAM_MINY", 0f);
+				Set(cam, "RTSCam3", pre + "CAM_MAXY", 1000f);
+			}
 		}
 
 		// The root that CommonPopup puts every popup under.

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Physics: a raycast hits only what lies under the player's finger.
 // With the finger on an object of an asked layer, the ray hits that object; else it hits, at the world point under
-// the finger, the collider of an asked layer that covers that point, or nothing.
+// the finger, the collider of an asked layer that covers that point, or nothing. A camera's view axis hits,
+// where it meets the ground (height 0), the collider of an asked layer there.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -37,16 +38,27 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = new RaycastHit();
-			if (!Input.down) return false;
-			Vector3 p = Input.worldPoint;
 			Vector3 dir = direction.normalized;
+			Vector3 p = Input.worldPoint;
 			Vector3 v = p - origin;
 			float along = Vector3.Dot(v, dir);
-			// Only a ray through the finger's point hits, or any ray from the main camera (a ray through the touch).
+			// A ray through the finger's point hits, or any ray from the main camera (a ray through the touch) but a
+			// camera's view axis, which hits the ground (height 0) in the middle of the view of a camera above it.
 			float off = (v - dir * along).magnitude;
-			bool through = along >= 0f && along <= maxDistance && off <= 0.5f + along * 0.02f;
+			bool through = Input.down && along >= 0f && along <= maxDistance && off <= 0.5f + along * 0.02f;
+			bool axis = !through && dir.y < 0f && origin.y > 0f && ViewAxis(origin, dir);
 			Camera cam = Camera.main;
-			if (!through && cam != null && (origin - cam.transform.position).magnitude < 5f) through = true;
+			if (!through && !axis && Input.down && cam != null && (origin - cam.transform.position).magnitude < 5f) through = true;
+			if (axis)
+			{
+				p = origin - dir * (origin.y / dir.y);
+				Collider ground = ColliderAt(p, layerMask);
+				if (ground == null || (p - origin).magnitude > maxDistance) return false;
+				hitInfo.point = p;
+				hitInfo.distance = (p - origin).magnitude;
+				hitInfo.collider = ground;
+				return true;
+			}
 			if (!through) return false;
 			hitInfo.point = p;
 			hitInfo.distance = along;
@@ -65,6 +77,14 @@ namespace UnityEngine
 				return false;
 			}
 			return true;
+		}
+
+		// Whether the ray runs from a camera along its view.
+		static bool ViewAxis(Vector3 origin, Vector3 dir)
+		{
+			foreach (Camera c in Object.FindObjectsOfType<Camera>())
+				if ((origin - c.transform.position).magnitude < 5f && Vector3.Angle(dir, c.transform.forward) < 0.01f) return true;
+			return false;
 		}
 
 		// The enabled collider on an asked layer whose box holds the point (seen from above), nearest first.
