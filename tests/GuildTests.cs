@@ -8,14 +8,13 @@ using Xunit;
 // Jobs J43–J63: the guild screen, search, joining, making and running a guild, the guild board and guild war.
 public class GuildTests
 {
-	// Once in a guild the board polls the server every 3 s (and the guild screen every 5 s without one), so the wait
-	// for quiet is shorter than Play.Input's.
+	// Play.Input, each line delivered.
 	static void In(GamePlayer p, params string[] lines)
 	{
 		foreach (string line in lines)
 		{
 			Assert.True(p.Send(line), line);
-			p.Settle(120);
+			p.Settle();
 		}
 	}
 
@@ -190,7 +189,7 @@ public class GuildTests
 				"DLGGuildMake CupAdd x", "DLGGuildMake SelectSymbol");
 			// A tap on the fifth symbol of the list.
 			Play.Get<DLGSymbolList>(p).symScroll.canvas.transform.GetChild(4).GetComponent<xUIButton>().OnTap(0);
-			p.Settle(120);
+			p.Settle();
 			In(p, "DLGGuildMake Make");
 			Server.Req r = Sent(p, "guild_update");
 			Assert.Equal("make", r.S("action"));
@@ -562,19 +561,19 @@ public class GuildTests
 			Assert.True(p.RunUntil(() => HomeMain.home.game_state == GAME_STATE.PLAY, 6000));
 			In(p, "HomeMain GUIAction pause", "DLGGamePause Retreat", "DLGConfirmDeny DoConfirm 2");
 			Assert.True(p.RunUntil(() => p.scene == "Menu", 6000));
-			p.Settle(120);
+			p.Settle();
 			Server.Req result = Sent(p, "war_result");
 			Assert.Equal(game.warstage_game_id, result.I("war_game_id"));
 			Assert.True(game.finished);
 			Assert.Equal(0, game.stars);
 
-			// The event log shows the attack as made the seconds ago since it opened.
+			// The event log shows how long ago the attack was made, as of its opening (the line's 5 s settle before now).
 			In(p, "MenuMain GUIAction t9", "wait 600", "UIScreenGuildWar Events");
 			Assert.Equal(w.guild_war_id, Sent(p, "get_gwar_events").I("guild_war_id"));
 			Assert.NotNull(Play.Get<DLGGuildWarEvents>(p));
 			Assert.Contains("Veteran", Texts("name"));
 			double ago = (Server.GameServer.Now - game.at).TotalSeconds;
-			Assert.InRange(TimeSpan.Parse(Texts("date").Single().Replace(" ago", "")).TotalSeconds, ago - 5, ago);
+			Assert.InRange(TimeSpan.Parse(Texts("date").Single().Replace(" ago", "")).TotalSeconds, ago - 10, ago);
 		}
 		finally { p.Stop(); }
 	}

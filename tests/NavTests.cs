@@ -448,13 +448,8 @@ public class NavTests
 			Assert.NotNull(Message("Join a guild to request reinforcements."));
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "guild_keijiban");
 			Play.Input(p, "DLGConfirm Close 1");
-			// The guild board polls the server once the guild screen knows the guild: the steps wait for shorter quiet.
-			foreach (string line in new[] { "MenuMain GUIAction t6", "MenuMain OpenMPHistory x", "DLGMultiPlayerHistory ShowInbox",
-				"accept_button OnTap 0", "DLGMultiPlayerHistory Close x", "MenuMain GUIAction t1", "tap block100" })
-			{
-				Assert.True(p.Send(line), line);
-				p.Settle(120);
-			}
+			Play.Input(p, "MenuMain GUIAction t6", "MenuMain OpenMPHistory x", "DLGMultiPlayerHistory ShowInbox",
+				"accept_button OnTap 0", "DLGMultiPlayerHistory Close x", "MenuMain GUIAction t1", "tap block100");
 			p.Send("kuni_engun OnTap 0");
 			Assert.True(p.RunUntil(() => s.board.Any(m => m.mtype == 1 && m.member_id == s.member_id), 600));
 

@@ -1,6 +1,5 @@
 // The stand-in for the Unity player: starts the server stand-in, loads the scenes, runs frames and delivers input.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -27,6 +26,7 @@ namespace Player
 		FieldInfo dcInst;
 		FieldInfo dcQueue;
 		FieldInfo dcState;
+		FieldInfo dcRequest;
 
 		// A player with its own data folder (a fresh one in the temp folder when none is given) and its own server.
 		public GamePlayer(string dataFolder = null, bool newPlayer = true)
@@ -78,6 +78,7 @@ namespace Player
 				dcInst = dc.GetField("inst", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 				dcQueue = dc.GetField("requestQueue", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 				dcState = dc.GetField("rState", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				dcRequest = dc.GetField("request", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			}
 
 			EngineLoop.sceneLoader = name =>
@@ -157,15 +158,21 @@ namespace Player
 		// No request queued or under way and no scene load waiting.
 		public bool idle
 		{
-			get
-			{
-				if (EngineLoop.levelPending) return false;
-				object dc = dcInst == null ? null : dcInst.GetValue(null);
-				if (dc == null || !(UnityEngine.Object)dc) return true;
-				ICollection q = dcQueue.GetValue(dc) as ICollection;
-				if (q != null && q.Count > 0) return false;
-				return dcState.GetValue(dc).ToString() == "WAIT";
-			}
+			get { return Idle(true); }
+		}
+
+		// As idle, but with quietToo false a quiet request (one that opens no loading dialog: the game's background polls
+		// of the board, the guild, the war and the multiplayer battle) does not count.
+		bool Idle(bool quietToo)
+		{
+			if (EngineLoop.levelPending) return false;
+			object dc = dcInst == null ? null : dcInst.GetValue(null);
+			if (dc == null || !(UnityEngine.Object)dc) return true;
+			foreach (RequestQueueObject r in (List<RequestQueueObject>)dcQueue.GetValue(dc))
+				if (quietToo || !r._request.isQuiet) return false;
+			if (dcState.GetValue(dc).ToString() == "WAIT") return true;
+			DataRequest under = (DataRequest)dcRequest.GetValue(dc);
+			return !quietToo && under != null && under.isQuiet;
 		}
 
 		// Runs until the request queue is empty.
@@ -175,14 +182,15 @@ namespace Player
 		}
 
 		// Runs until the game has been idle for some frames (5 s of game time by default: the splash, fades and timers
-		// that lead to the next request have run out). The wait before each input line and at the end of input.
+		// that lead to the next request have run out), the game's background polls not counted, and is idle. The wait
+		// before each input line and at the end of input.
 		public bool Settle(int idleFrames = 300, int maxFrames = 20000)
 		{
 			int quiet = 0;
 			for (int i = 0; i < maxFrames; i++)
 			{
-				quiet = idle ? quiet + 1 : 0;
-				if (quiet > idleFrames) return true;
+				quiet = Idle(false) ? quiet + 1 : 0;
+				if (quiet > idleFrames && idle) return true;
 				EngineLoop.Step();
 			}
 			return false;
@@ -266,8 +274,23 @@ namespace Player
 				return false;
 			}
 			string method = parts[1];
-			if (parts.Length < 3) go.SendMessage(method);
-			else go.SendMessage(method, Argument(go, method, parts[2]));
+			if (parts.Length < 3)
+			{
+				go.SendMessage(method);
+				return true;
+			}
+			object arg;
+			try
+			{
+				arg = Argument(go, method, parts[2]);
+			}
+			catch (Exception)
+			{
+				// As Unity logs a message call that it cannot make.
+				Console.WriteLine("input: " + verb + " " + method + " cannot take " + parts[2]);
+				return false;
+			}
+			go.SendMessage(method, arg);
 			return true;
 		}
 
