@@ -68,7 +68,7 @@ public class CharTests
 	}
 
 	// J18: ten draws for crystals with the decide ticket, the race picked (Elf), go through the ten-draw animation to the
-	// result list.
+	// result list; with the crystals spent, another ten draws offer the crystal shop.
 	[Fact]
 	public void GachaTenCrystalDrawsShowTheResultList()
 	{
@@ -76,8 +76,6 @@ public class CharTests
 		try
 		{
 			Server.PlayerState s = p.server.State;
-			s.crystals = 300;
-			DataManager.inst.crystals = 300;
 			int count = s.chars.Count;
 			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 4", "DLGGachaConfirmWithType SetRace 2");
 			Assert.Equal("250 " + LocalStrings.getText("INDIVIDUAL"), Label(p, "DLGGachaConfirm", "price"));
@@ -87,11 +85,16 @@ public class CharTests
 			p.Settle();
 			Assert.Equal("2", p.server.Requests.Single(r => r.name == "gacha").S("race"));
 			Assert.Equal(0, s.ticketdecide);
-			Assert.Equal(50, s.crystals);
+			Assert.Equal(0, s.crystals);
 			Assert.Equal(count + 10, s.chars.Count);
 			Assert.All(s.chars.Skip(count), c => Assert.Equal(2, DataMaster.instance.charData.GetCardDataByID(c.cardID).race));
 			UIScreenGachaResult result = Assert.IsType<UIScreenGachaResult>(Screen(p));
 			Assert.Equal(10, result.gachaList.cards.Count);
+			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 4");
+			Assert.Equal(Words(LocalStrings.getText("NOT_ENOUGH_CRYSTAL_GO_SHOP")), Words(Message(p, "DLGConfirmDeny")));
+			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
+			Assert.IsType<UIScreenShopCrystal>(Screen(p));
+			Assert.Single(p.server.Requests, r => r.name == "gacha");
 		}
 		finally { p.Stop(); }
 	}
@@ -358,10 +361,9 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// Rules of the gacha: 100 points or 25 crystals a draw; short of points the game says so and asks nothing,
-	// short of crystals it offers the crystal shop.
+	// Rules of the gacha: 100 points a draw; short of points the game says so and asks nothing (short of crystals: J18).
 	[Fact]
-	public void GachaShortOfPointsOrCrystalsGetsTheGamesMessage()
+	public void GachaShortOfPointsGetsTheGamesMessage()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -370,13 +372,8 @@ public class CharTests
 			Play.Input(p, "MenuMain GUIAction t4", "UIScreenGacha OpenGachaConfirm 2");
 			Assert.Equal(Words(LocalStrings.getText("GUILD_POINT_MISS")), Words(Message(p, "DLGConfirm")));
 			Assert.Null(p.Find("DLGGachaConfirm"));
-			Play.Input(p, "DLGConfirm Close 1", "UIScreenGacha OpenGachaConfirm 4");
-			Assert.Equal(Words(LocalStrings.getText("NOT_ENOUGH_CRYSTAL_GO_SHOP")), Words(Message(p, "DLGConfirmDeny")));
-			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
-			Assert.IsType<UIScreenShopCrystal>(Screen(p));
 			Assert.DoesNotContain(p.server.Requests, r => r.name == "gacha");
 			Assert.Equal(300, s.guild_point);
-			Assert.Equal(200, s.crystals);
 		}
 		finally { p.Stop(); }
 	}
@@ -395,7 +392,7 @@ public class CharTests
 			Assert.Equal("ticket", p.server.Requests.Last(r => r.name == "gacha").S("payment"));
 			Assert.Equal(0, s.ticket5star);
 			Assert.Equal(0, DataManager.inst.ticket5star);
-			Assert.Equal(200, s.crystals);
+			Assert.Equal(250, s.crystals);
 			Assert.Equal(161, s.chars.Last().cardID);
 		}
 		finally { p.Stop(); }
