@@ -21,10 +21,12 @@ public class xUISlider : xUITouchable
 
 	bool held;
 
+	// A new range starts free of the previous limit.
 	public void ResetMinMax(float min, float max)
 	{
 		minValue = min;
 		maxValue = max;
+		limit = float.MaxValue;
 		SetValue(value, false);
 	}
 

@@ -118,6 +118,11 @@ public class DefenseTests
 			Play.Input(p, "DefenseMain SetMode route", "drag UnitObj0 1000 0 800",
 				"drag speed_slider " + (sp.x - 50) + " " + sp.y + " " + sp.z, "drag delay_slider " + (dp.x + 50) + " " + dp.y + " " + dp.z);
 			UnitObject squad = Squads()[0];
+			// Another squad with a lower top speed selected, then this one again: it keeps its own speed.
+			float set = squad.goPathSpeed;
+			Assert.True(set > Squads()[1].originalSpeed);
+			Play.Input(p, "tap UnitObj1", "tap UnitObj0");
+			Assert.Equal(set, squad.goPathSpeed);
 			string path = squad.DragPathToString();
 			Assert.EndsWith("1000:0:800", path);
 			Assert.NotEqual(10, (int)squad.goPathSpeed);
