@@ -389,6 +389,17 @@ public class NavTests
 			Assert.Equal(coins + 120, p.server.State.coins);
 			Assert.Equal(coins + 120, (int)DataManager.inst.coins);
 			Assert.Null(Plot(4).build);
+
+			// The gold mine is paid in lumber; its refund is gold too, as the message says. The first tap collects its stock.
+			Play.Input(p, "tap block2");
+			coins = p.server.State.coins;
+			int lumber = p.server.State.lumber;
+			Play.Input(p, "tap block2", "kuni_ex OnTap 0");
+			Assert.NotNull(Message("Remove this building? You get 100 gold back."));
+			Play.Input(p, "DLGConfirmDeny DoConfirm 2");
+			Assert.Null(Built(p, 2));
+			Assert.Equal(coins + 100, p.server.State.coins);
+			Assert.Equal(lumber, p.server.State.lumber);
 		}
 		finally { p.Stop(); }
 	}

@@ -137,14 +137,15 @@ namespace Server
 			return AE();
 		}
 
-		// Pulls a building down for a tenth of its level's cost; the castle stays.
+		// Pulls a building down for a tenth of its level's cost, in gold whatever it was paid in (as the game's message
+		// says); the castle stays.
 		Dictionary<string, object> BuildSalvage(Req r)
 		{
 			OwnedBuilding ob = FindBuilding(r);
 			if (ob == null) return AE(Text("build_unknown"));
 			Dictionary<string, object> b = Build(ob.build_id);
 			if (Json.Int(b["att_type4"]) == 81) return AE(Text("castle_stays"));
-			Refund(b, (int)BuildAt(b, "payment", ob.level) / 10);
+			AddCoins((int)BuildAt(b, "payment", ob.level) / 10);
 			State.buildings.Remove(ob);
 			State.towerPlaces.RemoveAll(t => t.member_build_id == ob.member_build_id);
 			return AE();
