@@ -139,6 +139,8 @@ public class AccountTests
 			Assert.Equal("3", w.selfNow.text);
 			Assert.Equal("2", w.selfLast.text);
 			Assert.Equal("20 crystals", w.lastPlayerGiftDesc.text);
+			// The gift's picture came from the server: its icon is shown.
+			Assert.True(w.lastPlayerGift.gameObject.activeSelf);
 			Assert.Equal("N/A", w.guildNow.text);
 			Assert.Equal("1", p.server.State.outcome["ranking"]);
 

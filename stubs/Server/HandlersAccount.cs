@@ -388,6 +388,12 @@ namespace Server
 			return Json.List(Json.Obj(Json.Obj(M["weekly"])["rewards"])[key]).Select(Json.Obj).FirstOrDefault(x => Json.Int(x["rankt"]) <= rank && rank <= Json.Int(x["rankb"]));
 		}
 
+		// A gift picture that the weekly answers name (the path as the server reads it: lower case, no slash around it).
+		bool IsRewardImage(string path)
+		{
+			return Json.Obj(Json.Obj(M["weekly"])["rewards"]).Values.SelectMany(Json.List).Any(x => Json.Str(Json.Obj(x)["image"]).Trim('/').ToLowerInvariant() == path);
+		}
+
 		// This week's and last week's ranks (0 for none) and last week's gifts; seeing them answers the popup for the week.
 		Dictionary<string, object> WeeklyDetail(Req r)
 		{
