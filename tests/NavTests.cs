@@ -5,7 +5,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J01-J15, J17: the menu's tabs and back button, the menu start and resume, and the village on ScreenHome.
+// Jobs J01-J15, J17, J83: the menu's tabs and back button, the menu start and resume, and the village on ScreenHome.
 public class NavTests
 {
 	static UIScreenHome Home()
@@ -541,6 +541,31 @@ public class NavTests
 			Play.Input(p, "ScreenHome AddShield", "DLGPurchaseShield BuyShield 1", "ScreenHome AddShield", "DLGPurchaseShield BuyShield 1");
 			Assert.NotNull(Message("A shield is already active."));
 			Assert.Single(p.server.Requests, r => r.name == "buy_shield");
+		}
+		finally { p.Stop(); }
+	}
+
+	// J83: the village view, above the village after the opening move, zooms within its range and pans up to the village's edge.
+	[Fact]
+	public void PinchingZoomsTheVillageDraggingPansItUpToItsEdge()
+	{
+		GamePlayer p = Play.Boot();
+		try
+		{
+			RTSCam4 cam = RTSCam4.instance;
+			Assert.InRange(cam.cam_height, 7000f, 27000f);
+			float height = cam.cam_height;
+			// Spread fingers zoom in as far as the camera goes (7000 high).
+			Play.Input(p, "pinch 1000");
+			Assert.Equal(7000f, cam.cam_height, 1f);
+
+			// A drag far toward +x pans the view toward -x, as far as the village's edge (x -15136, less the camera's margin,
+			// which grows with its height); closed fingers then zoom out and the view stays at the edge.
+			Play.Input(p, "drag kuni 200000 0 0");
+			Assert.Equal(-15136f + Mathf.Tan(10f * Mathf.Deg2Rad) * 300f, cam._tf.position.x, 1f);
+			Play.Input(p, "pinch -400", "pinch -400");
+			Assert.InRange(cam.cam_height, height, 27000f);
+			Assert.Equal(-15136f + Mathf.Tan(10f * Mathf.Deg2Rad) * (cam.cam_height - 6700f), cam._tf.position.x, 1f);
 		}
 		finally { p.Stop(); }
 	}

@@ -246,7 +246,9 @@ namespace Player
 			}
 			if (verb == "wait" && parts.Length == 2)
 			{
-				RunFrames(int.Parse(parts[1], CultureInfo.InvariantCulture));
+				int frames;
+				if (!int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out frames)) return CannotTake("wait", parts[1]);
+				RunFrames(frames);
 				return true;
 			}
 			if (parts.Length < 2)
@@ -255,7 +257,8 @@ namespace Player
 				return false;
 			}
 			if (verb == "tap") return Tap(parts[1]);
-			if (verb == "pinch") return Pinch(float.Parse(parts[1], CultureInfo.InvariantCulture));
+			float pixels;
+			if (verb == "pinch") return Number(parts[1], out pixels) ? Pinch(pixels) : CannotTake("pinch", parts[1]);
 			if (verb == "drag")
 			{
 				string[] p = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -264,8 +267,9 @@ namespace Player
 					Console.WriteLine("input: drag <object> <x> <y> <z>");
 					return false;
 				}
-				Vector3 to = new Vector3(float.Parse(p[2], CultureInfo.InvariantCulture), float.Parse(p[3], CultureInfo.InvariantCulture), float.Parse(p[4], CultureInfo.InvariantCulture));
-				return Drag(p[1], to);
+				float x, y, z;
+				if (!Number(p[2], out x) || !Number(p[3], out y) || !Number(p[4], out z)) return CannotTake("drag " + p[1], p[2] + " " + p[3] + " " + p[4]);
+				return Drag(p[1], new Vector3(x, y, z));
 			}
 			GameObject go = Find(verb);
 			if (go == null)
@@ -292,6 +296,18 @@ namespace Player
 			}
 			go.SendMessage(method, arg);
 			return true;
+		}
+
+		static bool Number(string text, out float value)
+		{
+			return float.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
+		}
+
+		// A line with an argument that its object and method (or its verb) cannot take: reported, and the next line read.
+		static bool CannotTake(string objectAndMethod, string argument)
+		{
+			Console.WriteLine("input: " + objectAndMethod + " cannot take " + argument);
+			return false;
 		}
 
 		// The argument in the type of the receiving method's parameter.

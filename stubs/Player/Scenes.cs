@@ -28,6 +28,7 @@ namespace Player
 					GameObject kuni = Root("kuni");
 					Set(menu, "MenuMain", "kuni", kuni);
 					Camera3D("RTSCam4");
+					VillageCamera(GameObject.Find("/CameraRig/Main Camera"));
 					Ground(13);
 					Gui();
 					break;
@@ -47,6 +48,7 @@ namespace Player
 					GameObject kuni = Root("kuni");
 					Set(visit, "VisitMain", "kuni", kuni);
 					Camera3D("RTSCam4");
+					VillageCamera(GameObject.Find("/CameraRig/Main Camera"));
 					Ground(13);
 					Gui();
 					break;
@@ -122,6 +124,26 @@ namespace Player
 				Set(cam, "RTSCam3", pre + "CAM_MINY", 0f);
 				Set(cam, "RTSCam3", pre + "CAM_MAXY", 1000f);
 			}
+		}
+
+		// RTSCam4's inspector values, as its code implies: the camera looks down the village's z at pitch 45 (yaw 180: the
+		// Menu's opening move runs along its view, 0.8 of the zoom distance from the rig) and sits where that move ends
+		// (zoom 13766.25), which the Visit scene, without the move, shows as well. The rig, 27000 high, is the farthest
+		// view (zoom 0); zoom 35355 is 7000 high, the heights over which the village's icons scale. The view faces the
+		// village's middle, where its villagers walk (-8245, 0, -10514); pans keep it on the village, the land where its
+		// villagers and animals go (x -15136..827, z -15783..-3437).
+		static void VillageCamera(GameObject cam)
+		{
+			cam.transform.parent.position = new Vector3(-8245f, 27000f, -10514f + 27000f);
+			cam.transform.localPosition = new Vector3(0f, -7787.371f, -7787.371f);
+			cam.transform.localEulerAngles = new Vector3(45f, 180f, 0f);
+			Set(cam, "RTSCam4", "zoomDist", 13766.25f);
+			Set(cam, "RTSCam4", "zoomThreshLow", 0f);
+			Set(cam, "RTSCam4", "zoomThreshHigh", 35355f);
+			Set(cam, "RTSCam4", "CAM_MINX", -15136f);
+			Set(cam, "RTSCam4", "CAM_MAXX", 827f);
+			Set(cam, "RTSCam4", "CAM_MINY", -15783f);
+			Set(cam, "RTSCam4", "CAM_MAXY", -3437f);
 		}
 
 		// The root that CommonPopup puts every popup under.

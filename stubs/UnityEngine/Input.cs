@@ -94,6 +94,8 @@ namespace UnityEngine
 		{
 			if (!pinchOn) return;
 			pinchPhase = TouchPhase.Moved;
+			// Closing fingers stop where they meet.
+			if (by < -gap) by = -gap;
 			gap += by;
 			gapDelta = by;
 		}

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Physics: a raycast hits only what lies under the player's finger.
 // With the finger on an object of an asked layer, the ray hits that object; else it hits, at the world point under
-// the finger, the collider of an asked layer that covers that point, or nothing. While the finger is down, a camera's
-// view axis hits, where it meets the ground (height 0), the collider of an asked layer there.
+// the finger, the collider of an asked layer that covers that point, or nothing. A camera's view axis, finger or none,
+// hits, where it meets the ground (height 0), the collider of an asked layer there.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -43,10 +43,10 @@ namespace UnityEngine
 			Vector3 v = p - origin;
 			float along = Vector3.Dot(v, dir);
 			// With the finger down, a ray through its point hits, or any ray from the main camera (a ray through the touch) but a
-			// camera's view axis, which hits the ground (height 0) in the middle of the view of a camera above it.
+			// camera's view axis, which (finger or none) hits the ground (height 0) in the middle of the view of a camera above it.
 			float off = (v - dir * along).magnitude;
 			bool through = Input.down && along >= 0f && along <= maxDistance && off <= 0.5f + along * 0.02f;
-			bool axis = !through && Input.down && dir.y < 0f && origin.y > 0f && ViewAxis(origin, dir);
+			bool axis = !through && dir.y < 0f && origin.y > 0f && ViewAxis(origin, dir);
 			Camera cam = Camera.main;
 			if (!through && !axis && Input.down && cam != null && (origin - cam.transform.position).magnitude < 5f) through = true;
 			if (axis)
