@@ -291,8 +291,7 @@ namespace Player
 			catch (Exception)
 			{
 				// As Unity logs a message call that it cannot make.
-				Console.WriteLine("input: " + verb + " " + method + " cannot take " + parts[2]);
-				return false;
+				return CannotTake(verb + " " + method, parts[2]);
 			}
 			go.SendMessage(method, arg);
 			return true;
