@@ -178,11 +178,12 @@ public class BuilderController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Jumps to the walk-home step from any state; if a path is still being walked, its onStop will
-	/// advance past 5 to 6.
+	/// Jumps to the walk-home step from any state; a path still being walked is dropped so the
+	/// builder sets out for home from where it stands.
 	/// </summary>
 	public void EndWork()
 	{
+		mv_isMoving = false;
 		work = 5;
 	}
 
@@ -360,6 +361,10 @@ public class BuilderController : MonoBehaviour
 				currentWaypoint = 0;
 				PlayAnim(1, 1, 0.2f);
 			}
+		}
+		else
+		{
+			onStop();
 		}
 	}
 
