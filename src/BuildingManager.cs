@@ -41,7 +41,8 @@ public class BuildingManager
 	{
 		// Missing prefabs are logged and yield null, so callers must handle a null result; the
 		// parent GameObject is never touched in that case.
-		GameObject building = UnityEngine.Object.Instantiate(Resources.Load("prefabs/buildings/defense/" + name)) as GameObject;
+		UnityEngine.Object prefab = Resources.Load("prefabs/buildings/defense/" + name);
+		GameObject building = (prefab != null) ? UnityEngine.Object.Instantiate(prefab) as GameObject : null;
 		if (building == null)
 		{
 			Debug.Log("building does not exist");
