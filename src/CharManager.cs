@@ -577,21 +577,24 @@ public class CharManager
                     c.think = CHAR_THINK.DEFENDING;
 
                     Vector3 newpos = c.transform.position;
+                    Vector3 linepos;
                     if (side == CHAR_SIDE.ATTACKER)
                     {
                         // If no line slot is free, the unit keeps its current position but returns
                         // to its spawn x, and that becomes its new spawn point.
-                        if (!player.SetCharInLine(out newpos, out c.lineIndex))
+                        if (!player.SetCharInLine(out linepos, out c.lineIndex))
                         {
                             newpos.x = c.spawnPoint.x;
                         }
+                        else newpos = linepos;
                     }
                     else if (side == CHAR_SIDE.ENEMY)
                     {
-                        if (!player.SetCharInLine(out newpos, out c.lineIndex))
+                        if (!player.SetCharInLine(out linepos, out c.lineIndex))
                         {
                             newpos.x = c.spawnPoint.x;
                         }
+                        else newpos = linepos;
                     }
 
                     c.spawnPoint = newpos;
