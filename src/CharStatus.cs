@@ -147,6 +147,7 @@ public class CharStatus {
 
         case CHAR_BEING.ACID:
 			addAttack 	= -(pow/100f);
+			addDef		= 0;
             addSpeed = -(pow / 100f);
             addRate = 0;
 			SetFlasher(true,3);
@@ -283,7 +284,7 @@ public class CharStatus {
 	/// </summary>
 	public float GetRate( float wait ) {
 		wait	-= wait * addRate;
-		wait	+= wait * kuniRate;
+		wait	-= wait * kuniRate;
 		
 		return wait < 0.2f ? 0.2f : wait;
 	}
