@@ -68,7 +68,11 @@ public class DLGBuildDetail : CommonPopup
 
 		// The prefab path depends on both the id and the level; a level with no model gives null
 		// here.
-		model_3d 	    = (GameObject)(Instantiate(Resources.Load("prefabs/buildings/kuni/bld"+build_id+"/bld_"+build_id+"_"+level)));
+		Object model_res = Resources.Load("prefabs/buildings/kuni/bld"+build_id+"/bld_"+build_id+"_"+level);
+		if(model_res == null){
+			return;
+		}
+		model_3d 	    = (GameObject)(Instantiate(model_res));
 		model_3d.transform.parent = parent;
 		// Layer 12 is set on every child so the whole model is drawn on the same layer.
 		xUtil.SetLayerDeep(model_3d.transform,12);
