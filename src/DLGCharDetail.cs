@@ -362,8 +362,8 @@ public class DLGCharDetail : CommonPopup
         }
         V_race.SetText(_racename);
 
-        // _race is dereferenced here even when the lookup above returned null.
-        V_racedesc.SetText(xUtil.ResolveTextSize(_race.desc, 15, 2, true, true, false));
+        // _race may be null here; the description is then left empty.
+        V_racedesc.SetText(_race != null ? xUtil.ResolveTextSize(_race.desc, 15, 2, true, true, false) : string.Empty);
 
         if (card.data.targetType == 0)
         {
@@ -538,7 +538,7 @@ public class DLGCharDetail : CommonPopup
     }
 
     /// <summary>
-    /// Opens a nested detail dialog for the linked unit, parented to this one.
+    /// Opens a nested detail dialog for the linked unit, parented to this one's parent.
     /// </summary>
     public void GoLink(string a)
     {
@@ -547,15 +547,15 @@ public class DLGCharDetail : CommonPopup
             Close(string.Empty);
 
             GameObject hideCard = new GameObject("hideme");
-            hideCard.transform.parent = transform;
+            hideCard.transform.parent = transform.parent;
 
             CardManager _linkCard = new CardManager();
             // The new card's link is pointed back at this card so its own link button returns
             // here.
             _linkCard.Init(card.data.linked_char_id, 0, card.level);
-            // Nonzero uniqueID makes the linked dialog count as owned, enabling its action
+            // Zero uniqueID makes the linked dialog count as unowned, hiding its action
             // buttons.
-            _linkCard.uniqueID = 1;
+            _linkCard.uniqueID = 0;
 
             if (_linkCard.id != -1)
             {
@@ -568,7 +568,7 @@ public class DLGCharDetail : CommonPopup
             GameObject _dlg = Instantiate(Resources.Load("gui/popup/DLGCharDetail")) as GameObject;
             if (_dlg != null)
             {
-                _dlg.transform.parent = transform;
+                _dlg.transform.parent = transform.parent;
 
                 DLGCharDetail _detail = _dlg.GetComponent<DLGCharDetail>();
                 if (_detail != null)
