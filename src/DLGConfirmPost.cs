@@ -32,7 +32,7 @@ public class DLGConfirmPost : CommonPopup
 		RequestButton.SetColor(reqcoloron);
 		// Starts locked. DoRequestTimer unlocks the button only if the cooldown has passed and no
 		// characters are pending.
-		int num = DataMaster.instance.userData.guildData.lastrequestval + (int)(Time.time - DataMaster.instance.userData.time);
+		int num = (DataMaster.instance.userData.guildData != null ? DataMaster.instance.userData.guildData.lastrequestval : 0) + (int)(Time.time - DataMaster.instance.userData.time);
 		canRequestTroop = false;
 		DoRequestTimer();
 		messageObj.SetText(xUtil.ResolveTextSize(post_message, 26, 4, true, true, false));
@@ -46,7 +46,7 @@ public class DLGConfirmPost : CommonPopup
 		}
 		// Seconds since the last request is the stored value plus the time elapsed since user data
 		// was loaded.
-		int num = DataMaster.instance.userData.guildData.lastrequestval + (int)(Time.time - DataMaster.instance.userData.time);
+		int num = (DataMaster.instance.userData.guildData != null ? DataMaster.instance.userData.guildData.lastrequestval : 0) + (int)(Time.time - DataMaster.instance.userData.time);
 		if (DataMaster.instance.userData.guildData != null && DataMaster.instance.userData.guildData.sendChars != null)
 		{
 			// Pending sent characters take priority and show "FULL" instead of the countdown.
