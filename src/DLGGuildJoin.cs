@@ -30,6 +30,11 @@ public class DLGGuildJoin : CommonPopup
                 searchText.text = current_search_text;
                 keyboard_stat = 0;
             }
+            else if (tKeyboard.wasCanceled)
+            {
+                searchText.text = current_search_text;
+                keyboard_stat = 0;
+            }
             else
             {
                 searchText.text = tKeyboard.text;
