@@ -83,9 +83,9 @@ public class DLGGuildMake : CommonPopup
     {
         if (keyboard_stat == 1)
         {
-            if (tKeyboard.done && !tKeyboard.wasCanceled)
+            if (tKeyboard.done)
             {
-                current_name_text = cleanText(tKeyboard.text);
+                if (!tKeyboard.wasCanceled) current_name_text = cleanText(tKeyboard.text);
                 nameText.text = current_name_text;
                 keyboard_stat = 0;
             }
@@ -147,7 +147,7 @@ public class DLGGuildMake : CommonPopup
 		
 		guildMakeParam gmParam = new guildMakeParam();
         
-		if (guildData != null) {
+		if (isEdit) {
 			gmParam.action = "edit";
 			gmParam.guild_id = guildData.guild_id;
 		} else {
