@@ -693,9 +693,16 @@ public class DLGKeijiban : CommonPopup
 
 			// Only a finished, non-cancelled edit is committed. Until then the label mirrors the
 			// live keyboard text.
-			if(tKeyboard.done && !tKeyboard.wasCanceled)
+			if(tKeyboard == null)
 			{
-				current_msg_text = tKeyboard.text;
+				keyboard_stat = 0;
+			}
+			else if(tKeyboard.done || tKeyboard.wasCanceled)
+			{
+				if(!tKeyboard.wasCanceled)
+				{
+					current_msg_text = tKeyboard.text;
+				}
 				sendText.text = current_msg_text;
 				keyboard_stat = 0;
 				tKeyboard = null;
