@@ -161,8 +161,12 @@ public class DLGLoginBonus : CommonPopup
 		}
 
 		// Starts the animation. hitday exists only when checkIndex >= 0.
-		work = 1;
-		hitday.SetActive(true);
+		if(hitday != null) {
+			work = 1;
+			hitday.SetActive(true);
+		} else {
+			work = 2;
+		}
 	}
 
 	public override void Proc()
