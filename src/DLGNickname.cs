@@ -71,6 +71,12 @@ public class DLGNickname : CommonPopup {
 				keyboard_stat = 0;
 				tKeyboard = null;
 			}
+			else if (tKeyboard.done == true)
+			{
+				nameText.text = current_name_text;
+				keyboard_stat = 0;
+				tKeyboard = null;
+			}
 			else
 			{
 				nameText.text = cleanText(tKeyboard.text);
@@ -84,6 +90,11 @@ public class DLGNickname : CommonPopup {
 			{
 				current_code_text = tKeyboard.text;
 				
+				codeText.text = current_code_text;
+				keyboard_stat = 0;
+			}
+			else if (tKeyboard.wasCanceled)
+			{
 				codeText.text = current_code_text;
 				keyboard_stat = 0;
 			}
