@@ -32,6 +32,9 @@ public class DLGRequestJoin : CommonPopup {
 				current_name_text = tKeyboard.text;
 				nameText.text = current_name_text;
 				keyboard_stat = 0;
+			} else if (tKeyboard.done || tKeyboard.wasCanceled) {
+				nameText.text = current_name_text;
+				keyboard_stat = 0;
 			} else {
 				nameText.text = tKeyboard.text;
 			}
