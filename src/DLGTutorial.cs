@@ -312,6 +312,11 @@ public class DLGTutorial : CommonPopup {
             case TUT_INSTRUCTION.SCREEN:
                 ProcScreen();
                 break;
+
+            case TUT_INSTRUCTION.TAP:
+                isWaitTap = true;
+                tstate = TUT_STATE.INPUTWAIT;
+                break;
         }
     }
 
@@ -1535,8 +1540,8 @@ public class DLGTutorial : CommonPopup {
             nextArrow.gameObject.SetActive(false);
         }
 
-        // isWaitTap is set only by "#input tap", and stays set while other steps run until a tap
-        // here clears it.
+        // isWaitTap is set only by "#tap" and "#input tap", and stays set while other steps run
+        // until a tap here clears it.
         if (tstate == TUT_STATE.TEXT_FEED) {
             feedText = rollText;
             fuku_text.SetText(feedText);
