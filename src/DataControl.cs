@@ -172,6 +172,7 @@ public class DataControl : MonoBehaviour {
                                             }
 					                        );
                 cd.SetMessage(LocalStrings.getText("CONNECT_FAILED_MSG"));
+				rState = REQUEST_STATE.SENDING;
 			}
 			else
             {
@@ -180,8 +181,8 @@ public class DataControl : MonoBehaviour {
                 RequestErrorMessage = null;
                 request = null;
                 response = null;
+				rState = REQUEST_STATE.WAIT;
             }
-			rState = REQUEST_STATE.WAIT;
 			break;
 
 		}
