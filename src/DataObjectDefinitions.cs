@@ -149,6 +149,9 @@ public class multipDataObject : DataObject
 		if (d.ContainsKey("getexp"))
 			getexp = DataObject.ToInt(d["getexp"]);
 		
+		if (d.ContainsKey("getcrystal"))
+			getcrystal = DataObject.ToInt(d["getcrystal"]);
+		
 		if (d.ContainsKey("getrings"))
 			getrings = DataObject.ToInt(d["getrings"]);
 		
