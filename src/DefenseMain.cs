@@ -578,6 +578,13 @@ public class DefenseMain : BaseMain
             draggingUnit = null;
             dragIndex = -1;
             touch3dobj = null;
+            if (isDraggingObject) {
+                _mSelectedObj.transform.position = previousPosition;
+                GridManager.instance.SnapToGrid(_mSelectedObj);
+                isDraggingObject = false;
+            }
+            DragObjectManager.dragState = DRAG_STATE.FREE;
+            OpenGridTrees(false);
             return ret;
         }
 
