@@ -89,7 +89,7 @@ public class DownloadManager : MonoBehaviour
         downloadDataObject dtdat = DataMaster.instance.downloadData;
 
         bool done = false;
-        if (dtdat != null) {
+        if (dtdat != null && dlItemIndex < dtdat.dlItems.Count) {
 
             List<downloadItemObject> dlitems = dtdat.dlItems;
             int ix = dlItemIndex;
@@ -153,8 +153,6 @@ public class DownloadManager : MonoBehaviour
             } else {
 
                 try {
-                    // If the fetch failed, isDoneWWW stays false and this item is polled forever
-                    // with no error raised.
                     if (DownloadFileWWW()) {
 
                         string saveto = GetDocumentsPath() + "/"
@@ -198,7 +196,7 @@ public class DownloadManager : MonoBehaviour
 
     /// <summary>
     /// Fetches over HTTPS. The host comes from Init and the port is not used. On error, isDoneWWW
-    /// is never set.
+    /// is not set; HasError is, and the item is fetched again once it is cleared.
     /// </summary>
     private static IEnumerator InitFileDownloadWWW(string filename, string saveto)
     {
@@ -209,6 +207,9 @@ public class DownloadManager : MonoBehaviour
 
         if (clientWWW.error != null) {
             UnityEngine.Debug.Log(clientWWW.error);
+            clientWWW.Dispose();
+            downloadInit = false;
+            HasError = true;
         } else {
             isDoneWWW = true;
         }
@@ -362,6 +363,13 @@ public class DownloadManager : MonoBehaviour
         yield return www;
         
         AssetBundle bundle = www.assetBundle;
+        if (bundle == null) {
+            www.Dispose();
+            if (onFinish != null) {
+                onFinish();
+            }
+            yield break;
+        }
         AssetBundleRequest request = bundle.LoadAssetAsync(assetName,type);
         yield return request;
 
@@ -444,6 +452,13 @@ public class DownloadManager : MonoBehaviour
         
         AssetBundle bundle = www.assetBundle;
         loadedObjectArray = new List<UnityEngine.Object>();
+        if (bundle == null) {
+            www.Dispose();
+            if (onFinish != null) {
+                onFinish();
+            }
+            yield break;
+        }
 
         for (int i = 0; i < assetNames.Length; ++i) {
             AssetBundleRequest request = bundle.LoadAssetAsync(assetNames[i],type);
