@@ -290,8 +290,8 @@ public class GameCharacter : MonoBehaviour
 			}	
 			// Effect objects are moved under the shared "/stuff" root so they stay put in the
 			// world instead of following the character's moves and rotation.
-			foreach (Transform tf in meleeTF.transform) {
-				tf.parent = stuff;
+			for (int i = 0; i < nMelee; i++) {
+				melee[i].tf.parent = stuff;
 			}
 		}
 		
@@ -319,8 +319,8 @@ public class GameCharacter : MonoBehaviour
 			if (strategy == UNIT_STRATEGY.MULTITARGET) {
 				charMultiTarget = new GameCharacter[nBullets];
 			}
-			foreach (Transform tf in ammoTF.transform) {
-				tf.parent = stuff;
+			for (int i = 0; i < nBullets; i++) {
+				bullets[i].tf.parent = stuff;
 			}
 		} else {
 			nBullets = 0;	
@@ -2053,8 +2053,6 @@ public class GameCharacter : MonoBehaviour
 				// chosen character target.
 				closest = attackRange - 10;
 				isBuilding = false;
-			} else {
-				theOne = 0;
 			}
 		}
 		
