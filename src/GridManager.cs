@@ -137,8 +137,9 @@ public class GridManager {
 	}
 	
 	public GridCell GetGridCellFromPoint(Vector2 p) {
-		int x = (int)(p.x / 50);
-		int y = (int)(p.y / 50);
+		int x = Mathf.FloorToInt((p.x - gridLL.x) / cellW);
+		int y = Mathf.FloorToInt((p.y - gridLL.z) / cellH);
+		if(x < 0 || x >= cellX) return null;
 		int index = (int)(y * cellX + x);
 
 		if(index >= 0 && index < cells.Count) {
