@@ -1802,7 +1802,7 @@ public class HomeMain : BaseMain
 					result = GAME_RESULT.WIN;
 					foundRes = true;
 				}
-				else if(catapult.nShots == 0 && !catapult.enabled){
+				else if(catapult == null || catapult.nShots == 0 && !catapult.enabled){
 					result = GAME_RESULT.WIN;
 					foundRes = true;
 				}
@@ -1814,7 +1814,7 @@ public class HomeMain : BaseMain
 					result = GAME_RESULT.WIN;
 					foundRes = true;
 				}
-				else if(slinger.nShots == 0 && !slinger.enabled){
+				else if(slinger == null || slinger.nShots == 0 && !slinger.enabled){
 					result = GAME_RESULT.WIN;
 					foundRes = true;
 				}
