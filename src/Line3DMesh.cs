@@ -9,6 +9,7 @@ public class Line3DMesh : MonoBehaviour {
 
 	public List<Vector3[]> lines;
 	private Material m;
+	private Mesh lineMesh;
 	public int linewidth = 1;
 
 	public void Init()
@@ -40,12 +41,16 @@ public class Line3DMesh : MonoBehaviour {
 	public void SetLine(Vector3[] line)
 	{
 		lines.Clear();
+		if(lineMesh != null)
+			Destroy(lineMesh);
+		lineMesh = null;
 		// At least two points are needed because CreateLines reads v[1]; otherwise the mesh is
 		// removed.
 		if(line.Length>1)
 		{
 			lines.Add(line);
 			Mesh m = CreateLines();
+			lineMesh = m;
 			GetComponent<MeshFilter>().mesh = m;
 		} else
 			GetComponent<MeshFilter>().mesh = null;
@@ -137,6 +142,8 @@ public class Line3DMesh : MonoBehaviour {
 					prev.Normalize();
 					next.Normalize();
 					Vector3 nrm = (prev + next).normalized;
+					if(nrm == Vector3.zero)
+						nrm = -horizontalRectPoint;
 					if(Vector3.Cross(prev,next).y > 0)
 					{
 								Vertices[vt++] = p2 = v[x] + nrm * linewidth;
