@@ -1,8 +1,10 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 
 public class ProjectileTurretBuilding : TurretBuilding
 {
+	private readonly HashSet<GameObject> hookedBullets = new HashSet<GameObject>();
 	protected override void FireBullet (int u)
 	{
 		// Bullets are used round-robin; a slot still in flight is skipped and the index still
@@ -27,12 +29,15 @@ public class ProjectileTurretBuilding : TurretBuilding
 			setting.Target = atk_target[u].gameObject;
 			setting.IsHomingMove = true;
 			setting.MoveDistance = Vector3.Distance (atk_target[u].transform.position, this.transform.position);
-			// The handler captures this slot i and target u; it is added on each reuse of the
-			// bullet.
-			setting.CollisionEnter += (object sender, CollisionInfo e) => 
-			{ 
-            	ProcBulletHit (atk_target[u], i);
-			};
+			// The handler captures this slot i and reads the slot's current target index; it is
+			// added once per bullet object.
+			if (hookedBullets.Add (bullets[i].go))
+			{
+				setting.CollisionEnter += (object sender, CollisionInfo e) => 
+				{ 
+            		ProcBulletHit (atk_target[bullets[i].idx], i);
+				};
+			}
             ProjectileCollisionBehaviourEx PCEx = bullets[i].go.transform.Find("Core").GetComponent<ProjectileCollisionBehaviourEx>();
             PCEx.Refresh();
 		}
