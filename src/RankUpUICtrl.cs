@@ -31,7 +31,7 @@ public class RankUpUICtrl : MonoBehaviour {
         // Parented to the camera so it follows the view.
         go.transform.parent = Camera.main.transform;
         go.transform.localPosition = Vector3.zero;
-        go.transform.rotation = Quaternion.identity;
+        go.transform.localRotation = Quaternion.identity;
         go.GetComponent<RankUpUICtrl>().Rank = rank;
         go.GetComponent<RankUpUICtrl>().NewRank = newRank;
     }
