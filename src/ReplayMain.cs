@@ -169,7 +169,7 @@ public class ReplayMain : BaseMain {
 		// Without baked tree sets, the fallback loads only two tree prefabs, so tscount stays 2 to
 		// match the array it fills.
 		int tscount = 2;
-		if(tsbaked != null && tsbaked.Length > 0){
+		if(tsbaked != null && tsbaked.Length > 0 && tsbaked[arindex] != null){
 			tsbaked[arindex].gameObject.SetActive(true);
 			TSBaker[arindex].gameObject.SetActive(true);
 			tscount = tsbaked[arindex].transform.Find("models").childCount;
@@ -613,6 +613,7 @@ public class ReplayMain : BaseMain {
 				// Dying characters run the full Proc so their death completes. Other characters
 				// only run end-game, stun and auto-skill processing, because their movement comes
 				// from the record.
+				if(replayer.Pattackers[i] == null) continue;
 				if(replayer.Pattackers[i].gchar.curAction == CHAR_MODE.DYING){
 					replayer.Pattackers[i].gchar.Proc();
 				}
@@ -624,6 +625,7 @@ public class ReplayMain : BaseMain {
 			}
 			
 			for(int i=0; i<replayer.Penemies.Length; ++i){
+				if(replayer.Penemies[i] == null) continue;
 				if(replayer.Penemies[i].gchar.curAction == CHAR_MODE.DYING){
 					replayer.Penemies[i].gchar.Proc();
 				}
