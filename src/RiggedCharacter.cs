@@ -130,9 +130,11 @@ public class RiggedCharacter : GameCharacter {
                     newV.y = curve + baseY;
                     _transform.position = newV;
 
-                    newV = this.shadow.transform.localPosition;
-                    newV.y = TweenFunc.linear(this.shadY, 0f, Mathf.Clamp01(dieFallTime));
-                    this.shadow.transform.localPosition = newV;
+                    if (this.shadow != null) {
+                        newV = this.shadow.transform.localPosition;
+                        newV.y = TweenFunc.linear(this.shadY, 0f, Mathf.Clamp01(dieFallTime));
+                        this.shadow.transform.localPosition = newV;
+                    }
                 }
                 // skelTime counts down the death clip length set in OnDestroyed; when it crosses
                 // zero a bones object is spawned and jw starts a 10 second countdown.
@@ -140,13 +142,15 @@ public class RiggedCharacter : GameCharacter {
                     this.skelTime -= tim;
                     if (this.skelTime < 0) {
                         // Only scenes 1 and 4 provide a bones prefab; in any other scene bonesGO
-                        // is not assigned here and the next line dereferences it.
+                        // is not assigned here and its position is left unset.
                         if (GameCurrentData.SceneID == 1) {
                             this.bonesGO = (GameObject)Instantiate(HomeMain.home.bones_inst);
                         } else if (GameCurrentData.SceneID == 4) {
                             this.bonesGO = (GameObject)Instantiate(ReplayMain.replay.bones_inst);
                         }
-                        this.bonesGO.transform.position = this.transform.position;
+                        if (this.bonesGO != null) {
+                            this.bonesGO.transform.position = this.transform.position;
+                        }
                         ToggleVisibility(false);
                         jw = 10f;
                     }
