@@ -212,7 +212,7 @@ public class SiegeCatapult : TurretBuilding
             this.RTIME = rtime;
         }
 
-        int ammolvl = 0;
+        ammolvl = 0;
         if (ubd.level > 8) {
             ammolvl = 2;
         }
@@ -515,7 +515,7 @@ public class SiegeCatapult : TurretBuilding
                     }
                 }
             }
-            List<MapBuilding> mbs = BuildingManager.instance.GetAllTargets(this.side);
+            List<MapBuilding> mbs = BuildingManager.instance.GetAllTargets(tg_side);
             MapBuilding mb;
             for (int i = 0; i < mbs.Count; ++i) {
                 mb = mbs[i];
@@ -734,12 +734,12 @@ public class SiegeCatapult : TurretBuilding
                     UnitObject tg = targets[UnityEngine.Random.Range(0, targets.Count)];
 
                     int loop_c = 0;
-                    // Gives up this shot after 100 failed picks; shot_wait stays spent, so this
-                    // catapult stops firing.
+                    // Gives up this shot after 100 failed picks; shot_wait starts a new wait.
                     while (tg.isAllDead == true || tg.targetType == TARGET_TYPE.AIR) {
                         tg = targets[UnityEngine.Random.Range(0, targets.Count)];
                         ++loop_c;
                         if (loop_c > 100) {
+                            shot_wait = 10;
                             return;
                         }
                     }
