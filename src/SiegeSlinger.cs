@@ -438,7 +438,7 @@ protected override void ExplodeHit(Vector3 epos, float range)
 
 	int csz = 2;
 	// The second pass hits the opposite side's units, and only when explosiveFriendlyFire is set.
-	// Buildings are always taken from side in both passes.
+	// Buildings are taken from the same side as the units in each pass.
 	for (int k=0; k<csz; k++) {
 		CHAR_SIDE cside = side;
 		if (k == 1) {
@@ -467,7 +467,7 @@ protected override void ExplodeHit(Vector3 epos, float range)
             }
         }
 
-       	List<MapBuilding> bldings = BuildingManager.instance.GetAllTargets(side);
+       	List<MapBuilding> bldings = BuildingManager.instance.GetAllTargets(cside);
        	for (int i=0; i<bldings.Count; i++) {
 			MapBuilding blding = bldings[i];
 			if (blding.state >= BUILDING_STATE.DESTROY) continue;
@@ -519,7 +519,7 @@ protected override void CatapultEnemyAI() {
 			Vector3 target = Vector3.zero;
 
 			// About 69% of shots aim at a random live ground unit and the rest at the home base.
-			// After 100 failed picks the shot is skipped and shot_wait stays at or below zero.
+			// After 100 failed picks the shot is skipped and shot_wait starts a new wait.
 			if (UnityEngine.Random.Range(0, 100) > 30) {
 				List<UnitObject> cUnits = UnitManager.instance.GetTargetUnits(CHAR_SIDE.ENEMY);
 				UnitObject uo = cUnits[UnityEngine.Random.Range(0, cUnits.Count)];
@@ -527,7 +527,7 @@ protected override void CatapultEnemyAI() {
 				while (uo.isAllDead || uo.targetType == TARGET_TYPE.AIR) {
 					uo = cUnits[UnityEngine.Random.Range(0, cUnits.Count)];
 					q++;
-					if (q > 100) return;
+					if (q > 100) { shot_wait = 10f; return; }
 				}
 
 				if (uo != null) target = uo.centerObj.transform.position;
