@@ -332,9 +332,9 @@ public class SpriteCharacter : GameCharacter
 
 		public override void FallDown(float time = 0f)
 		{
-				// Only a unit not already stunned falls; stun_time must be exactly 0, as set on
-				// construction.
-				if (stun_time==0f)
+				// Only a unit not already stunned falls; stun_time is 0 or below when no stun
+				// is active.
+				if (stun_time<=0f)
 				{
 						this.stun_time = STUN_LENGTH;
 						PlayAnim (ANIM_ID_DOWN_DIR [cur_direction_n], 0, 0.2f);
