@@ -521,9 +521,8 @@ public class TopMain : xUIBase {
 		//Force to unload unused asset(for debug)
 		Resources.UnloadUnusedAssets();
 		GC.Collect();
-		var objs = FindObjectsOfType<Texture2D>();
-		foreach (Texture2D obj in objs){    
-		  Destroy(obj);
+		if(lanretecMat != null) {
+			Destroy(lanretecMat);
 		}
 	}
 	
