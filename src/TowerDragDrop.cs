@@ -58,7 +58,7 @@ public class TowerDragDrop : xUITouchable
 		sprite.color = origCol;
 		float d = Time.time - dragTimeStart;
 		// A release within 0.1 s or with the tower never moved puts the card back.
-		if (d > 0.1f && maptower.transform.position != Vector3.zero) {	
+		if (d > 0.1f && isOnMap && maptower.transform.position != Vector3.zero) {	
 			bool ok = GridManager.instance.CheckCanDrop (maptower);
 			if (ok) {
 				DefenseMain.inst.FixScrollList (uicard);
