@@ -362,7 +362,7 @@ public class TurretBuilding : MapBuilding {
                         break;
                     }
                 }
-                else if ((atk_target_dist > this.atk_range) && (atk_target_dist >= this.atk_inside)) {
+                else if ((atk_target_dist > this.atk_range) || (atk_target_dist < this.atk_inside)) {
                     giveUpTime -= dt;
                     if (giveUpTime <= 0)
                         atk_target[i] = null;
