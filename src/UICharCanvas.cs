@@ -104,7 +104,7 @@ public class UICharCanvas : xUICanvas {
 	public int GetCurrentCoin(){
 		int totalcoin = 0;
 		for (int i = 0;i<cards.Length;i++) {
-			if (cards[i] != null) {
+			if (cards[i] != null && cards[i].data != null) {
 				// The sell table is indexed by the raw level, whereas the stat tables elsewhere
 				// use level-1.
 				totalcoin += cards[i].data.sell[cards[i].level];
