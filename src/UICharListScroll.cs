@@ -45,6 +45,8 @@ public class UICharListScroll : UISortReciever {
 			card.InitWithUniqueID(uobj.charList[i].uniqueID);
 			if (card.id != -1) {
 				card.MakeAndShowCard(canvas);
+			} else {
+				continue;
 			}
 			// A local copy is made so each tap handler refers to its own card.
 			CardManager thisCard = card;
