@@ -51,6 +51,9 @@ public class UIDefenseParty : UICharCanvas {
 			GameObject.Destroy(obj.gameObject);
 		}
 		MakeCard(num, (uint)dchar.member_char_id, IconScale);
+		if (cards[num] == null || cards[num].uicard == null) {
+			return;
+		}
 		units[num] = PositionTroops(num, cards[num].uicard, dchar.start_x, dchar.start_y);
 		// 経路もろもろセット
 		dchar.ParsePathData();
