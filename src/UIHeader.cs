@@ -184,8 +184,8 @@ public class UIHeader : xUICanvas {
 				return;
 			}
 		}
-		title_back.enabled = true;
-		title_back.SetColor(Color.white);
+		title_back.enabled = showBack;
+		title_back.SetColor(showBack ? Color.white : Color.gray);
 	}
 
 	public void SetHeaderMode(int mode){
