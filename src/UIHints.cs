@@ -41,11 +41,11 @@ public class UIHints : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Destroying a duplicate also runs this and clears inst, even when inst points to the
-	/// surviving object.
+	/// Clears inst only when the registered instance itself is destroyed, so destroying a
+	/// duplicate leaves the surviving object registered.
 	/// </summary>
 	void OnDestroy(){
-		inst = null;
+		if(inst == this) inst = null;
 	}
 
 	public void _ShowHint(bool isShow, float x=0){
