@@ -98,15 +98,19 @@ public class UIScreenBonusStage : UIScreen
 	{
 		base.OnFadeInComplete();
 		
-		// model_3d is null when building 44 is missing, so these calls need it to exist.
-		model_3d.SetActive(true);
+		// model_3d is null when building 44 is missing, so it is only shown when it exists.
+		if (model_3d != null) {
+			model_3d.SetActive(true);
+		}
 	}
 
 	public override void InitFadeOut()
 	{
 		base.InitFadeOut ();		
 		
-		model_3d.SetActive(false);
+		if (model_3d != null) {
+			model_3d.SetActive(false);
+		}
 	}
 	
 	protected override void OnDestroy() 
