@@ -73,13 +73,17 @@ public class UIScreenBonusStage2 : UIScreen
 	{
 		base.OnFadeInComplete ();
 		// model_3d is null when building 55 was not found in Init.
-		model_3d.SetActive (true);
+		if (model_3d != null) {
+			model_3d.SetActive (true);
+		}
 	}
 	
 	public override void InitFadeOut ()
 	{
 		base.InitFadeOut ();
-		model_3d.SetActive (false);
+		if (model_3d != null) {
+			model_3d.SetActive (false);
+		}
 	}
 
 	protected override void OnDestroy ()
