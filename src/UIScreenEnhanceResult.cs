@@ -426,7 +426,8 @@ public class UIScreenEnhanceResult : UIScreen {
         if(!isSkipped) {
             // Jumps to the level before the last, so the next completed bar shows the final
             // level's stats and then finishes.
-            showLevel = endLevel-1;
+            if(showLevel < endLevel-1)
+                showLevel = endLevel-1;
             elap = showDuration;
             isSkipped = true;
         }

@@ -204,7 +204,11 @@ public class CharTests
 			p.Send("UIScreenConfirmChooseMaterial StartEnhance");
 			Assert.True(p.RunUntil(() => Screen(p) is UIScreenEnhanceAnimate, 2000));
 			Assert.True(p.RunUntil(() => Screen(p) is UIScreenEnhanceResult, 2000));
+			// Skip while the bar fills: no level was gained, so no level-up flash or arrows play.
+			Assert.True(p.RunUntil(() => Label(p, "ScreenEnhanceResult", "V_level") == "3", 2000));
+			p.Send("UIScreenEnhanceResult Skip");
 			p.Settle();
+			Assert.False(((UIScreenEnhanceResult)Screen(p)).arrows_base.activeSelf);
 			Server.Req req = p.server.Requests.Last(r => r.name == "kyouka");
 			Assert.Equal("2", req.S("target"));
 			Assert.Null(Char(p, 7));
