@@ -436,7 +436,16 @@ public class UIScreenGuildWar : UIScreen {
 		if (remainingAttacks<0) remainingAttacks = 0;
 		
 	
-		if (warstatus>1) {
+		int mID = int.Parse(DataManager.inst.memberId);
+		bool bNotParticipatted = true;
+		for (int i=0;i<sCount;i++) {
+			if (stA.stages[i].member_id == mID) {
+				bNotParticipatted = false;
+			}
+		}
+
+		if (warstatus>1 || bNotParticipatted) {
+			remainingAttacks = 0;
 			myattacks.gameObject.SetActive(false);
 		}else {
 			myattacks.SetText(LocalStrings.getText("warmyattacksremain") + remainingAttacks.ToString());
