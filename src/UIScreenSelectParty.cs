@@ -156,9 +156,8 @@ public class UIScreenSelectParty : UIScreen
 			friendName.gameObject.SetActive(false);
 			friendText.gameObject.SetActive(false);
 			BringEngunCheck.gameObject.SetActive(false);
-			// This reads guildData without the null check used just above, so guildData has to
-			// exist here.
-			if(DataMaster.instance.userData.guildData.guild_id == 0) {
+			// A missing guildData is treated the same as having no guild.
+			if(DataMaster.instance.userData.guildData == null || DataMaster.instance.userData.guildData.guild_id == 0) {
 				button_join_guild.SetActive(true);
 				noTroopButton = true;
 			} else { 
