@@ -106,7 +106,7 @@ public class UIScreenShinkaAnimate : UIScreenCard {
 
 	bool Animate() {
 		if (sac.Length < 1) {
-			return false;
+			currentCard = sac.Length;
 		}
 		if (currentCard == sac.Length) {
 
