@@ -61,7 +61,7 @@ public class UIScreenVisitHome : UIScreenHomeCommon
 		kuniMhideV = kuniMshowV;
 		// The menu starts 300 units below its shown spot and slides between the two positions.
 		kuniMhideV.y = kuniMshowV.y-300;
-		kuniM.transform.position = kuniMhideV;
+		kuniM.transform.localPosition = kuniMhideV;
 
 		bcolor = new Color(0.2f, 0.2f, 0.2f, 0.0f);
 		barrier.color = bcolor;
