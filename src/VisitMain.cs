@@ -339,8 +339,8 @@ public class VisitMain : xUIBase {
 		work ++;
 	}
 	public void GotProfileNG() {
-		// On failure a screen named "Menu" is loaded through LoadScreen, not the Menu scene.
-		LoadScreen ("Menu");
+		// On failure the Menu scene is loaded.
+		LoadLevel ("Menu");
 	}
 
 	/// <summary>
