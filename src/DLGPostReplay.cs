@@ -48,6 +48,12 @@ public class DLGPostReplay : CommonPopup {
 				keyboard_stat = 0;
 				tKeyboard = null;
 			}
+			else if (tKeyboard.wasCanceled)
+			{
+				nameText.text = current_name_text;
+				keyboard_stat = 0;
+				tKeyboard = null;
+			}
 			else
 			{
 				nameText.text = tKeyboard.text;

@@ -63,10 +63,15 @@ public class UIScreenDevice : UIScreen
 				codeText.text = current_code_text;
 				keyboard_stat = 0;
 			}
+			else if (tKeyboard.wasCanceled)
+			{
+				codeText.text = current_code_text;
+				keyboard_stat = 0;
+			}
 			else
 			{
-				// While typing or after a cancel, the label follows the raw keyboard text, but
-				// current_code_text keeps the last confirmed value.
+				// While typing, the label follows the raw keyboard text, but current_code_text
+				// keeps the last confirmed value.
 				codeText.text = tKeyboard.text;
 			}
 		}
@@ -75,6 +80,11 @@ public class UIScreenDevice : UIScreen
 			if (tKeyboard.done && !tKeyboard.wasCanceled)
 			{
 				current_id_text = tKeyboard.text;
+				idText.text = current_id_text;
+				keyboard_stat = 0;
+			}
+			else if (tKeyboard.wasCanceled)
+			{
 				idText.text = current_id_text;
 				keyboard_stat = 0;
 			}
