@@ -27,9 +27,8 @@ public class FreezeSkill : GameSkill
 					c_pos = target.ground_tf.position;
 					c_pos.y = 0.0f;
 					dist = Vector3.Distance( r_pos, c_pos);
-					// Characters with a nonzero stun_time are not frozen again, so a freeze never
-					// refreshes.
-					if( dist<Radius && target.stun_time == 0) 
+					// Characters still stunned are not frozen again, so a freeze never refreshes.
+					if( dist<Radius && target.stun_time <= 0) 
 						target.Freeze( Duration-elap+0.5f);
 				}
 				ict = 0;
