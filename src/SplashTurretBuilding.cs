@@ -123,7 +123,7 @@ protected virtual void AttackTarget() {
 	                atk_target[i] = null;
                 	break;
 	            }
-	        } else if (atk_target_dist > atk_range && atk_target_dist >= atk_inside)
+	        } else if (atk_target_dist > atk_range || atk_target_dist < atk_inside)
 	        {
 	            giveUpTime -= dt;
 	            if (giveUpTime <= 0) {
