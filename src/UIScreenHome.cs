@@ -65,7 +65,7 @@ public class UIScreenHome : UIScreenHomeCommon
 		kuniMhideV = kuniMshowV;
 		kuniMhideV.y = kuniMshowV.y - 300;
 
-		kuniM.transform.position = kuniMhideV;
+		kuniM.transform.localPosition = kuniMhideV;
 
 		builderbg.transform.position += Vector3.right * MenuMain.MarginAdd;
 		SetDefenseButton.transform.position -= Vector3.right * MenuMain.MarginAdd;

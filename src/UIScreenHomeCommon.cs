@@ -25,11 +25,11 @@ public class UIScreenHomeCommon : UIScreen
 		float t = TweenFunc.easeInCirc(0f, 1f, (this.MENU_SHOW_TIME - this.menuShowT) / this.MENU_SHOW_TIME);
 		if (this.showDir == 1)
 		{
-			this.kuniM.transform.position = Vector3.Lerp(this.kuniMhideV, this.kuniMshowV, t);
+			this.kuniM.transform.localPosition = Vector3.Lerp(this.kuniMhideV, this.kuniMshowV, t);
 		}
 		else if (this.showDir == -1)
 		{
-			this.kuniM.transform.position = Vector3.Lerp(this.kuniMshowV, this.kuniMhideV, t);
+			this.kuniM.transform.localPosition = Vector3.Lerp(this.kuniMshowV, this.kuniMhideV, t);
 		}
 		// The slide ends exactly when the clamped timer reaches 0. buildListShowing is released
 		// here, so new menu actions stay blocked while the menu is moving.
