@@ -6,7 +6,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J64-J68 and J70-J81 (rankings, profile, presents, information, account) and the boot's B6 (gotop).
+// Rankings, profile, presents, information and account, and the boot's gotop.
 public class AccountTests
 {
 	// ---- helpers ----
@@ -68,7 +68,7 @@ public class AccountTests
 		lock (p.server.State) return p.server.Requests.Where(r => r.name == name).ToList();
 	}
 
-	// ---- J64-J66 rankings ----
+	// ---- rankings ----
 
 	[Fact]
 	public void LeaderboardTabsAndPaging()
@@ -198,7 +198,7 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// ---- J67, J68 profile and nickname ----
+	// ---- profile and nickname ----
 
 	[Fact]
 	public void ProfileOfSelfAndOfAnotherPlayer()
@@ -263,7 +263,7 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// ---- J70-J73 information ----
+	// ---- information ----
 
 	[Fact]
 	public void AnnouncementListAndOneAnnouncement()
@@ -374,7 +374,7 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// ---- J74, J75 data transfer ----
+	// ---- data transfer ----
 
 	[Fact]
 	public void TransferCodeIsIssuedAndShown()
@@ -395,7 +395,7 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// Opens the transfer screen and issues a code there (J74), with a setting of the game's saved before.
+	// Opens the transfer screen and issues a code there, with a setting of the game's saved before.
 	static GamePlayer TransferScreen()
 	{
 		GamePlayer p = Play.Boot();
@@ -404,7 +404,7 @@ public class AccountTests
 		return p;
 	}
 
-	// Takes the account over with its member id and that code (J75).
+	// Takes the account over with its member id and that code.
 	static void TakeOver(GamePlayer p, string code)
 	{
 		Play.Input(p, "UIScreenDevice EnterID", "type " + p.server.State.member_id, "UIScreenDevice EnterCode", "type " + code,
@@ -453,7 +453,7 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// ---- J76-J78 menu screens ----
+	// ---- menu screens ----
 
 	[Fact]
 	public void OtherScreenOpensTheTermsTheLicenceAndTheCommunity()
@@ -504,7 +504,7 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// ---- J79-J81 the popup chain after a page loads ----
+	// ---- the popup chain after a page loads ----
 
 	[Fact]
 	public void DailyLoginBonusStampsTodayAndGivesItsPresent()
@@ -567,7 +567,7 @@ public class AccountTests
 		finally { p.Stop(); }
 	}
 
-	// ---- B6 ----
+	// ---- gotop ----
 
 	// A take-over ends the session it was made from: the game's next request, with the old token, is answered gotop, and
 	// the game goes back through Boot (a new login; the take-over wiped the settings, so the download is offered again)

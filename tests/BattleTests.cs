@@ -5,7 +5,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J31-J33, J40-J42 (stages, events and their party) and G1, G3-G13 (the battle in scene Game).
+// Stages, events and their party, and the battle in scene Game.
 public class BattleTests
 {
 	// The stage rows that the map's stage popup lists, found by their label ("2-1").

@@ -5,7 +5,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J33 (the bonus stage) and G7 (the catapult and slinger in battle).
+// The bonus stage, and the catapult and slinger in battle.
 public class BonusStageTests
 {
 	static void TapButton(GamePlayer p, xUIButton b)

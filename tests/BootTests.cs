@@ -6,7 +6,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs B1, B2, B4: the boot from the Boot scene to the menu, and the store's receipts that DataControl verifies.
+// The boot from the Boot scene to the menu, and the store's receipts that DataControl verifies.
 public class BootTests
 {
 	[Fact]
@@ -40,7 +40,7 @@ public class BootTests
 		finally { p.Stop(); }
 	}
 
-	// B4: a purchase the store says is paid (a test's own answer: the store stand-in answers cancelled) has its receipt
+	// A purchase the store says is paid (a test's own answer: the store stand-in answers cancelled) has its receipt
 	// verified; the server finds it unpaid and answers an HTTP error, so the store listener is told the receipt failed.
 	[Fact]
 	public void UnpaidReceiptIsRefusedAndTheStoreListenerIsTold()

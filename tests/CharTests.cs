@@ -3,7 +3,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J18-J30: gacha, shop and characters, from the menu's character and gacha tabs.
+// Gacha, shop and characters, from the menu's character and gacha tabs.
 public class CharTests
 {
 	static string Label(GamePlayer p, string owner, string child)
@@ -44,7 +44,7 @@ public class CharTests
 		return p.server.State.chars.FirstOrDefault(c => c.uniqueID == uid);
 	}
 
-	// J18: one draw for guild points: the drawn character joins the list, its detail opens, closing it goes back to the gacha.
+	// One draw for guild points: the drawn character joins the list, its detail opens, closing it goes back to the gacha.
 	[Fact]
 	public void GachaPointDrawAddsTheCharacterAndPaysThePoints()
 	{
@@ -67,7 +67,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J18: ten draws for crystals with the decide ticket, the race picked (Elf), go through the ten-draw animation to the
+	// Ten draws for crystals with the decide ticket, the race picked (Elf), go through the ten-draw animation to the
 	// result list; with the crystals spent, another ten draws offer the crystal shop.
 	[Fact]
 	public void GachaTenCrystalDrawsShowTheResultList()
@@ -99,7 +99,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J19: a crystal pack from the shop tab: the store stand-in answers unpaid, so nothing is verified and the crystals stay.
+	// A crystal pack from the shop tab: the store stand-in answers unpaid, so nothing is verified and the crystals stay.
 	[Fact]
 	public void BuyingCrystalsUnpaidLeavesTheCrystals()
 	{
@@ -119,7 +119,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J20: the shop's trade law notice asks the server for its text and shows it.
+	// The shop's trade law notice asks the server for its text and shows it.
 	[Fact]
 	public void LegalNoticeShowsTheServersText()
 	{
@@ -135,7 +135,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J21: the paid and free crystal breakdown.
+	// The paid and free crystal breakdown.
 	[Fact]
 	public void PaidCrystalBreakdownSplitsTheCrystals()
 	{
@@ -150,7 +150,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J22: the shop menu lists the server's shop kinds; a row opens that kind's shop.
+	// The shop menu lists the server's shop kinds; a row opens that kind's shop.
 	[Fact]
 	public void ShopMenuRowOpensThatShop()
 	{
@@ -167,7 +167,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J23: a long press on a card in the character list opens its detail with the character's values.
+	// A long press on a card in the character list opens its detail with the character's values.
 	[Fact]
 	public void CharacterDetailShowsTheCard()
 	{
@@ -188,7 +188,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J24: enhance: pick the character, take the free one-star materials, fuse; level and experience come from the server.
+	// Enhance: pick the character, take the free one-star materials, fuse; level and experience come from the server.
 	[Fact]
 	public void EnhanceFusesTheMaterialsIntoTheCharacter()
 	{
@@ -228,7 +228,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J25: evolve a character at its max level with the materials it needs: it becomes the evolved card at level one.
+	// Evolve a character at its max level with the materials it needs: it becomes the evolved card at level one.
 	[Fact]
 	public void EvolveTurnsTheCharacterIntoItsEvolution()
 	{
@@ -264,7 +264,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J26: sell two characters picked from the list: they leave the list and their price comes in.
+	// Sell two characters picked from the list: they leave the list and their price comes in.
 	[Fact]
 	public void SellingCharactersPaysTheirPrice()
 	{
@@ -289,7 +289,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J27: swap a party member for one from the list; leaving the party screen saves the parties on the server.
+	// Swap a party member for one from the list; leaving the party screen saves the parties on the server.
 	[Fact]
 	public void PartySwapIsSavedWhenLeavingTheScreen()
 	{
@@ -307,7 +307,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J28: the sort button sorts the character list by the key picked in the sort popup, highest level first.
+	// The sort button sorts the character list by the key picked in the sort popup, highest level first.
 	[Fact]
 	public void SortingTheListByLevel()
 	{
@@ -325,7 +325,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J29: lock a character from the character select; the lock is kept and the list marks it.
+	// Lock a character from the character select; the lock is kept and the list marks it.
 	[Fact]
 	public void LockingACharacterMarksIt()
 	{
@@ -342,7 +342,7 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// J30: the dictionary lists every character of the master data and counts the ones met.
+	// The dictionary lists every character of the master data and counts the ones met.
 	[Fact]
 	public void DictionaryListsEveryCharacter()
 	{
@@ -365,7 +365,8 @@ public class CharTests
 		finally { p.Stop(); }
 	}
 
-	// Rules of the gacha: 100 points a draw; short of points the game says so and asks nothing (short of crystals: J18).
+	// Rules of the gacha: 100 points a draw; short of points the game says so and asks nothing (short of crystals:
+	// the ten-draw test).
 	[Fact]
 	public void GachaShortOfPointsGetsTheGamesMessage()
 	{

@@ -3,10 +3,10 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J16/D1-D5 (set defense) and J69/V1-V4 (visit another player's village).
+// Set defense, and visit another player's village.
 public class DefenseTests
 {
-	// J69/V1: a profile's village button takes the player to that player's village, built from MEMBER_PROFILE (visit=1).
+	// A profile's village button takes the player to that player's village, built from MEMBER_PROFILE (visit=1).
 	[Fact]
 	public void VisitShowsTheOtherPlayersVillage()
 	{
@@ -27,7 +27,7 @@ public class DefenseTests
 		finally { p.Stop(); }
 	}
 
-	// V2-V4: inspect a building there, open the player's profile, go home.
+	// Inspect a building there, open the player's profile, go home.
 	[Fact]
 	public void VisitInspectProfileAndReturnHome()
 	{
@@ -64,7 +64,7 @@ public class DefenseTests
 		return Object.FindObjectsOfType<MapBuilding>().First(b => b.name == "tower_" + towerId + "(Clone)");
 	}
 
-	// J16/D1: the home screen's defense button fetches the saved defense and opens the defense scene with its towers and squads.
+	// The home screen's defense button fetches the saved defense and opens the defense scene with its towers and squads.
 	[Fact]
 	public void SetDefenseOpensTheSavedDefense()
 	{
@@ -91,7 +91,7 @@ public class DefenseTests
 		finally { p.Stop(); }
 	}
 
-	// D2-D5: move a tower, put a squad in an empty slot, draw a squad's route and set its speed and delay, save; the next
+	// Move a tower, put a squad in an empty slot, draw a squad's route and set its speed and delay, save; the next
 	// GET_DEFENSE brings back what was saved.
 	[Fact]
 	public void EditedDefenseIsSavedAndComesBack()
@@ -158,7 +158,7 @@ public class DefenseTests
 		finally { p.Stop(); }
 	}
 
-	// D5 cancel: back to the menu, nothing sent, nothing changed.
+	// Cancel: back to the menu, nothing sent, nothing changed.
 	[Fact]
 	public void CancelLeavesTheDefenseAsItWas()
 	{

@@ -5,7 +5,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J43–J63: the guild screen, search, joining, making and running a guild, the guild board and guild war.
+// The guild screen, search, joining, making and running a guild, the guild board and guild war.
 public class GuildTests
 {
 	// Play.Input, each line delivered.
@@ -57,7 +57,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J43_GuildScreenShowsNoGuildThenTheGuildAndItsRank()
+	public void GuildScreenShowsNoGuildThenTheGuildAndItsRank()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -81,7 +81,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J44_J45_SearchByNameAndOpenTheGuildWithItsMembers()
+	public void SearchByNameAndOpenTheGuildWithItsMembers()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -104,7 +104,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J44_SuggestListsGuildsWithRoomThatThePlayerMayEnter()
+	public void SuggestListsGuildsWithRoomThatThePlayerMayEnter()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -117,7 +117,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J46_JoinAnOpenGuild()
+	public void JoinAnOpenGuild()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -138,7 +138,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J47_J48_ApplyToAnApprovalGuildThenCancel()
+	public void ApplyToAnApprovalGuildThenCancel()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -163,7 +163,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J47_TooFewRingsForTheGuildGetsTheGamesMessage()
+	public void TooFewRingsForTheGuildGetsTheGamesMessage()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -179,7 +179,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J49_J50_J51_MakeAGuildForGoldEditItAndLeave()
+	public void MakeAGuildForGoldEditItAndLeave()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -227,7 +227,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J49_TooLittleGoldOrAShortNameGetsTheGamesMessage()
+	public void TooLittleGoldOrAShortNameGetsTheGamesMessage()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -245,7 +245,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J52_DemotePromoteAndKickAMember()
+	public void DemotePromoteAndKickAMember()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -275,7 +275,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J52_AMemberOfHigherRankCannotBeManaged()
+	public void AMemberOfHigherRankCannotBeManaged()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -290,7 +290,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J53_InviteAPlayerWithoutAGuild()
+	public void InviteAPlayerWithoutAGuild()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -322,7 +322,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J54_ReadTheBoardAndPostAMessage()
+	public void ReadTheBoardAndPostAMessage()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -344,7 +344,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J54_TheBoardThreadReadsTheBoardFromApiGuildBoard()
+	public void TheBoardThreadReadsTheBoardFromApiGuildBoard()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -363,7 +363,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J55_AcceptAJoinRequestOnTheBoard()
+	public void AcceptAJoinRequestOnTheBoard()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -384,7 +384,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J55_ARejectedRequestLeavesTheGuildAsItWas()
+	public void ARejectedRequestLeavesTheGuildAsItWas()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -406,7 +406,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J56_J45_SendAUnitToAMembersTroopRequestThenTheMemberListCountsIt()
+	public void SendAUnitToAMembersTroopRequestThenTheMemberListCountsIt()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -432,7 +432,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J57_AcceptAWarChallengeOnTheBoard()
+	public void AcceptAWarChallengeOnTheBoard()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -453,7 +453,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J57_DeclineAWarChallenge()
+	public void DeclineAWarChallenge()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -467,7 +467,7 @@ public class GuildTests
 		finally { p.Stop(); }
 	}
 
-	// As sub-leader, accepts the Silver Dawn's challenge on the board (J57): the war runs, the Silver Dawn on side a,
+	// As sub-leader, accepts the Silver Dawn's challenge on the board: the war runs, the Silver Dawn on side a,
 	// one castle a side (Corvin's and the player's).
 	static Server.War AtWar(GamePlayer p)
 	{
@@ -477,7 +477,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J58_AMemberBelowElderIsToldOnlyTheLeaderStartsAWar()
+	public void AMemberBelowElderIsToldOnlyTheLeaderStartsAWar()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -491,7 +491,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J58_J59_ChallengeAGuildFromTheWarTab()
+	public void ChallengeAGuildFromTheWarTab()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -516,7 +516,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J60_WarStatusShowsBothSidesStarsAndAttacksLeft()
+	public void WarStatusShowsBothSidesStarsAndAttacksLeft()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -538,7 +538,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J61_J63_AttackAnEnemyCastleThenTheEventLogListsTheAttack()
+	public void AttackAnEnemyCastleThenTheEventLogListsTheAttack()
 	{
 		GamePlayer p = Play.Boot();
 		try
@@ -584,7 +584,7 @@ public class GuildTests
 	}
 
 	[Fact]
-	public void J62_WarHistoryListsTheEndedWarsOnlyAndItsDetailAgrees()
+	public void WarHistoryListsTheEndedWarsOnlyAndItsDetailAgrees()
 	{
 		GamePlayer p = Play.Boot();
 		try

@@ -4,7 +4,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J34-J39 (raids, revenge, battle history, inbox, watching and sharing replays), G2 (the raid itself), R1, R2 (the replay scene).
+// Raids, revenge, battle history, inbox, watching and sharing replays, the raid itself and the replay scene.
 public class MultiplayerTests
 {
 	static string Text(GameObject row, string path)
@@ -54,7 +54,7 @@ public class MultiplayerTests
 		return Raid(p, out rec, out da, out de);
 	}
 
-	// J34, G2: the raid list shows each opponent and what a raid wins; a raid with auto battle sends its result with
+	// The raid list shows each opponent and what a raid wins; a raid with auto battle sends its result with
 	// the replay it recorded, and the server pays it and keeps the replay.
 	[Fact]
 	public void RaidWithAutoBattleSendsItsResultAndReplay()
@@ -103,7 +103,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J38, R1: the raid's row in the history plays its replay: the scene shows the two players, then the squads, the
+	// The raid's row in the history plays its replay: the scene shows the two players, then the squads, the
 	// deaths and the fallen buildings that the attack recorded, and its end goes back to the menu.
 	[Fact]
 	public void WatchingARaidsReplayPlaysWhatTheRaidRecorded()
@@ -157,7 +157,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// R2: leaving a replay while it plays goes back to the menu at once, without its end.
+	// Leaving a replay while it plays goes back to the menu at once, without its end.
 	[Fact]
 	public void LeavingAReplayEarlyReturnsToTheMenu()
 	{
@@ -175,7 +175,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J39: a guild member shares a raid's replay from the history with a comment: it is posted on the guild board.
+	// A guild member shares a raid's replay from the history with a comment: it is posted on the guild board.
 	[Fact]
 	public void SharingAReplayPostsItOnTheGuildBoard()
 	{
@@ -200,7 +200,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J34: with a shield up, a raid asks first: declining sends nothing, agreeing opens the raid and ends the shield.
+	// With a shield up, a raid asks first: declining sends nothing, agreeing opens the raid and ends the shield.
 	[Fact]
 	public void RaidingWhileShieldedAsksFirstAndEndsTheShield()
 	{
@@ -223,7 +223,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J35: a revenge raid is the last on that attack: back in the history its revenge button is gone.
+	// A revenge raid is the last on that attack: back in the history its revenge button is gone.
 	[Fact]
 	public void ARevengeRaidHidesTheRevengeButton()
 	{
@@ -247,7 +247,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J36: the history popup from the menu; the defense tab lists the raid on the player.
+	// The history popup from the menu; the defense tab lists the raid on the player.
 	[Fact]
 	public void BattleHistoryListsTheRaidOnThePlayerOnTheDefenseTab()
 	{
@@ -274,7 +274,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J35: revenge from the defense tab shows the attacker's base, then opens the party screen for a raid on him.
+	// Revenge from the defense tab shows the attacker's base, then opens the party screen for a raid on him.
 	[Fact]
 	public void RevengeShowsTheAttackerAndOpensThePartyScreen()
 	{
@@ -301,7 +301,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J37: the inbox tab lists the messages; accepting a guild invitation joins that guild at the rank it offers and
+	// The inbox tab lists the messages; accepting a guild invitation joins that guild at the rank it offers and
 	// removes it.
 	[Fact]
 	public void InboxAcceptingAGuildInvitationJoinsThatGuild()
@@ -328,7 +328,7 @@ public class MultiplayerTests
 		finally { p.Stop(); }
 	}
 
-	// J37: a plain message has only a delete button; deleting it joins nothing.
+	// A plain message has only a delete button; deleting it joins nothing.
 	[Fact]
 	public void InboxDeletingAMessageRemovesOnlyThatMessage()
 	{

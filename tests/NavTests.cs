@@ -5,7 +5,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J01-J15, J17, J83: the menu's tabs and back button, the menu start and resume, and the village on ScreenHome.
+// The menu's tabs and back button, the menu start and resume, and the village on ScreenHome.
 public class NavTests
 {
 	static UIScreenHome Home()
@@ -556,7 +556,7 @@ public class NavTests
 		finally { p.Stop(); }
 	}
 
-	// J83: the village view, above the village after the opening move, zooms within its range and pans up to the village's edge.
+	// The village view, above the village after the opening move, zooms within its range and pans up to the village's edge.
 	[Fact]
 	public void PinchingZoomsTheVillageDraggingPansItUpToItsEdge()
 	{

@@ -4,7 +4,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Jobs J82 (first run: terms and nickname), T1 (the guided tutorial), T2 (skip it), S1-S3 (the stage editor).
+// First run (terms and nickname), the guided tutorial, skipping it, and the stage editor.
 public class TutorialTests
 {
 	static DLGTutorial Tutorial(GamePlayer p)
@@ -46,7 +46,7 @@ public class TutorialTests
 		return p;
 	}
 
-	// T1: the first battle, the menu's map step, the second battle, the defense step, up to the end (step 6), each step
+	// The first battle, the menu's map step, the second battle, the defense step, up to the end (step 6), each step
 	// reaching the server with the next request.
 	[Fact]
 	public void GuidedTutorialRunsFromTheFirstBattleToTheEnd()
@@ -107,7 +107,7 @@ public class TutorialTests
 		return p;
 	}
 
-	// J82: back from the first battle, the menu asks for the terms (GET_TERMS type 3) and then a nickname (SEND_NICKNAME),
+	// Back from the first battle, the menu asks for the terms (GET_TERMS type 3) and then a nickname (SEND_NICKNAME),
 	// then the tutorial goes on.
 	[Fact]
 	public void FirstRunAgreesToTheTermsAndNamesThePlayer()
@@ -139,7 +139,7 @@ public class TutorialTests
 		finally { p.Stop(); }
 	}
 
-	// T2: from step 2 on, the tutorial's skip button asks and, answered yes, ends the tutorial (step 99), which the next
+	// From step 2 on, the tutorial's skip button asks and, answered yes, ends the tutorial (step 99), which the next
 	// request takes to the server.
 	[Fact]
 	public void SkippingTheTutorialEndsIt()
@@ -172,7 +172,7 @@ public class TutorialTests
 		return p;
 	}
 
-	// S1-S3: the developer's stage editor opens stage 1-1 (STAGE_OPEN), a building is moved and an enemy squad's path is
+	// The developer's stage editor opens stage 1-1 (STAGE_OPEN), a building is moved and an enemy squad's path is
 	// drawn, and STAGE_EDIT saves the layout into the server's stage.
 	[Fact]
 	public void StageEditorSavesTheEditedLayout()
@@ -206,7 +206,7 @@ public class TutorialTests
 		finally { p.Stop(); }
 	}
 
-	// S1, S3 for an event stage: the editor chosen on the command line (--edit event:9101) opens it with EVENT_OPEN, and
+	// For an event stage: the editor chosen on the command line (--edit event:9101) opens it with EVENT_OPEN, and
 	// EVENT_EDIT saves the moved building into the server's event stage.
 	[Fact]
 	public void StageEditorOpensAndSavesAnEventStage()
