@@ -83,12 +83,12 @@ public class BuilderController : MonoBehaviour
 		anims = new AnimationState[3];
 		anim_name = new string[3];
 		_animation = base.gameObject.GetComponent<Animation>();
-		int num = 0;
-		foreach (AnimationState item in _animation)
+		int slot = 0;
+		foreach (AnimationState state in _animation)
 		{
-			anims[num] = item;
-			anim_name[num] = anims[num].name;
-			num++;
+			anims[slot] = state;
+			anim_name[slot] = anims[slot].name;
+			slot++;
 		}
 		anims[0].wrapMode = WrapMode.Loop;
 		anims[1].wrapMode = WrapMode.Loop;
@@ -98,10 +98,10 @@ public class BuilderController : MonoBehaviour
 		{
 			seeker = base.gameObject.AddComponent<Seeker>();
 		}
-		Transform transform = base.transform.Find("effect");
-		if (transform != null)
+		Transform effect = base.transform.Find("effect");
+		if (effect != null)
 		{
-			hammer_strike = transform.GetComponent<ParticleSystem>();
+			hammer_strike = effect.GetComponent<ParticleSystem>();
 			hammer_strike.gameObject.SetActive(false);
 		}
 	}
@@ -197,19 +197,19 @@ public class BuilderController : MonoBehaviour
 	/// </summary>
 	private void GetRandomAroundPos()
 	{
-		int num = UnityEngine.Random.Range(0, 4);
+		int roll = UnityEngine.Random.Range(0, 4);
 		workPos = center;
-		switch (num)
+		switch (roll)
 		{
 		case 0:
 		case 2:
 			workPos.z += 350f;
-			workPos.x += (float)UnityEngine.Random.Range(-300, 300);
+			workPos.x += UnityEngine.Random.Range(-300, 300);
 			break;
 		case 1:
 		case 3:
 			workPos.x += 350f;
-			workPos.z += (float)UnityEngine.Random.Range(-300, 300);
+			workPos.z += UnityEngine.Random.Range(-300, 300);
 			break;
 		}
 	}
@@ -227,20 +227,20 @@ public class BuilderController : MonoBehaviour
 			onStop();
 			return;
 		}
-		float num = moveSpeedMax;
+		float maxSpeed = moveSpeedMax;
 		mv_speed += moveAccel;
-		if (mv_speed > num)
+		if (mv_speed > maxSpeed)
 		{
-			mv_speed = num;
+			mv_speed = maxSpeed;
 		}
-		float num2 = mv_speed * dt;
+		float step = mv_speed * dt;
 		if (currentWaypoint >= path.vectorPath.Count)
 		{
 			onStop();
 			return;
 		}
-		Vector3 vector = (path.vectorPath[currentWaypoint] - base.transform.position).normalized;
-		vector *= num2;
+		Vector3 move = (path.vectorPath[currentWaypoint] - base.transform.position).normalized;
+		move *= step;
 		// Within nextWaypointDistance the frame is spent switching waypoints and nothing moves.
 		if (Vector3.Distance(base.transform.position, path.vectorPath[currentWaypoint]) < nextWaypointDistance)
 		{
@@ -251,13 +251,13 @@ public class BuilderController : MonoBehaviour
 			}
 			return;
 		}
-		Vector3 vector2 = base.transform.position + vector;
+		Vector3 nextPos = base.transform.position + move;
 		// Movement is kept on the y = 0 plane regardless of path heights.
-		vector2.y = 0f;
-		if (!float.IsNaN(vector2.x) && !float.IsNaN(vector2.y) && !float.IsNaN(vector2.z))
+		nextPos.y = 0f;
+		if (!float.IsNaN(nextPos.x) && !float.IsNaN(nextPos.y) && !float.IsNaN(nextPos.z))
 		{
-			base.transform.position = vector2;
-			mv_trav += num2;
+			base.transform.position = nextPos;
+			mv_trav += step;
 		}
 	}
 
@@ -267,8 +267,8 @@ public class BuilderController : MonoBehaviour
 		{
 			return;
 		}
-		float num = moveSpeedMax;
-		float num2 = num;
+		float maxSpeed = moveSpeedMax;
+		float speedLimit = maxSpeed;
 		if (mv_dist < 50f)
 		{
 			if (mv_speed > 25f)
@@ -284,23 +284,23 @@ public class BuilderController : MonoBehaviour
 		{
 			mv_speed += moveAccel;
 		}
-		if (mv_speed > num2)
+		if (mv_speed > speedLimit)
 		{
-			mv_speed = num2;
+			mv_speed = speedLimit;
 		}
-		float num3 = mv_speed * dt;
-		if (mv_trav + num3 >= mv_dist)
+		float step = mv_speed * dt;
+		if (mv_trav + step >= mv_dist)
 		{
-			num3 = mv_dist - mv_trav;
+			step = mv_dist - mv_trav;
 			onStop();
 		}
-		Vector3 vector = mv_dir * num3;
-		Vector3 vector2 = base.transform.position + vector;
-		vector2.y = 0f;
-		if (!float.IsNaN(vector2.x) && !float.IsNaN(vector2.y) && !float.IsNaN(vector2.z))
+		Vector3 move = mv_dir * step;
+		Vector3 nextPos = base.transform.position + move;
+		nextPos.y = 0f;
+		if (!float.IsNaN(nextPos.x) && !float.IsNaN(nextPos.y) && !float.IsNaN(nextPos.z))
 		{
-			base.transform.position = vector2;
-			mv_trav += num3;
+			base.transform.position = nextPos;
+			mv_trav += step;
 		}
 	}
 
@@ -392,12 +392,12 @@ public class BuilderController : MonoBehaviour
 
 	public virtual GameObject AddShadow(GameObject shadInst)
 	{
-		GameObject gameObject = null;
-		gameObject = UnityEngine.Object.Instantiate(shadInst);
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-		gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-		return gameObject;
+		GameObject shadow = null;
+		shadow = UnityEngine.Object.Instantiate(shadInst);
+		shadow.transform.parent = base.transform;
+		shadow.transform.localPosition = new Vector3(0f, 0f, 0f);
+		shadow.transform.localScale = new Vector3(1f, 1f, 1f);
+		return shadow;
 	}
 
 	private void OnDestroy()
@@ -408,17 +408,17 @@ public class BuilderController : MonoBehaviour
 	private void DoManualAnimationCleanup()
 	{
 		_animation.Stop();
-		List<string> list = new List<string>();
+		List<string> seen = new List<string>();
 		// Names are collected so a clip shared by two slots is removed only once; removal errors
 		// are ignored.
-		for (int num = anim_name.Length - 1; num >= 0; num--)
+		for (int i = anim_name.Length - 1; i >= 0; i--)
 		{
-			if (!list.Contains(anim_name[num]))
+			if (!seen.Contains(anim_name[i]))
 			{
-				list.Add(anim_name[num]);
+				seen.Add(anim_name[i]);
 				try
 				{
-					_animation.RemoveClip(anim_name[num]);
+					_animation.RemoveClip(anim_name[i]);
 				}
 				catch (Exception)
 				{
