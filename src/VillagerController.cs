@@ -64,12 +64,12 @@ public class VillagerController : MonoBehaviour
 		anims = new AnimationState[3];
 		anim_name = new string[3];
 		_animation = base.gameObject.GetComponent<Animation>();
-		int num = 0;
-		foreach (AnimationState item in _animation)
+		int slot = 0;
+		foreach (AnimationState state in _animation)
 		{
-			anims[num] = item;
-			anim_name[num] = anims[num].name;
-			num++;
+			anims[slot] = state;
+			anim_name[slot] = anims[slot].name;
+			slot++;
 		}
 		anims[0].wrapMode = WrapMode.Loop;
 		anims[1].wrapMode = WrapMode.Loop;
@@ -110,20 +110,20 @@ public class VillagerController : MonoBehaviour
 			onStop();
 			return;
 		}
-		float num = moveSpeedMax;
+		float maxSpeed = moveSpeedMax;
 		mv_speed += moveAccel;
-		if (mv_speed > num)
+		if (mv_speed > maxSpeed)
 		{
-			mv_speed = num;
+			mv_speed = maxSpeed;
 		}
-		float num2 = mv_speed * dt;
+		float step = mv_speed * dt;
 		if (currentWaypoint >= path.vectorPath.Count)
 		{
 			onStop();
 			return;
 		}
-		Vector3 vector = (path.vectorPath[currentWaypoint] - base.transform.position).normalized;
-		vector *= num2;
+		Vector3 move = (path.vectorPath[currentWaypoint] - base.transform.position).normalized;
+		move *= step;
 		// Within nextWaypointDistance of a waypoint the frame only advances to the next one and
 		// turns to face it.
 		if (Vector3.Distance(base.transform.position, path.vectorPath[currentWaypoint]) < nextWaypointDistance)
@@ -135,13 +135,13 @@ public class VillagerController : MonoBehaviour
 			}
 			return;
 		}
-		Vector3 vector2 = base.transform.position + vector;
+		Vector3 nextPos = base.transform.position + move;
 		// Position is pinned to y = 0 whatever heights the path reports.
-		vector2.y = 0f;
-		if (!float.IsNaN(vector2.x) && !float.IsNaN(vector2.y) && !float.IsNaN(vector2.z))
+		nextPos.y = 0f;
+		if (!float.IsNaN(nextPos.x) && !float.IsNaN(nextPos.y) && !float.IsNaN(nextPos.z))
 		{
-			base.transform.position = vector2;
-			mv_trav += num2;
+			base.transform.position = nextPos;
+			mv_trav += step;
 		}
 	}
 
@@ -151,8 +151,8 @@ public class VillagerController : MonoBehaviour
 		{
 			return;
 		}
-		float num = moveSpeedMax;
-		float num2 = num;
+		float maxSpeed = moveSpeedMax;
+		float speedLimit = maxSpeed;
 		if (mv_dist < 50f)
 		{
 			if (mv_speed > 25f)
@@ -168,23 +168,23 @@ public class VillagerController : MonoBehaviour
 		{
 			mv_speed += moveAccel;
 		}
-		if (mv_speed > num2)
+		if (mv_speed > speedLimit)
 		{
-			mv_speed = num2;
+			mv_speed = speedLimit;
 		}
-		float num3 = mv_speed * dt;
-		if (mv_trav + num3 >= mv_dist)
+		float step = mv_speed * dt;
+		if (mv_trav + step >= mv_dist)
 		{
-			num3 = mv_dist - mv_trav;
+			step = mv_dist - mv_trav;
 			onStop();
 		}
-		Vector3 vector = mv_dir * num3;
-		Vector3 vector2 = base.transform.position + vector;
-		vector2.y = 0f;
-		if (!float.IsNaN(vector2.x) && !float.IsNaN(vector2.y) && !float.IsNaN(vector2.z))
+		Vector3 move = mv_dir * step;
+		Vector3 nextPos = base.transform.position + move;
+		nextPos.y = 0f;
+		if (!float.IsNaN(nextPos.x) && !float.IsNaN(nextPos.y) && !float.IsNaN(nextPos.z))
 		{
-			base.transform.position = vector2;
-			mv_trav += num3;
+			base.transform.position = nextPos;
+			mv_trav += step;
 		}
 	}
 
@@ -209,12 +209,12 @@ public class VillagerController : MonoBehaviour
 		{
 		case VILLAGER_STATE.IDLE:
 			// Idle lasts 1.0 to 4.9 s: Range(10, 50) yields 10..49, divided by 10.
-			vstate_time = (float)UnityEngine.Random.Range(10, 50) / 10f;
+			vstate_time = UnityEngine.Random.Range(10, 50) / 10f;
 			PlayAnim(0, 1, 0.2f);
 			break;
 		case VILLAGER_STATE.WAVE:
 			// Wave lasts 1.0 to 2.9 s by the same scheme.
-			vstate_time = (float)UnityEngine.Random.Range(10, 30) / 10f;
+			vstate_time = UnityEngine.Random.Range(10, 30) / 10f;
 			PlayAnim(2, 1, 0.2f);
 			break;
 		case VILLAGER_STATE.WALK:
@@ -298,12 +298,12 @@ public class VillagerController : MonoBehaviour
 
 	public virtual GameObject AddShadow(GameObject shadInst)
 	{
-		GameObject gameObject = null;
-		gameObject = UnityEngine.Object.Instantiate(shadInst);
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-		gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-		return gameObject;
+		GameObject shadow = null;
+		shadow = UnityEngine.Object.Instantiate(shadInst);
+		shadow.transform.parent = base.transform;
+		shadow.transform.localPosition = new Vector3(0f, 0f, 0f);
+		shadow.transform.localScale = new Vector3(1f, 1f, 1f);
+		return shadow;
 	}
 
 	private void OnDestroy()
@@ -314,15 +314,15 @@ public class VillagerController : MonoBehaviour
 	private void DoManualAnimationCleanup()
 	{
 		_animation.Stop();
-		List<string> list = new List<string>();
-		for (int num = anim_name.Length - 1; num >= 0; num--)
+		List<string> seen = new List<string>();
+		for (int i = anim_name.Length - 1; i >= 0; i--)
 		{
-			if (!list.Contains(anim_name[num]))
+			if (!seen.Contains(anim_name[i]))
 			{
-				list.Add(anim_name[num]);
+				seen.Add(anim_name[i]);
 				try
 				{
-					_animation.RemoveClip(anim_name[num]);
+					_animation.RemoveClip(anim_name[i]);
 				}
 				catch (Exception)
 				{
