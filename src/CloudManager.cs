@@ -63,28 +63,28 @@ public class CloudManager : MonoBehaviour
 
 	private GameObject GenRandomCloud(bool AtFront)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(kunigo[UnityEngine.Random.Range(0, CLOUD_VAR)]);
-		gameObject.transform.parent = cloudbase.transform;
-		float num = 0f;
+		GameObject cloud = UnityEngine.Object.Instantiate(kunigo[UnityEngine.Random.Range(0, CLOUD_VAR)]);
+		cloud.transform.parent = cloudbase.transform;
+		float x = 0f;
 		// Clouds right of center are pushed out by posHigh and the rest by posLow, leaving a gap
-		// around the scene; e.g. num2 = 1200 gives x = 8200, num2 = -800 gives x = -1300.
-		float num2 = UnityEngine.Random.Range(-genWidth, genWidth);
-		num += num2 + ((!(num2 > 0f)) ? posLow : posHigh);
+		// around the scene; e.g. spreadX = 1200 gives x = 8200, spreadX = -800 gives x = -1300.
+		float spreadX = UnityEngine.Random.Range(-genWidth, genWidth);
+		x += spreadX + ((!(spreadX > 0f)) ? posLow : posHigh);
 		// Respawned clouds start at regenZ behind the view; initial ones are scattered over the
 		// whole length.
-		gameObject.transform.localPosition = new Vector3(num, UnityEngine.Random.Range(-genHt, genHt), AtFront ? regenZ : UnityEngine.Random.Range(-genLength, genLength));
-		gameObject.transform.localEulerAngles = new Vector3(0f, 270f, 0f);
+		cloud.transform.localPosition = new Vector3(x, UnityEngine.Random.Range(-genHt, genHt), AtFront ? regenZ : UnityEngine.Random.Range(-genLength, genLength));
+		cloud.transform.localEulerAngles = new Vector3(0f, 270f, 0f);
 		// Each cloud gets its own material copy so texture and tint changes do not touch the
 		// shared asset.
-		Material material = new Material(gameObject.GetComponent<Renderer>().sharedMaterial);
+		Material material = new Material(cloud.GetComponent<Renderer>().sharedMaterial);
 		material.mainTexture = cloudtex[UnityEngine.Random.Range(0, cloudtex.Length)];
 		if (setRandomColor)
 		{
-			float num3 = UnityEngine.Random.Range(0.2f, 0.99f);
-			material.SetColor("_TintColor", new Color(num3, num3, num3, 0.25f));
+			float shade = UnityEngine.Random.Range(0.2f, 0.99f);
+			material.SetColor("_TintColor", new Color(shade, shade, shade, 0.25f));
 		}
-		gameObject.GetComponent<Renderer>().material = material;
-		return gameObject;
+		cloud.GetComponent<Renderer>().material = material;
+		return cloud;
 	}
 
 	private void Update()
@@ -95,7 +95,7 @@ public class CloudManager : MonoBehaviour
 			curclouds[i].transform.localPosition += Vector3.forward * (cloud_speed[i] * deltaTime);
 			// Once past finishZ a cloud is replaced in the same slot with a fresh speed, keeping
 			// the count at genCloudN.
-			if (curclouds[i].transform.localPosition.z > (float)finishZ)
+			if (curclouds[i].transform.localPosition.z > finishZ)
 			{
 				UnityEngine.Object.DestroyImmediate(curclouds[i]);
 				curclouds[i] = GenRandomCloud(true);
