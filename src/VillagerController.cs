@@ -110,11 +110,10 @@ public class VillagerController : MonoBehaviour
 			onStop();
 			return;
 		}
-		float maxSpeed = moveSpeedMax;
 		mv_speed += moveAccel;
-		if (mv_speed > maxSpeed)
+		if (mv_speed > moveSpeedMax)
 		{
-			mv_speed = maxSpeed;
+			mv_speed = moveSpeedMax;
 		}
 		float step = mv_speed * dt;
 		if (currentWaypoint >= path.vectorPath.Count)
@@ -151,8 +150,6 @@ public class VillagerController : MonoBehaviour
 		{
 			return;
 		}
-		float maxSpeed = moveSpeedMax;
-		float speedLimit = maxSpeed;
 		if (mv_dist < 50f)
 		{
 			if (mv_speed > 25f)
@@ -168,9 +165,9 @@ public class VillagerController : MonoBehaviour
 		{
 			mv_speed += moveAccel;
 		}
-		if (mv_speed > speedLimit)
+		if (mv_speed > moveSpeedMax)
 		{
-			mv_speed = speedLimit;
+			mv_speed = moveSpeedMax;
 		}
 		float step = mv_speed * dt;
 		if (mv_trav + step >= mv_dist)
@@ -298,8 +295,7 @@ public class VillagerController : MonoBehaviour
 
 	public virtual GameObject AddShadow(GameObject shadInst)
 	{
-		GameObject shadow = null;
-		shadow = UnityEngine.Object.Instantiate(shadInst);
+		GameObject shadow = UnityEngine.Object.Instantiate(shadInst);
 		shadow.transform.parent = base.transform;
 		shadow.transform.localPosition = new Vector3(0f, 0f, 0f);
 		shadow.transform.localScale = new Vector3(1f, 1f, 1f);
