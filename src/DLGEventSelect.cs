@@ -29,37 +29,37 @@ public class DLGEventSelect : CommonPopup
 		remaintm = new List<shadowText>();
 		eventBanners = new List<GameObject>();
 		// Rows start at y -65 and step down 115 each, so the third row sits at -295.
-		float num = -65f;
+		float rowY = -65f;
 		evareas = DataMaster.instance.userData.eventData.evareas;
 		for (int i = 0; i < evareas.Count; i++)
 		{
-			GameObject gameObject = Object.Instantiate(Resources.Load("prefabs/util/event_base")) as GameObject;
-			gameObject.transform.parent = EventList.canvas.transform;
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.transform.localPosition = new Vector3(0f, num, -3f);
-			shadowText component = gameObject.transform.Find("name").GetComponent<shadowText>();
-			if (component != null)
+			GameObject banner = Object.Instantiate(Resources.Load("prefabs/util/event_base")) as GameObject;
+			banner.transform.parent = EventList.canvas.transform;
+			banner.transform.localScale = Vector3.one;
+			banner.transform.localPosition = new Vector3(0f, rowY, -3f);
+			shadowText nameText = banner.transform.Find("name").GetComponent<shadowText>();
+			if (nameText != null)
 			{
-				component.SetText(string.Empty);
+				nameText.SetText(string.Empty);
 			}
-			shadowText component2 = gameObject.transform.Find("remain").GetComponent<shadowText>();
+			shadowText remainText = banner.transform.Find("remain").GetComponent<shadowText>();
 			// dayofweek 0 or 10 shows a countdown at creation, but Proc refreshes only 0.
 			if (evareas[i].dayofweek == 0 || evareas[i].dayofweek == 10)
 			{
-				int num2 = evareas[i].endstamp - (int)(Time.time - DataMaster.instance.userData.time);
-				component2.SetText(LocalStrings.getText("REAR") + xUtil.GetTimeRemainString(num2));
+				int secondsLeft = evareas[i].endstamp - (int)(Time.time - DataMaster.instance.userData.time);
+				remainText.SetText(LocalStrings.getText("REAR") + xUtil.GetTimeRemainString(secondsLeft));
 			}
 			else
 			{
-				component2.SetText(string.Empty);
+				remainText.SetText(string.Empty);
 			}
-			remaintm.Add(component2);
+			remaintm.Add(remainText);
 			// Copied per iteration so each tap handler keeps its own index.
 			int evarea_index = i;
-			xUIButton component3 = gameObject.GetComponent<xUIButton>();
-			if (component3 != null)
+			xUIButton button = banner.GetComponent<xUIButton>();
+			if (button != null)
 			{
-				component3.doOnTap += delegate
+				button.doOnTap += delegate
 				{
 					main.battle = BATTLE_TYPE.EVENT;
 					main.EventAreaIndex = evarea_index;
@@ -67,8 +67,8 @@ public class DLGEventSelect : CommonPopup
 					Close(string.Empty);
 				};
 			}
-			eventBanners.Add(gameObject);
-			num -= 115f;
+			eventBanners.Add(banner);
+			rowY -= 115f;
 		}
 		EventList.Calc();
 	}
@@ -84,8 +84,8 @@ public class DLGEventSelect : CommonPopup
 			{
 				if (evareas[i].dayofweek == 0)
 				{
-					int num = evareas[i].endstamp - (int)(Time.time - DataMaster.instance.userData.time);
-					remaintm[i].SetText(LocalStrings.getText("REAR") + xUtil.GetTimeRemainString(num));
+					int secondsLeft = evareas[i].endstamp - (int)(Time.time - DataMaster.instance.userData.time);
+					remaintm[i].SetText(LocalStrings.getText("REAR") + xUtil.GetTimeRemainString(secondsLeft));
 				}
 			}
 		}
