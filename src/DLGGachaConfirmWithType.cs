@@ -16,53 +16,53 @@ public class DLGGachaConfirmWithType : DLGGachaConfirm
 		items = new List<xUITouchable>();
 		List<raceDataObject> raceItems = DataMaster.instance.systemData.raceItems;
 		TypeList.ClearCanvasData();
-		float num = -40f;
-		float num2 = -325f;
+		float y = -40f;
+		float x = -325f;
 		GameObject original = Resources.Load("prefabs/util/gacha_type_entry") as GameObject;
-		GameObject gameObject = Object.Instantiate(original);
-		gameObject.transform.parent = TypeList.canvas.transform;
-		gameObject.transform.localPosition = new Vector3(num2, num, -4f);
+		GameObject entry = Object.Instantiate(original);
+		entry.transform.parent = TypeList.canvas.transform;
+		entry.transform.localPosition = new Vector3(x, y, -4f);
 		// The first entry is "do not use", with an empty actionProperty. Selecting it leaves
 		// setrace empty.
-		Transform transform = gameObject.transform.Find("gtype_T1");
-		Transform transform2 = gameObject.transform.Find("gtype_entry");
-		transform.GetComponent<shadowText>().SetText(LocalStrings.getText("DO_NOT_USE"));
-		xUITouchable component = transform2.GetComponent<xUITouchable>();
-		component.actionProperty = string.Empty;
-		component.actionMethod = "SetRace";
-		component.actionObject = base.gameObject;
-		items.Add(component);
-		num2 += 250f;
+		Transform label = entry.transform.Find("gtype_T1");
+		Transform noneButton = entry.transform.Find("gtype_entry");
+		label.GetComponent<shadowText>().SetText(LocalStrings.getText("DO_NOT_USE"));
+		xUITouchable noneTouchable = noneButton.GetComponent<xUITouchable>();
+		noneTouchable.actionProperty = string.Empty;
+		noneTouchable.actionMethod = "SetRace";
+		noneTouchable.actionObject = base.gameObject;
+		items.Add(noneTouchable);
+		x += 250f;
 		// Race ids in this list get no entry.
-		List<int> list = new List<int>();
-		list.Add(20);
-		list.Add(18);
-		list.Add(16);
-		list.Add(7);
-		List<int> list2 = list;
+		List<int> excluded = new List<int>();
+		excluded.Add(20);
+		excluded.Add(18);
+		excluded.Add(16);
+		excluded.Add(7);
+		List<int> excludedRaceIds = excluded;
 		for (int i = 0; i < raceItems.Count; i++)
 		{
-			if (!list2.Contains(raceItems[i].race_id))
+			if (!excludedRaceIds.Contains(raceItems[i].race_id))
 			{
-				gameObject = Object.Instantiate(original);
-				gameObject.transform.parent = TypeList.canvas.transform;
-				gameObject.transform.localPosition = new Vector3(num2, num, -4f);
-				transform = gameObject.transform.Find("gtype_T1");
-				Transform transform3 = gameObject.transform.Find("gtype_entry");
-				transform.GetComponent<shadowText>().SetText(raceItems[i].name);
-				xUITouchable component2 = transform3.GetComponent<xUITouchable>();
-				component2.actionProperty = raceItems[i].race_id.ToString();
-				component2.actionMethod = "SetRace";
-				component2.actionObject = base.gameObject;
-				transform3.GetChild(0).gameObject.SetActive(false);
-				items.Add(component2);
+				entry = Object.Instantiate(original);
+				entry.transform.parent = TypeList.canvas.transform;
+				entry.transform.localPosition = new Vector3(x, y, -4f);
+				label = entry.transform.Find("gtype_T1");
+				Transform button = entry.transform.Find("gtype_entry");
+				label.GetComponent<shadowText>().SetText(raceItems[i].name);
+				xUITouchable touchable = button.GetComponent<xUITouchable>();
+				touchable.actionProperty = raceItems[i].race_id.ToString();
+				touchable.actionMethod = "SetRace";
+				touchable.actionObject = base.gameObject;
+				button.GetChild(0).gameObject.SetActive(false);
+				items.Add(touchable);
 				// Three columns at x -325, -75, 175. The next step, 425, exceeds 200, so it wraps
 				// to a new row 75 lower.
-				num2 += 250f;
-				if (num2 > 200f)
+				x += 250f;
+				if (x > 200f)
 				{
-					num2 = -325f;
-					num -= 75f;
+					x = -325f;
+					y -= 75f;
 				}
 			}
 		}
