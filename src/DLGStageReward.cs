@@ -54,44 +54,44 @@ public class DLGStageReward : CommonPopup
 	{
 		List<stageRewardDataItem> stageRewardList = this.stageRewardData.stageRewardList;
 		this.rewScroll.ClearCanvasData();
-		GameObject gameObject = (GameObject)Resources.Load("prefabs/util/reward_list_base");
+		GameObject rowPrefab = (GameObject)Resources.Load("prefabs/util/reward_list_base");
 		// Rows start 85 units down and step 145 each, so row 3 sits at -375.
-		float num = -85f;
-		int num2 = 0;
+		float rowY = -85f;
+		int minGap = 0;
 		for (int i = 0; i < stageRewardList.Count; i++)
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-			Transform transform = gameObject2.transform.Find("getbg/desc");
-			Transform transform2 = gameObject2.transform.Find("getbg/getdesc");
-			transform.GetComponent<shadowText>().SetText(string.Format(LocalStrings.getText("STAGE_STAR_COLLECT_MISSION"), stageRewardList[i].stars));
-			transform2.GetComponent<shadowText>().SetText(string.Format(LocalStrings.getText("STAGE_STAR_COLLECT_MISSION_DESC"), stageRewardList[i].reward_amt));
-			Transform transform3 = gameObject2.transform.Find("iconbg/stamp");
+			GameObject row = UnityEngine.Object.Instantiate(rowPrefab);
+			Transform desc = row.transform.Find("getbg/desc");
+			Transform getDesc = row.transform.Find("getbg/getdesc");
+			desc.GetComponent<shadowText>().SetText(string.Format(LocalStrings.getText("STAGE_STAR_COLLECT_MISSION"), stageRewardList[i].stars));
+			getDesc.GetComponent<shadowText>().SetText(string.Format(LocalStrings.getText("STAGE_STAR_COLLECT_MISSION_DESC"), stageRewardList[i].reward_amt));
+			Transform stamp = row.transform.Find("iconbg/stamp");
 			// The stamp shows once the cleared reward index reaches this row's junban.
 			if (DataManager.inst.stage_reward_clear >= stageRewardList[i].junban)
 			{
-				transform3.gameObject.SetActive(true);
+				stamp.gameObject.SetActive(true);
 			}
 			else
 			{
-				transform3.gameObject.SetActive(false);
+				stamp.gameObject.SetActive(false);
 			}
 			// next_v shows the smallest positive star gap to a later reward; with 12 stars and
 			// rewards at 10, 15 and 20 it shows 3, and 0 when every reward is reached.
 			if (stageRewardList[i].stars > this.stageRewardData.total_stars)
 			{
-				int num3 = stageRewardList[i].stars - this.stageRewardData.total_stars;
-				if (num3 < num2 || num2 == 0)
+				int gap = stageRewardList[i].stars - this.stageRewardData.total_stars;
+				if (gap < minGap || minGap == 0)
 				{
-					num2 = num3;
+					minGap = gap;
 				}
 			}
-			gameObject2.transform.parent = this.rewScroll.canvas.transform;
-			gameObject2.transform.localPosition = new Vector3(0f, num, -5f);
-			gameObject2.transform.localScale = Vector3.one;
-			num -= 145f;
+			row.transform.parent = this.rewScroll.canvas.transform;
+			row.transform.localPosition = new Vector3(0f, rowY, -5f);
+			row.transform.localScale = Vector3.one;
+			rowY -= 145f;
 		}
 		this.rewScroll.Calc();
 		this.total_v.SetText(this.stageRewardData.total_stars.ToString());
-		this.next_v.SetText(num2.ToString());
+		this.next_v.SetText(minGap.ToString());
 	}
 }
