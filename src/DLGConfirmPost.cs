@@ -32,7 +32,7 @@ public class DLGConfirmPost : CommonPopup
 		RequestButton.SetColor(reqcoloron);
 		// Starts locked. DoRequestTimer unlocks the button only if the cooldown has passed and no
 		// characters are pending.
-		int num = (DataMaster.instance.userData.guildData != null ? DataMaster.instance.userData.guildData.lastrequestval : 0) + (int)(Time.time - DataMaster.instance.userData.time);
+		int elapsed = (DataMaster.instance.userData.guildData != null ? DataMaster.instance.userData.guildData.lastrequestval : 0) + (int)(Time.time - DataMaster.instance.userData.time);
 		canRequestTroop = false;
 		DoRequestTimer();
 		messageObj.SetText(xUtil.ResolveTextSize(post_message, 26, 4, true, true, false));
@@ -46,11 +46,11 @@ public class DLGConfirmPost : CommonPopup
 		}
 		// Seconds since the last request is the stored value plus the time elapsed since user data
 		// was loaded.
-		int num = (DataMaster.instance.userData.guildData != null ? DataMaster.instance.userData.guildData.lastrequestval : 0) + (int)(Time.time - DataMaster.instance.userData.time);
+		int elapsed = (DataMaster.instance.userData.guildData != null ? DataMaster.instance.userData.guildData.lastrequestval : 0) + (int)(Time.time - DataMaster.instance.userData.time);
 		if (DataMaster.instance.userData.guildData != null && DataMaster.instance.userData.guildData.sendChars != null)
 		{
 			// Pending sent characters take priority and show "FULL" instead of the countdown.
-			if (DataMaster.instance.userData.guildData.sendChars.Count > 0 || num < 300)
+			if (DataMaster.instance.userData.guildData.sendChars.Count > 0 || elapsed < 300)
 			{
 				RequestButton.enabled = false;
 				RequestButton.SetColor(reqcoloff);
@@ -60,20 +60,20 @@ public class DLGConfirmPost : CommonPopup
 				{
 					req_wait.SetText(LocalStrings.getText("FULL"));
 				}
-				else if (num < 300)
+				else if (elapsed < 300)
 				{
-					// Remaining time is split into minutes and seconds. For example, num 130
+					// Remaining time is split into minutes and seconds. For example, elapsed 130
 					// leaves 170 seconds, shown as 2 min 50 sec.
-					int num2 = 300 - num;
-					int num3 = num2 / 60;
-					num2 -= num3 * 60;
-					if (num3 > 0)
+					int seconds = 300 - elapsed;
+					int minutes = seconds / 60;
+					seconds -= minutes * 60;
+					if (minutes > 0)
 					{
-						req_wait.SetText(num3 + LocalStrings.unit_min[LocalStrings.LANG] + num2 + LocalStrings.unit_sec[LocalStrings.LANG]);
+						req_wait.SetText(minutes + LocalStrings.unit_min[LocalStrings.LANG] + seconds + LocalStrings.unit_sec[LocalStrings.LANG]);
 					}
 					else
 					{
-						req_wait.SetText(num2 + LocalStrings.unit_sec[LocalStrings.LANG]);
+						req_wait.SetText(seconds + LocalStrings.unit_sec[LocalStrings.LANG]);
 					}
 				}
 			}
