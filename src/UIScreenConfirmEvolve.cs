@@ -79,10 +79,10 @@ public class UIScreenConfirmEvolve : UIScreen
 			card.uicard.showGauge = false;
 			// HP shown is scaled by ucount(level) out of 12; for example, ucount 6 with a base HP
 			// of 400 displays 200.
-			float num = (float)card.data.ucount(card.level) / 12f;
+			float hpScale = card.data.ucount(card.level) / 12f;
 			V_level.SetText(card.level.ToString());
 			// Stat arrays are indexed by level minus one, so level 1 reads element 0.
-			V_hp.SetText(((int)((float)card.data.hp[card.level - 1] * num)).ToString());
+			V_hp.SetText(((int)(card.data.hp[card.level - 1] * hpScale)).ToString());
 			V_attack.SetText(card.data.attack[card.level - 1].ToString());
 			V_defense.SetText(card.data.defense[card.level - 1].ToString());
 			V_name.SetText(card.data.name);
@@ -97,9 +97,9 @@ public class UIScreenConfirmEvolve : UIScreen
 				// The target is previewed at level 1, which is why its stats read index 0.
 				ev_card.Init(card.data.evolve[selEvolve].evolve_targetid, 1, 1);
 				ev_card.MakeAndShowCard(E_base_icon, 1f, "card_base");
-				float num2 = (float)ev_card.data.ucount(ev_card.level) / 12f;
+				float evHpScale = ev_card.data.ucount(ev_card.level) / 12f;
 				E_V_level.SetText(ev_card.level.ToString());
-				E_V_hp.SetText(((int)((float)ev_card.data.hp[0] * num2)).ToString());
+				E_V_hp.SetText(((int)(ev_card.data.hp[0] * evHpScale)).ToString());
 				E_V_attack.SetText(ev_card.data.attack[0].ToString());
 				E_V_defense.SetText(ev_card.data.defense[0].ToString());
 				E_V_name.SetText(ev_card.data.name);
@@ -120,17 +120,17 @@ public class UIScreenConfirmEvolve : UIScreen
 							material.mainTexture = texture2D;
 							slots[i].gameObject.GetComponent<Renderer>().material = material;
 						}
-						int num3 = CountEvoSozai(card.data.evolve[selEvolve].evolve_ids[i]);
+						int owned = CountEvoSozai(card.data.evolve[selEvolve].evolve_ids[i]);
 						// When the player owns more than needed, the label shows needed/needed
 						// instead of the owned count.
-						if (num3 >= card.data.evolve[selEvolve].evolve_num[i])
+						if (owned >= card.data.evolve[selEvolve].evolve_num[i])
 						{
 							slotnum[i].SetText("[" + card.data.evolve[selEvolve].evolve_num[i] + "/" + card.data.evolve[selEvolve].evolve_num[i] + "]");
 							slotnum[i].SetColor(Color.white, Color.black);
 						}
 						else
 						{
-							slotnum[i].SetText("[" + num3 + "/" + card.data.evolve[selEvolve].evolve_num[i] + "]");
+							slotnum[i].SetText("[" + owned + "/" + card.data.evolve[selEvolve].evolve_num[i] + "]");
 							slotnum[i].SetColor(new Color(0.85f, 0.85f, 0.85f), Color.black);
 							// A single short material blocks the evolution, but the loop still
 							// runs on so every slot is filled in.
@@ -155,8 +155,8 @@ public class UIScreenConfirmEvolve : UIScreen
 			// If rdesc does not parse, TryParse sets result to 0, which falls outside the range
 			// check below.
 			int.TryParse(rarityObjectByID.rdesc, out result);
-			int num4 = result - 1;
-			if (num4 >= 0 && num4 < DataMaster.instance.systemData.evolveCostPerRarity.Length)
+			int rarityIndex = result - 1;
+			if (rarityIndex >= 0 && rarityIndex < DataMaster.instance.systemData.evolveCostPerRarity.Length)
 			{
 				// Rarity "1" maps to index 0 of evolveCostPerRarity.
 				cost = DataMaster.instance.systemData.evolveCostPerRarity[result - 1];
@@ -188,15 +188,15 @@ public class UIScreenConfirmEvolve : UIScreen
 	public int CountEvoSozai(int evosozai_id)
 	{
 		List<userEvoData> evosozai = DataMaster.instance.userData.evosozai;
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < evosozai.Count; i++)
 		{
 			if (evosozai_id == evosozai[i].evosozai_id)
 			{
-				num += evosozai[i].count;
+				total += evosozai[i].count;
 			}
 		}
-		return num;
+		return total;
 	}
 
 	/// <summary>
