@@ -65,13 +65,13 @@ public class UIScreenHomeCommon : UIScreen
 			}
 			if (this.hlmat.Count > 0)
 			{
-				foreach (Material material2 in this.hlmat)
+				foreach (Material material in this.hlmat)
 				{
 					// Green and blue pulse together between 0 and 1 while red stays at 1, so the
 					// building flashes between white and red about 0.8 times a second.
 					this.hlBuildCol.g = (Mathf.Sin(this.elap * 5f) + 1f) * 0.5f;
 					this.hlBuildCol.b = (Mathf.Sin(this.elap * 5f) + 1f) * 0.5f;
-					material2.color = this.hlBuildCol;
+					material.color = this.hlBuildCol;
 				}
 			}
 		}
@@ -128,36 +128,36 @@ public class UIScreenHomeCommon : UIScreen
 	{
 		for (int i = 0; i < this.villagers.Count; i++)
 		{
-			bool flag = !this.CheckPointInsideBuilding(this.villagers[i].gameObject.transform.position);
-			while (!flag)
+			bool isFree = !this.CheckPointInsideBuilding(this.villagers[i].gameObject.transform.position);
+			while (!isFree)
 			{
-				Vector3 vector = Vector3.zero;
+				Vector3 position = Vector3.zero;
 				do
 				{
-					vector = UIScreenHomeCommon.GetRandomVillagePosition();
-					flag = !this.CheckPointInsideBuilding(vector);
-					if (flag)
+					position = UIScreenHomeCommon.GetRandomVillagePosition();
+					isFree = !this.CheckPointInsideBuilding(position);
+					if (isFree)
 					{
-						this.villagers[i].gameObject.transform.position = vector;
+						this.villagers[i].gameObject.transform.position = position;
 					}
 					this.villagers[i].onStop();
 				}
-				while (!flag);
+				while (!isFree);
 			}
 		}
 	}
 
 	public List<KuniHomeBuild> GetBuildingsByType(int build_id)
 	{
-		List<KuniHomeBuild> list = new List<KuniHomeBuild>();
+		List<KuniHomeBuild> builds = new List<KuniHomeBuild>();
 		for (int i = 0; i < this.homeBuilds.Count; i++)
 		{
 			if (this.homeBuilds[i] != null && this.homeBuilds[i].userDat != null && this.homeBuilds[i].userDat.build_id == build_id)
 			{
-				list.Add(this.homeBuilds[i]);
+				builds.Add(this.homeBuilds[i]);
 			}
 		}
-		return list;
+		return builds;
 	}
 
 	public virtual void LoadUserBuildings()
@@ -193,103 +193,103 @@ public class UIScreenHomeCommon : UIScreen
 			{
 				csound.SeReq(sfx.hud_menu_open);
 				this.menuSlot = this.selBlock.slot;
-				List<string> list = new List<string>();
-				list.Add("info");
-				int num = -1;
-				int num2 = -1;
+				List<string> buttonNames = new List<string>();
+				buttonNames.Add("info");
+				int upgradeCost = -1;
+				int rushCost = -1;
 				if (this.selBlock.build.userDat.state == 1)
 				{
-					list.Add("cancel");
-					list.Add("now");
+					buttonNames.Add("cancel");
+					buttonNames.Add("now");
 					// Rush cost in crystals is one per started hour of time remaining. For example
 					// 5400 s left gives 2.
-					num2 = (int)Mathf.Floor((this.selBlock.timer.MaxValue - this.selBlock.timer.GetValue()) / 3600f) + 1;
+					rushCost = (int)Mathf.Floor((this.selBlock.timer.MaxValue - this.selBlock.timer.GetValue()) / 3600f) + 1;
 				}
 				else
 				{
 					if (this.selBlock.build.userDat.level < this.selBlock.build.data.maxlevel)
 					{
-						int num3 = this.selBlock.build.data.pay_type;
+						int payType = this.selBlock.build.data.pay_type;
 						// payment is indexed by the current level, so it holds the cost to go from
 						// that level to the next.
-						num = this.selBlock.build.data.payment[this.selBlock.build.userDat.level];
-						list.Add("lv" + num3);
+						upgradeCost = this.selBlock.build.data.payment[this.selBlock.build.userDat.level];
+						buttonNames.Add("lv" + payType);
 					}
 					if (this.selBlock.build.data.build_type == 1)
 					{
-						list.Add("collect" + this.selBlock.build.data.att_val3[0]);
+						buttonNames.Add("collect" + this.selBlock.build.data.att_val3[0]);
 					}
 					if (!this.selBlock.bSpecial)
 					{
-						list.Add("move");
-						list.Add("ex");
+						buttonNames.Add("move");
+						buttonNames.Add("ex");
 					}
 				}
 				if (this.selBlock.build.data.build_id == 30)
 				{
-					list.Add("collecta");
+					buttonNames.Add("collecta");
 				}
 				if (this.selBlock.build.data.build_id == 45)
 				{
-					list.Add("engun");
+					buttonNames.Add("engun");
 				}
-				float num4 = 20f;
-				float num5 = 100f;
+				float gap = 20f;
+				float buttonWidth = 100f;
 				// Buttons are 100 wide with a 20 gap and centred on the menu. For 3 buttons the x
 				// positions are -120, 0 and 120.
-				float num6 = -((float)list.Count * (num5 + num4)) / 2f;
-				float num7 = (num5 + num4) / 2f;
+				float buttonLeft = -(buttonNames.Count * (buttonWidth + gap)) / 2f;
+				float halfStep = (buttonWidth + gap) / 2f;
 				// Every old button is removed, and only the title child is kept.
 				foreach (object obj in this.kuniM.transform)
 				{
-					Transform transform = (Transform)obj;
-					if (transform.gameObject.name != "title")
+					Transform child = (Transform)obj;
+					if (child.gameObject.name != "title")
 					{
-						UnityEngine.Object.Destroy(transform.gameObject);
+						UnityEngine.Object.Destroy(child.gameObject);
 					}
 				}
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < buttonNames.Count; i++)
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("prefabs/menup/kuni_" + list[i])) as GameObject;
-					gameObject.transform.parent = this.kuniM.transform;
-					gameObject.transform.localPosition = new Vector3(num6 + num7, -120f, -20f);
-					xUIButton component = gameObject.GetComponent<xUIButton>();
-					component.actionObject = base.gameObject;
-					if (num2 > 0)
+					GameObject buttonObj = UnityEngine.Object.Instantiate(Resources.Load("prefabs/menup/kuni_" + buttonNames[i])) as GameObject;
+					buttonObj.transform.parent = this.kuniM.transform;
+					buttonObj.transform.localPosition = new Vector3(buttonLeft + halfStep, -120f, -20f);
+					xUIButton button = buttonObj.GetComponent<xUIButton>();
+					button.actionObject = base.gameObject;
+					if (rushCost > 0)
 					{
-						Transform transform2 = gameObject.transform.Find("crystal");
-						if (transform2 != null)
+						Transform crystal = buttonObj.transform.Find("crystal");
+						if (crystal != null)
 						{
-							shadowText component2 = transform2.GetComponent<shadowText>();
-							if (component2 != null)
+							shadowText crystalText = crystal.GetComponent<shadowText>();
+							if (crystalText != null)
 							{
-								component2.SetText(num2.ToString());
+								crystalText.SetText(rushCost.ToString());
 							}
 						}
 					}
-					if (num > 0)
+					if (upgradeCost > 0)
 					{
-						Transform transform3 = gameObject.transform.Find("cost");
-						if (transform3 != null)
+						Transform cost = buttonObj.transform.Find("cost");
+						if (cost != null)
 						{
-							shadowText component3 = transform3.GetComponent<shadowText>();
-							if (component3 != null)
+							shadowText costText = cost.GetComponent<shadowText>();
+							if (costText != null)
 							{
-								component3.SetText(num.ToString());
+								costText.SetText(upgradeCost.ToString());
 								// Long costs get a smaller font: size 6 above 6 digits and size 5
 								// above 7 digits.
-								if (num > 9999999)
+								if (upgradeCost > 9999999)
 								{
-									component3.SetSize(5f);
+									costText.SetSize(5f);
 								}
-								else if (num > 999999)
+								else if (upgradeCost > 999999)
 								{
-									component3.SetSize(6f);
+									costText.SetSize(6f);
 								}
 							}
 						}
 					}
-					num6 += num5 + num4;
+					buttonLeft += buttonWidth + gap;
 				}
 			}
 			this.buildListShowing = true;
@@ -297,8 +297,8 @@ public class UIScreenHomeCommon : UIScreen
 			this.menuShowT = this.MENU_SHOW_TIME;
 			if (this.selBlock != null)
 			{
-				shadowText shadowText = this.kuniM.transform.Find("title").GetComponent<shadowText>();
-				shadowText.SetText(this.selBlock.build.data.name + " Lv." + this.selBlock.build.userDat.showLevel);
+				shadowText title = this.kuniM.transform.Find("title").GetComponent<shadowText>();
+				title.SetText(this.selBlock.build.data.name + " Lv." + this.selBlock.build.userDat.showLevel);
 			}
 		}
 		else if (this.menuIsUp)
@@ -451,24 +451,24 @@ public class UIScreenHomeCommon : UIScreen
 		}
 		if (DataMaster.instance.userData.guildData != null && DataMaster.instance.userData.guildData.sendChars != null && DataMaster.instance.userData.guildData.sendChars.Count > 0)
 		{
-			CommonPopup commonPopup2 = this.OpenDialog("DLGConfirm", delegate(int r)
+			CommonPopup commonPopup = this.OpenDialog("DLGConfirm", delegate(int r)
 			{
 				RTSCam4.instance.locked = false;
 			}, null);
-			commonPopup2.msg_text.text = LocalStrings.getText("ALREADY_REINFORCEMENTS");
+			commonPopup.msg_text.text = LocalStrings.getText("ALREADY_REINFORCEMENTS");
 			return;
 		}
 		// Cooldown elapsed is lastrequestval plus the seconds since userData.time. Storing the
 		// negative of the current offset resets it to 0, so another request is allowed only after
 		// 300 s.
-		int num = DataMaster.instance.userData.guildData.lastrequestval + (int)(Time.time - DataMaster.instance.userData.time);
-		if (num < 300)
+		int elapsed = DataMaster.instance.userData.guildData.lastrequestval + (int)(Time.time - DataMaster.instance.userData.time);
+		if (elapsed < 300)
 		{
-			CommonPopup commonPopup3 = this.OpenDialog("DLGConfirm", delegate(int r)
+			CommonPopup commonPopup = this.OpenDialog("DLGConfirm", delegate(int r)
 			{
 				RTSCam4.instance.locked = false;
 			}, null);
-			commonPopup3.msg_text.text = LocalStrings.getText("READY_TO_REINFORCEMENTS") + xUtil.GetTimeRemainString2((float)(300 - num), true) + LocalStrings.unit_sec[LocalStrings.LANG];
+			commonPopup.msg_text.text = LocalStrings.getText("READY_TO_REINFORCEMENTS") + xUtil.GetTimeRemainString2((float)(300 - elapsed), true) + LocalStrings.unit_sec[LocalStrings.LANG];
 			return;
 		}
 		if (MenuMain.inst.keijiban != null)
@@ -535,8 +535,8 @@ public class UIScreenHomeCommon : UIScreen
 		this.ClearSelect();
 		this.isRequesting = false;
 		this.MoveBuildUI = (UnityEngine.Object.Instantiate(Resources.Load("prefabs/menup/bldmoveui")) as GameObject);
-		Transform transform = this.MoveBuildUI.transform.Find("cancel");
-		xUIButton cancel = transform.GetComponent<xUIButton>();
+		Transform cancelTrans = this.MoveBuildUI.transform.Find("cancel");
+		xUIButton cancel = cancelTrans.GetComponent<xUIButton>();
 		this.MoveBuildUI.transform.parent = base.transform;
 		this.MoveBuildUI.transform.localPosition = new Vector3(0f, 150f, -50f);
 		cancel.doOnTap += delegate(int x)
@@ -756,35 +756,35 @@ public class UIScreenHomeCommon : UIScreen
 		RTSCam4.instance.locked = false;
 		if (this.collectData != null)
 		{
-			GameObject gameObject = null;
+			GameObject effect = null;
 			// att_val3[0] picks the effect: exactly 1 gives the ore effect and sound, anything
 			// else gives coins. The same value names the "collect" menu button in ShowMenu.
 			if (this.selBlock.build.data.att_val3[0] == 1f)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/getOreEffect")) as GameObject);
+				effect = (UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/getOreEffect")) as GameObject);
 				csound.SeReq(sfx.hud_resource_recieve);
 			}
 			else
 			{
-				gameObject = (UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/getCoinEffect")) as GameObject);
+				effect = (UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/getCoinEffect")) as GameObject);
 				csound.SeReq(sfx.hud_gold_recieve);
 			}
-			NumberAndEffect component = gameObject.GetComponent<NumberAndEffect>();
-			component.numberTex.SetNumber(this.collectData.collected);
-			gameObject.transform.position = this.selBlock.build.go.transform.position + Vector3.up * 500f;
-			component.numberTex.transform.rotation = RTSCam4.instance.GetComponent<Camera>().transform.rotation;
+			NumberAndEffect numberEffect = effect.GetComponent<NumberAndEffect>();
+			numberEffect.numberTex.SetNumber(this.collectData.collected);
+			effect.transform.position = this.selBlock.build.go.transform.position + Vector3.up * 500f;
+			numberEffect.numberTex.transform.rotation = RTSCam4.instance.GetComponent<Camera>().transform.rotation;
 			this.collectData = null;
 		}
 		if (this.collectAllData != null)
 		{
-			GameObject gameObject2 = null;
-			gameObject2 = (UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/getAllEffect")) as GameObject);
+			GameObject effect = null;
+			effect = (UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/getAllEffect")) as GameObject);
 			csound.SeReq(sfx.hud_gold_recieve);
-			NumberAndEffect component2 = gameObject2.GetComponent<NumberAndEffect>();
-			component2.numberTex.SetNumber(this.collectAllData.collectgold);
-			component2.numberTex2.SetNumber(this.collectAllData.collectore);
-			gameObject2.transform.position = this.selBlock.build.go.transform.position + Vector3.up * 500f;
-			component2.numberTex.transform.rotation = RTSCam4.instance.GetComponent<Camera>().transform.rotation;
+			NumberAndEffect numberEffect = effect.GetComponent<NumberAndEffect>();
+			numberEffect.numberTex.SetNumber(this.collectAllData.collectgold);
+			numberEffect.numberTex2.SetNumber(this.collectAllData.collectore);
+			effect.transform.position = this.selBlock.build.go.transform.position + Vector3.up * 500f;
+			numberEffect.numberTex.transform.rotation = RTSCam4.instance.GetComponent<Camera>().transform.rotation;
 			this.collectAllData = null;
 			// After a collect-all there is no single target block, so selBlock is cleared here and
 			// later steps skip their selBlock work. The effect above still reads selBlock, so it
@@ -806,17 +806,17 @@ public class UIScreenHomeCommon : UIScreen
 		}
 		if (this.isKanseiBuild)
 		{
-			GameObject gameObject3 = UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/levelUpEffect")) as GameObject;
+			GameObject effect = UnityEngine.Object.Instantiate(Resources.Load("prefabs/util/levelUpEffect")) as GameObject;
 			csound.SeReq(sfx.hud_build_lvup);
-			NumberAndEffect component3 = gameObject3.GetComponent<NumberAndEffect>();
-			if (component3 != null)
+			NumberAndEffect numberEffect = effect.GetComponent<NumberAndEffect>();
+			if (numberEffect != null)
 			{
 				// The effect shows level + 1, the level being reached, because userDat here is
 				// still the state from before LoadUserBuildings runs at the end.
-				component3.numberTex.SetNumber(this.selBlock.build.userDat.level + 1);
+				numberEffect.numberTex.SetNumber(this.selBlock.build.userDat.level + 1);
 			}
-			gameObject3.transform.position = this.selBlock.build.go.transform.position + Vector3.up * 300f;
-			gameObject3.transform.rotation = RTSCam4.instance.GetComponent<Camera>().transform.rotation;
+			effect.transform.position = this.selBlock.build.go.transform.position + Vector3.up * 300f;
+			effect.transform.rotation = RTSCam4.instance.GetComponent<Camera>().transform.rotation;
 			this.isKanseiBuild = false;
 			if (this.selBlock != null)
 			{
@@ -837,10 +837,10 @@ public class UIScreenHomeCommon : UIScreen
 							// Remaining time counts down from the value received at userData.time.
 							// For example secondsToFinish 600 with 100 s elapsed gives 500 s.
 							// Builds 180 s or less from done get no reminder.
-							int num = this.homeBuilds[j].userDat.secondsToFinish - (int)(Time.time - DataMaster.instance.userData.time);
-							if (num > 180)
+							int secondsLeft = this.homeBuilds[j].userDat.secondsToFinish - (int)(Time.time - DataMaster.instance.userData.time);
+							if (secondsLeft > 180)
 							{
-								NativeAPI.SetNotify(DateTime.Now.AddSeconds((double)num), CalendarUnit_X.Second, this.homeBuilds[j].data.name + LocalStrings.getText("NOTIFY_BUILD"), "Play", 1, null, false, 2);
+								NativeAPI.SetNotify(DateTime.Now.AddSeconds((double)secondsLeft), CalendarUnit_X.Second, this.homeBuilds[j].data.name + LocalStrings.getText("NOTIFY_BUILD"), "Play", 1, null, false, 2);
 							}
 						}
 					}
