@@ -328,7 +328,7 @@ namespace Server
 
 		int WarStageId(War w, int side, int place) { return w.guild_war_id * 1000 + side * 100 + place; }
 
-		// WS: a member's castle in a war, as warDetailDataObject reads it.
+		// A member's castle in a war, as warDetailDataObject reads it.
 		Dictionary<string, object> WarStage(War w, int side, int place, int member_id)
 		{
 			int id = WarStageId(w, side, place);
