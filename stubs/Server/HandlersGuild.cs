@@ -187,8 +187,7 @@ namespace Server
 					});
 				}
 			}
-			Dictionary<string, object> ug = UG();
-			return new Dictionary<string, object> { { "messages", list }, { "sendChars", ug["sendChars"] }, { "guild_id", State.guild_id }, { "grank", State.grank } };
+			return new Dictionary<string, object> { { "messages", list }, { "sendChars", UG()["sendChars"] }, { "guild_id", State.guild_id }, { "grank", State.grank } };
 		}
 
 		// Sends one of the player's units to a member's troop request; it costs the unit stamina and pays guild points.

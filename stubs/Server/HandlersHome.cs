@@ -176,8 +176,7 @@ namespace Server
 			if (ob == null) return AE(Text("build_unknown"));
 			bool lumber;
 			Dictionary<string, object> ans = AE();
-			int got = Collect(ob, out lumber);
-			ans["collected"] = got;
+			ans["collected"] = Collect(ob, out lumber);
 			ans["user"] = U();
 			return ans;
 		}

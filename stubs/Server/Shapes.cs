@@ -375,7 +375,7 @@ namespace Server
 		Dictionary<string, object> U()
 		{
 			PlayerState s = State;
-			Dictionary<string, object> u = new Dictionary<string, object> {
+			return new Dictionary<string, object> {
 				{ "coins", s.coins }, { "lumber", s.lumber }, { "stam", MaxStam() }, { "maxStam", MaxStam() },
 				{ "crystals", s.crystals }, { "crystal_purchased", s.crystal_purchased }, { "stage_reward_clear", s.stage_reward_clear },
 				{ "nickname", s.nickname }, { "invitecode", s.invitecode }, { "guild_point", s.guild_point },
@@ -390,7 +390,6 @@ namespace Server
 				{ "charData", UC() }, { "stageData", StageData() }, { "eventData", EventData() }, { "kuniData", UK() },
 				{ "guildData", UG() }, { "presents", Presents() }, { "evosozai", Evosozai() },
 			};
-			return u;
 		}
 
 		// The popups the menu opens ("0" opens one): the daily bonus until today's is taken, and the others as set.
