@@ -91,8 +91,7 @@ namespace UnityEngine
 
 		public static string GetString(string key, string defaultValue)
 		{
-			string v = Get(key, 's');
-			return v ?? defaultValue;
+			return Get(key, 's') ?? defaultValue;
 		}
 
 		public static void SetString(string key, string value)
