@@ -78,8 +78,7 @@ public class DataObject
 
 	public static int[] ToIntArray(object o)
 	{
-		List<int> l = ToIntList(o);
-		return l.ToArray();
+		return ToIntList(o).ToArray();
 	}
 
 	public static List<int> ToIntList(object o)
