@@ -39,7 +39,7 @@ public class CatapultTargetSet : UI3DTouchable {
 			Ray mouseRay = Camera.main.ScreenPointToRay((Vector3)p);
 			RaycastHit hit;
 			// Only hits on layer 10 move the marker; misses leave it where it was.
-			if (Physics.Raycast(mouseRay, out hit, Mathf.Infinity, (1 << 10))) {
+			if (Physics.Raycast(mouseRay, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
 				this.transform.parent.position = hit.point;
 				if (OnPostionUp != null) {
 					OnPostionUp();

@@ -193,7 +193,7 @@ public class RTSCam2 : xTouchable
         Ray ray = new Ray(_camera.transform.position, _camera.transform.forward);
         RaycastHit rayHit = new RaycastHit();
         // Hits only layer 15; if nothing is hit FocusPoint keeps its previous value.
-        if (Physics.Raycast(ray, out rayHit, Mathf.Infinity, 1 << 15))
+        if (Physics.Raycast(ray, out rayHit, Mathf.Infinity, BaseMain.MASK_BOTTOM))
         {
             FocusPoint = rayHit.point;
         }

@@ -135,7 +135,7 @@ public class RTSCam3 : xTouchable
 		// value.
 		Ray ray = new Ray(_camera.transform.position, _camera.transform.forward);
 		RaycastHit hitinfo;
-		if (Physics.Raycast(ray, out hitinfo, float.PositiveInfinity, 1 << 15))
+		if (Physics.Raycast(ray, out hitinfo, float.PositiveInfinity, BaseMain.MASK_BOTTOM))
 		{
 			FocusPoint = hitinfo.point;
 		}
@@ -337,7 +337,7 @@ public class RTSCam3 : xTouchable
 	{
 		Ray ray = new Ray(_camera.transform.position, _camera.transform.forward);
 		RaycastHit hitinfo;
-		if (Physics.Raycast(ray, out hitinfo, float.PositiveInfinity, 1 << 15))
+		if (Physics.Raycast(ray, out hitinfo, float.PositiveInfinity, BaseMain.MASK_BOTTOM))
 		{
 			FocusPoint = hitinfo.point;
 		}

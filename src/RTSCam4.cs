@@ -205,7 +205,7 @@ public class RTSCam4 : xTouchable
 	{
 		Ray ray = new Ray(_camera.transform.position, _camera.transform.forward);
 		RaycastHit hitinfo;
-		if (Physics.Raycast(ray, out hitinfo, float.PositiveInfinity, 1 << 13))
+		if (Physics.Raycast(ray, out hitinfo, float.PositiveInfinity, BaseMain.MASK_GROUND))
 		{
 			FocusPoint = hitinfo.point;
 		}

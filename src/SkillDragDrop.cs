@@ -79,7 +79,7 @@ public class SkillDragDrop : xUITouchable
 			Ray ray = Camera.main.ScreenPointToRay (p);
 			RaycastHit hit;
 			// Layer mask 1024 restricts the ray to layer 10.
-			if (Physics.Raycast (ray, out hit, Mathf.Infinity, 1024)) {
+			if (Physics.Raycast (ray, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
 				dropPoint = hit.point;
 				dropPoint.y = 0;
 				effectArea.transform.position = dropPoint;

@@ -234,7 +234,7 @@ public class SkillDragDrop3D : UI3DTouchable
 			
 			Ray ray = Camera.main.ScreenPointToRay (p);
 			RaycastHit hit;
-			if (Physics.Raycast (ray, out hit, Mathf.Infinity, 1024)) {
+			if (Physics.Raycast (ray, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
 				drag_hpt = hit.point;
 			}
 		}
@@ -254,7 +254,7 @@ public class SkillDragDrop3D : UI3DTouchable
 			
 			Ray ray = Camera.main.ScreenPointToRay (p);
 			RaycastHit hit;
-			if (Physics.Raycast (ray, out hit, Mathf.Infinity, 1024)) {
+			if (Physics.Raycast (ray, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
 				drag_hpt = hit.point;
 			}
 		}

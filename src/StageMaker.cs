@@ -172,7 +172,7 @@ public class StageMaker : xUIBase
         RaycastHit rhit;
         // Layer 9 holds draggable map objects; a hit there starts a building drag and freezes the
         // camera, taking priority over path editing.
-        if(RTSCam3.instance.enabled && (BaseMain.binst.isDragOn == false) && Physics.Raycast(r, out rhit, Mathf.Infinity, 1 << 9))
+        if(RTSCam3.instance.enabled && (BaseMain.binst.isDragOn == false) && Physics.Raycast(r, out rhit, Mathf.Infinity, BaseMain.MASK_MAPOBJ))
         {
             MapObject mymo = rhit.collider.gameObject.GetComponent<MapObject>();
             
@@ -213,7 +213,7 @@ public class StageMaker : xUIBase
             Vector3 enemypos = Vector3.zero;
             // Layer 10 is the ground; the tap point picks the nearest living attacker unit within
             // the pick radius.
-            if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << 10)) {
+            if (Physics.Raycast(ray, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
 
                 UnitObject closestUnit = null;
                 enemypos = hit.point;
@@ -265,7 +265,7 @@ public class StageMaker : xUIBase
 			{
 				Ray ray = Camera.main.ScreenPointToRay(pos);
 		        RaycastHit hit;
-		        if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << 10)) {
+		        if (Physics.Raycast(ray, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
 					draggingUnit.DragPathSet(hit.point);
 		        }
 			}
@@ -289,7 +289,7 @@ public class StageMaker : xUIBase
     private void Obj1ToCursor(Vector2 pos) {
         Ray r = Camera.main.ScreenPointToRay(pos);
         RaycastHit hit;
-        if (Physics.Raycast(r, out hit, Mathf.Infinity, 1 << 10))
+        if (Physics.Raycast(r, out hit, Mathf.Infinity, BaseMain.MASK_GRID))
         {
             if(hit.collider.gameObject.tag.Equals("Grid"))
             {
@@ -328,7 +328,7 @@ public class StageMaker : xUIBase
                     //click unit or place
                     Ray ray = Camera.main.ScreenPointToRay(pos);
                     RaycastHit hit;
-                    if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << 10)) {
+                    if (Physics.Raycast(ray, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
                         enemypos = hit.point;
                     }
                     draggingUnit.DragPathEnd(enemypos, null, null);

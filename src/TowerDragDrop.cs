@@ -90,7 +90,7 @@ public class TowerDragDrop : xUITouchable
 			Ray ray = Camera.main.ScreenPointToRay (p);
 			RaycastHit hit;
 			
-		if (Physics.Raycast (ray, out hit, Mathf.Infinity, 1024)) {
+		if (Physics.Raycast (ray, out hit, Mathf.Infinity, BaseMain.MASK_GRID)) {
 				if (hit.collider.gameObject.tag.Equals ("Grid")) {
 					// Towers may only be placed on grid cells in the right half.
 					if (hit.collider.gameObject.transform.parent.position.x > GridManager.instance.gridW / 2) {

@@ -140,7 +140,7 @@ public class UnitDragDrop3D : UI3DTouchable
         {
             Ray r = Camera.main.ScreenPointToRay(p);
             RaycastHit rh;
-            if (Physics.Raycast(r, out rh, float.PositiveInfinity, 1 << 10))
+            if (Physics.Raycast(r, out rh, float.PositiveInfinity, BaseMain.MASK_GRID))
             {
                 if (rh.collider.gameObject.tag.Equals("Grid"))
                 {

@@ -567,7 +567,7 @@ public class UnitObject : MapObject
         d.Normalize();
         // The ray starts 50 units behind the centre and 2 units up, reaching 50 past the target,
         // so a building the squad already overlaps is still hit; layer 9 is the only layer tested.
-        if (Physics.Raycast(centerObj.transform.position + Vector3.up *2 - d*50, d, out rayhit, tlength + 50, 1 << 9))
+        if (Physics.Raycast(centerObj.transform.position + Vector3.up *2 - d*50, d, out rayhit, tlength + 50, BaseMain.MASK_MAPOBJ))
         {
             MapBuilding mapo = rayhit.collider.gameObject.GetComponent<MapBuilding>();
             if (mapo != null && 
@@ -1960,7 +1960,7 @@ public class UnitObject : MapObject
             v.y = 0;
             v.Normalize();
             RaycastHit rayhit;
-            if(Physics.Raycast(centerObj.transform.position +  Vector3.up*2 - v*50, v, out rayhit, tlength + 50, 1 << 9))
+            if(Physics.Raycast(centerObj.transform.position +  Vector3.up*2 - v*50, v, out rayhit, tlength + 50, BaseMain.MASK_MAPOBJ))
             {
                 MapBuilding mapo = rayhit.collider.gameObject.GetComponent<MapBuilding>();
                 if (mapo != null && mapo.type != BUILDING_TYPE.TREE && mapo.nGrids > 1)

@@ -109,7 +109,7 @@ public class VisitMain : xUIBase {
 		Ray MouseRay;
 		MouseRay = RTSCam4.instance.GetComponent<Camera>().ScreenPointToRay (pos);
 		RaycastHit hit;
-		if(Physics.Raycast (MouseRay, out hit, Mathf.Infinity, 1 << 18)) {
+		if(Physics.Raycast (MouseRay, out hit, Mathf.Infinity, MenuMain.MASK_KUNIGRID)) {
 			cur.SelectBlockForInfo(hit.collider.gameObject);
 		} else {
 			if(cur.selBlock != null) {

@@ -29,7 +29,7 @@ namespace Player
 					Set(menu, "MenuMain", "kuni", kuni);
 					Camera3D("RTSCam4");
 					VillageCamera(GameObject.Find("/CameraRig/Main Camera"));
-					Ground(13);
+					Ground(BaseMain.LAYER_GROUND);
 					Gui();
 					break;
 				}
@@ -49,7 +49,7 @@ namespace Player
 					Set(visit, "VisitMain", "kuni", kuni);
 					Camera3D("RTSCam4");
 					VillageCamera(GameObject.Find("/CameraRig/Main Camera"));
-					Ground(13);
+					Ground(BaseMain.LAYER_GROUND);
 					Gui();
 					break;
 				}
@@ -91,7 +91,7 @@ namespace Player
 			GameObject go = Root(main, main);
 			Camera3D("RTSCam3");
 			BattleCamera(GameObject.Find("/CameraRig/Main Camera"));
-			Ground(15);
+			Ground(BaseMain.LAYER_BOTTOM);
 			// The camera reports zoom to, and asks drag state of, the scene's main.
 			Set(GameObject.Find("/CameraRig/Main Camera"), "RTSCam3", "reciever", Script(go, main));
 			GameObject gui = Gui();
