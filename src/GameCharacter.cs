@@ -2251,9 +2251,9 @@ public class GameCharacter : MonoBehaviour
 		}
 		mHP -= dmg;
 		
-		// OnDestroyed runs only when HP drops below zero. The HP is then pinned at 0 before the
-		// death handling starts.
-		if (mHP < 0f) {
+		// OnDestroyed runs once HP reaches zero. The HP is then pinned at 0 before the death
+		// handling starts.
+		if (mHP <= 0f) {
 			mHP = 0;
 			OnDestroyed();
 		} else {

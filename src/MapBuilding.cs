@@ -252,8 +252,7 @@ public class MapBuilding : MapObject
 		if (state != OBJECT_STATE.FALLING && state != OBJECT_STATE.DESTROYED)
 		{
 			float dmg = mHP - newhp;
-			// A zero HP report adds one extra point so mHP always drops below zero in TakeDamage;
-			// a plain difference would leave mHP at exactly 0 and never start destruction.
+			// A zero HP report adds one extra point so mHP always drops below zero in TakeDamage.
 			if (newhp == 0) dmg = mHP+1;
 			TakeDamage(dmg);
 		}
@@ -267,9 +266,8 @@ public class MapBuilding : MapObject
 	{
 		if (b_ui==null) return;
 		mHP -= dmg;
-		// Destruction starts only when mHP goes strictly negative; landing exactly on 0 just
-		// updates the bar.
-		if (mHP < 0)
+		// Destruction starts once mHP reaches 0.
+		if (mHP <= 0)
 		{
 			mHP = 0;
 			// destructionTime guards against starting a second explosion and rubble while the fall
