@@ -495,10 +495,12 @@ public class DLGTutorial : CommonPopup {
     }
 
     /// <summary>
-    /// "#input" sets up what the player must do: event, tap, drag or region. It always ends in
-    /// INPUTWAIT, so progress depends on a registered callback or on TapBack calling EndInst.
+    /// "#input" sets up what the player must do: event, tap, drag or region. It waits in
+    /// INPUTWAIT, so progress depends on a registered callback or on TapBack calling EndInst; an
+    /// event whose screen is absent calls EndInst at once and goes on.
     /// </summary>
     void ProcInput() {
+        tstate = TUT_STATE.INPUTWAIT;
         string cmd = words[1];
         tapShowPos = TUT_TAPPOS.NONE;
         switch (cmd.Trim().ToLower()) {
@@ -508,8 +510,6 @@ public class DLGTutorial : CommonPopup {
                     case "summondone":
                         UIScreenGachaAnimate animScreen = MenuMain.inst.Screen as UIScreenGachaAnimate;
                         if (animScreen != null) {
-                            // The state is set to INPUTWAIT after this, so an EndInst from the
-                            // else branch is overwritten and the step waits anyway.
                             animScreen.OnFinishGacha += delegate () {
                                 EndInst();
                                 animScreen.OnFinishGacha = null;
@@ -1034,7 +1034,6 @@ public class DLGTutorial : CommonPopup {
                 SetRegionBarrier(numbers[0] + offsetX, numbers[1], numbers[2], numbers[3], rot);
                 break;
         }
-        tstate = TUT_STATE.INPUTWAIT;
     }
 
     /// <summary>
