@@ -54,7 +54,7 @@ public class ProjectileTurretBuilding : TurretBuilding
 	
 	private void ProcBulletHit(GameCharacter targ, int i)
 	{
-		if (targ != null)
+		if (targ != null && bullets[i].hit)
 		{
 			targ.TakeDamage (atk_dmg, null, this, 0f, 50f);
 		}
