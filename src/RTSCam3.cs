@@ -470,10 +470,10 @@ public class RTSCam3 : xTouchable
 	
 	public void SetFocusUnitPos(Vector3 fp)
 	{
-		// Only x and y differences from this reference point move gameStartPosition, because z is
-		// copied and cancels. The change shows on the next SetCameraMode with a nonzero mode.
+		// Only x and z differences from this reference point move gameStartPosition, because the
+		// height is copied and cancels. The change shows on the next SetCameraMode with a nonzero mode.
 		Vector3 origfp = new Vector3(524.4f, 0, 614.7f);
-		fp.z = origfp.z;
+		fp.y = origfp.y;
 		Vector3 nval = fp - origfp;
 		gameStartPosition += nval;
 	}
