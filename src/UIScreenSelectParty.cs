@@ -608,7 +608,8 @@ public class UIScreenSelectParty : UIScreen
 			}
 			else 
 			{
-				stamc.stageID = DataMaster.instance.userData.stageData.areas[main.AreaId].stages[main.StageId].id;
+				// The stage whose cost was checked: a war castle's id in a war.
+				stamc.stageID = stageDat.id;
 			}
 			// The server counts parties from 1, while the scroll ticks count from 0.
 			stamc.party = ScrollPartySelect.GetTickIndex() + 1;

@@ -579,6 +579,13 @@ public class GuildTests
 			Assert.Contains("Veteran", Texts("name"));
 			double ago = (Server.GameServer.Now - game.at).TotalSeconds;
 			Assert.InRange(TimeSpan.Parse(Texts("date").Single().Replace(" ago", "")).TotalSeconds, ago - 10, ago);
+
+			// With the party out of stamina, a second attack offers the refill, charged for the castle's stage.
+			lock (S(p)) foreach (Server.OwnedChar c in S(p).chars) { c.stamina = 0; c.stamAt = Server.GameServer.Now; }
+			int crystals = S(p).crystals;
+			In(p, "DLGGuildWarEvents Close x", "MenuMain RefreshUserData", "castle_b OnTap 0", "DLGWarStageDetail GoAttack x", "UIScreenSelectParty StageStart x", "DLGStaminaCharge Accept x");
+			Assert.Equal(w.guild_war_id * 1000 + 101, Sent(p, "party_charge").I("stageID"));
+			Assert.Equal(crystals - S(p).parties[S(p).defaultParty].Count, S(p).crystals);
 		}
 		finally { p.Stop(); }
 	}

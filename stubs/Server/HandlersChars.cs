@@ -208,6 +208,8 @@ namespace Server
 			Dictionary<string, object> area;
 			if (r.I("multiplayer") == 1) return Json.Int(Sys["areaStaminaCost"]);
 			Dictionary<string, object> st = r.I("eventID") > 0 ? FindStage(r.I("eventID"), true, out area) : FindStage(r.I("stageID"), false, out area);
+			// Else an attack on a war castle (the stage id is a war stage id) costs the area stamina, as a raid does.
+			if (st == null && State.wars.Any(w => w.guild_war_id == r.I("stageID") / 1000)) return Json.Int(Sys["areaStaminaCost"]);
 			return st != null ? Json.Int(st["usestamina"]) : 0;
 		}
 
