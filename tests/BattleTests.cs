@@ -334,6 +334,9 @@ public class BattleTests
 			OpenStage(p, 1, "1-1");
 			Play.Input(p, "HomeMain ConfirmAndPlay x");
 			RTSCam3 cam = RTSCam3.instance;
+			// The battle's view starts over the front squad on the ground (the stand-in's start pose: height 596.55, pitch 50).
+			Vector3 faces = cam.gameStartPosition - new Vector3(0f, 596.55f, 596.55f / Mathf.Tan(50f * Mathf.Deg2Rad));
+			Assert.Contains(UnitManager.instance.playerUnits, u => Vector3.Distance(u.spawnPosition, faces) < 1f);
 			Assert.InRange(cam.FocusPoint.x, 0f, 1600f);
 			Assert.InRange(cam.FocusPoint.z, 0f, 1000f);
 			float height = cam.cam_height;
