@@ -423,17 +423,19 @@ public class SiegeCatapult : TurretBuilding
                 }
 
                 // Wind only slows rocks faster than 300, so it never drives speed far below that.
+                // Wind and y_force are steps of a 1/60 s frame (the game's target frame rate),
+                // scaled by this frame's time so the flight is the same at any frame rate.
                 if (this.bullet_speed > 300) {
-                    this.bullet_speed -= this.wind;
+                    this.bullet_speed -= this.wind * dt * 60f;
                 }
 
-                // Gravity: the vertical step drops 33 per second and is clamped at -25 per frame,
+                // Gravity: the vertical step drops 33 per second and is clamped at -25 per 1/60 s,
                 // so a 24 start turns downward after about 0.73 s.
                 bullets[i].y_force -= 33 * dt;
                 if (bullets[i].y_force < -25) {
                     bullets[i].y_force = -25;
                 }
-                Vector3 pos = bullets[i].tf.position + bullets[i].tf.forward * trav + Vector3.up * (bullets[i].y_force);
+                Vector3 pos = bullets[i].tf.position + bullets[i].tf.forward * trav + Vector3.up * (bullets[i].y_force * dt * 60f);
 
 
                 bullets[i].tf.position = pos;

@@ -305,15 +305,16 @@ protected override void ProcBullets()
 				for (int j=0; j<spheres.Length; j++) spheres[j].transform.Rotate(gsp_rot_x[j], gsp_rot_y[j], gsp_rot_z[j]);
 			}
 			
-			if (bullet_speed > 300f) bullet_speed -= wind;
+			// Wind and y_force are steps of a 1/60 s frame (the game's target frame rate), scaled
+			// by this frame's time so the flight is the same at any frame rate.
+			if (bullet_speed > 300f) bullet_speed -= wind * dt * 60f;
 				
-			// Gravity drains y_force by 33 per second and it never drops below -25. It is added to
-			// the position each frame as it stands, not scaled by dt.
+			// Gravity drains y_force by 33 per second and it never drops below -25.
 			bullets[i].y_force -= 33*dt;
 			if (bullets[i].y_force < -25f) {
 				bullets[i].y_force = -25f;
 			}
-			Vector3 dv = (this.bullets[i].tf.position + (this.bullets[i].tf.forward * fwd) + (Vector3.up * this.bullets[i].y_force));
+			Vector3 dv = (this.bullets[i].tf.position + (this.bullets[i].tf.forward * fwd) + (Vector3.up * this.bullets[i].y_force * dt * 60f));
 			dv += diverge[i] * dt;
 			this.bullets[i].tf.position = dv;
 
