@@ -402,8 +402,7 @@ public class SiegeCatapult : TurretBuilding
 
     protected override void ProcBullets() {
 
-        // Flight is frozen while time is slowed or paused, so the rock's per-frame steps stay
-        // consistent.
+        // Flight is frozen while time is slowed or paused.
         if (Time.timeScale < 1) {
             return;
         }
